@@ -1,0 +1,8 @@
+public enum AlbumStatus
+{
+	/// <summary>
+	/// Values follow declaration order from zero; CLOSE is the default.
+	/// </summary>
+	CLOSE,
+	OPEN
+}

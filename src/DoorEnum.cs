@@ -1,0 +1,9 @@
+public enum DoorEnum : byte {
+	/// <summary>
+	/// Underlying type is byte; values follow declaration order from zero.
+	/// </summary>
+	LEFT,
+	RIGHT,
+	DOWN,
+	TOP
+}

@@ -1,0 +1,7 @@
+namespace LitJson
+{
+	/// <summary>
+	/// Parameterless delegate that supplies an IJsonWrapper.
+	/// </summary>
+	public delegate IJsonWrapper WrapperFactory ();
+}

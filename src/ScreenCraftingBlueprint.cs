@@ -1,0 +1,915 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using LitJson;
+using UnityEngine;
+
+public class ScreenCraftingBlueprint : ScreenBase
+{
+	public GameObject listContainer;
+
+	public List<ListCraftMats> lists;
+
+	public GameObject listItemInvCardPrefab;
+
+	public GameObject listItemInvCardMatsPrefab;
+
+	public GameObject listPrefab;
+
+	public GameObject invCardPrefab;
+
+	public GameObject targetCardContainer;
+
+	public TooltipBase targetCard;
+
+	public GameObject equippedCardContainer;
+
+	public TooltipBase equippedCard;
+
+	public UILabel costLabel;
+
+	public CustomButton btnCraft;
+
+	public CustomButton btnHelp;
+
+	public CustomButton btnShowEquipped;
+
+	public string targetItemId;
+
+	private string equippedItemId;
+
+	public TweenScale twnScaleCard;
+
+	public TweenScale twnScaleBG;
+
+	public TweenAlpha twnAlphaBG0;
+
+	public UITexture textureBG0;
+
+	public TweenPosition twnPosCraft;
+
+	public Vector3 oriCradPos;
+
+	private string matItemId = string.Empty;
+
+	private bool targetCardExist;
+
+	public UILabel cardExistLabel;
+
+	public new static ScreenCraftingBlueprint instance;
+
+	public Transform StatsCompareGroup;
+
+	public GameObject StatCompareItemPref;
+
+	private float listWidth = 242f;
+
+	private UIPanel panelListContainer;
+
+	private UIPanel panelEquippedCard;
+
+	public ParticleSystem particleCraftSuccess;
+
+	public GameObject particleCraftSuccessPrefab;
+
+	public GameObject particleSpawnMatPrefab;
+
+	private bool compareToEquipped;
+
+	public UILabel lbNotice;
+
+	public GameObject skillTip;
+
+	private bool enoughNuts;
+
+	private bool isUsing;
+
+	private string usingItem;
+
+	public SkillButton[] skillSlots;
+
+	public UIGrid skillGroup;
+
+	private int currentSkillIndex = -1;
+
+	private bool hasEquippedItem;
+
+	private bool isCraftReady;
+
+	public UILabel labelMessage;
+
+	public TweenAlpha twnAlpha_labelMessage;
+
+	public bool isCrafted;
+
+	public TweenScale twnScaleMessage;
+
+	private bool isPlayingAnimCraft;
+
+	protected override void Awake()
+	{
+		base.Awake();
+		instance = this;
+		if (particleCraftSuccess == null)
+		{
+			particleCraftSuccess = targetCardContainer.InstantiatePrefab<ParticleSystem>(particleCraftSuccessPrefab);
+			particleCraftSuccess.gameObject.layer = LayerMask.NameToLayer("UI3D");
+		}
+		particleCraftSuccess.gameObject.SetActive(false);
+		twnAlpha_labelMessage = labelMessage.gameObject.GetOrAddComponent<TweenAlpha>();
+		EventDelegate.Add(twnAlpha_labelMessage.onFinished, onComplete_twnAlpha_labelMessage);
+		EventDelegate.Add(twnAlphaBG0.onFinished, onComplete_twnAlphaBG0);
+		twnAlpha_labelMessage.enabled = false;
+		labelMessage.alpha = 0f;
+		panelListContainer = NGUITools.AddMissingComponent<UIPanel>(listContainer);
+		panelEquippedCard = NGUITools.AddMissingComponent<UIPanel>(equippedCardContainer);
+	}
+
+	public override void firstTimeInit()
+	{
+		base.firstTimeInit();
+		onEscapePressed = (OnEscapePressed)Delegate.Combine(onEscapePressed, new OnEscapePressed(_onEscapePressed));
+		KeyManager.instance.onControlsChange += updateButtons;
+		updateButtons();
+		if (!ConfigManager.InventoryPlayerConfig["guidedObjects"].ContainsString("Craft"))
+		{
+			TutorialManager.instance.InitTutorial("4a");
+			ConfigManager.InventoryPlayerConfig["guidedObjects"].Add("Craft");
+		}
+	}
+
+	private void updateButtons()
+	{
+		btnShowEquipped.actionName = ConfigManager.GetGUIString("buttonShowEquipped");
+		btnShowEquipped.buttonName = "Dash";
+		btnHelp.actionName = ConfigManager.GetGUIString("help");
+		btnHelp.buttonName = "Interact";
+		btnCraft.actionName = ConfigManager.GetGUIString("CRAFTING");
+		btnCraft.buttonName = "Attack";
+	}
+
+	private bool _onEscapePressed()
+	{
+		// Escape is ignored only while both flags hold, that is, after crafting and until two
+		// seconds after the spin ends.
+		if (!isCrafted || !isPlayingAnimCraft)
+		{
+			GUIManager.instance.showScreen(SCREEN.CraftInv);
+			if (ScreenCraftInv.instance != null)
+			{
+				ScreenCraftInv.instance.UpdateDisplayData();
+			}
+		}
+		return true;
+	}
+
+	private void UpdateShowCompare()
+	{
+		if (compareToEquipped)
+		{
+			float num = panelEquippedCard.alpha + RealTime.deltaTime * 5f;
+			if (num > 1f)
+			{
+				num = 1f;
+			}
+			panelEquippedCard.alpha = num;
+			// The list panel fades opposite to the equipped card, at five alpha units per second;
+			// the 1.2 offset keeps the lists at 1.0 while the card rests at its 0.2 floor.
+			panelListContainer.alpha = 1.2f - num;
+		}
+		else
+		{
+			float num2 = panelEquippedCard.alpha - RealTime.deltaTime * 5f;
+			if (num2 < 0.2f)
+			{
+				num2 = 0.2f;
+			}
+			panelEquippedCard.alpha = num2;
+			panelListContainer.alpha = 1.2f - num2;
+		}
+	}
+
+	protected override void Update()
+	{
+		base.Update();
+		if (hasEquippedItem)
+		{
+			UpdateShowCompare();
+			// While Dash is held, the comparison uses the equipped item; on release it goes back
+			// to the last non-misc material.
+			if (KeyManager.GetButtonDown("Dash"))
+			{
+				ShowStatsComparison(equippedItemId, targetItemId);
+				compareToEquipped = true;
+			}
+			if (KeyManager.GetButtonUp("Dash"))
+			{
+				ShowStatsComparison(matItemId, targetItemId);
+				compareToEquipped = false;
+			}
+		}
+		if (KeyManager.GetButtonDown("Interact") && ConfigManager.InventoryPlayerConfig["guidedObjects"].ContainsString("Craft"))
+		{
+			TutorialManager.instance.InitTutorial("4a");
+		}
+		if (currentSkillIndex < 0)
+		{
+			return;
+		}
+		if (KeyManager.GetButtonDown("Move Left"))
+		{
+			OnSelectSkillSlot(currentSkillIndex - 1);
+		}
+		if (KeyManager.GetButtonDown("Move Right"))
+		{
+			OnSelectSkillSlot(currentSkillIndex + 1);
+		}
+	}
+
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+		if (particleCraftSuccess != null)
+		{
+			particleCraftSuccess.Stop();
+		}
+		labelMessage.alpha = 0f;
+		if ((bool)twnScaleCard)
+		{
+			twnScaleCard.enabled = false;
+		}
+		if ((bool)twnScaleBG)
+		{
+			twnScaleBG.enabled = false;
+		}
+		if ((bool)textureBG0)
+		{
+			textureBG0.enabled = false;
+		}
+		if ((bool)twnPosCraft)
+		{
+			twnPosCraft.enabled = false;
+		}
+		if ((bool)twnAlpha_labelMessage)
+		{
+			twnAlpha_labelMessage.enabled = false;
+		}
+		if ((bool)twnPosCraft)
+		{
+			twnPosCraft.enabled = false;
+		}
+		isCrafted = false;
+		isPlayingAnimCraft = false;
+		targetCardContainer.transform.localPosition = oriCradPos;
+		twnPosCraft.enabled = false;
+		// Crafting controls appear only in the room named "Base"; elsewhere a notice shows
+		// instead.
+		bool flag = Room.instance != null && Room.instance.roomData.name == "Base";
+		btnCraft.gameObject.SetActive(flag);
+		costLabel.gameObject.SetActive(flag);
+		lbNotice.gameObject.SetActive(!flag);
+		textureBG0.alpha = 0f;
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
+		// The target card is rebuilt on each renderLists call, so it is destroyed when the screen
+		// closes, and so is the equipped card if there is one.
+		UnityEngine.Object.Destroy(targetCard.gameObject);
+		TutorialManager.instance.FinishStep("4a");
+		StatsCompareGroup.gameObject.SetActive(false);
+		if (equippedCard != null)
+		{
+			UnityEngine.Object.Destroy(equippedCard.gameObject);
+		}
+	}
+
+	public IEnumerator PlayAnimSpreadCards()
+	{
+		for (int j = 0; j < lists.Count; j++)
+		{
+			for (int k = 0; k < lists[j].items.Count; k++)
+			{
+				TweenPosition twnPos = lists[j].items[k].gameObject.GetOrAddComponent<TweenPosition>();
+				twnPos.duration = 0.4f;
+				twnPos.to = lists[j].items[k].transform.localPosition;
+				// Each card is lifted 100 units and hidden, then tweened back down to its laid-out
+				// spot, one card every 0.05 s of real time.
+				lists[j].items[k].transform.localPosition += Vector3.up * 100f;
+				lists[j].items[k].widget.alpha = 0f;
+				twnPos.from = lists[j].items[k].transform.localPosition;
+				twnPos.ResetToBeginning();
+				twnPos.enabled = false;
+			}
+		}
+		for (int i = 0; i < lists.Count; i++)
+		{
+			for (int l = 0; l < lists[i].items.Count; l++)
+			{
+				lists[i].items[l].widget.alpha = 1f;
+				TweenPosition twnPos2 = lists[i].items[l].gameObject.GetComponent<TweenPosition>();
+				twnPos2.enabled = true;
+				twnPos2.PlayForward();
+				yield return StartCoroutine(CoroutineUtil.WaitForRealSeconds(0.05f));
+			}
+		}
+	}
+
+	public IEnumerator PlayAnimConsumeCards()
+	{
+		for (int j = 0; j < lists.Count; j++)
+		{
+			for (int k = 0; k < lists[j].items.Count; k++)
+			{
+				TweenPosition twnPos = lists[j].items[k].gameObject.GetOrAddComponent<TweenPosition>();
+				twnPos.duration = 0.4f;
+				twnPos.from = lists[j].items[k].transform.localPosition;
+				twnPos.ResetToBeginning();
+				twnPos.enabled = false;
+				TweenScale twnScale = lists[j].items[k].gameObject.GetOrAddComponent<TweenScale>();
+				twnScale.duration = twnPos.duration;
+				twnScale.from = lists[j].items[k].transform.localScale;
+				twnScale.to = Vector3.one * 0.3f;
+				twnScale.ResetToBeginning();
+				twnScale.enabled = false;
+			}
+		}
+		for (int i = 0; i < lists.Count; i++)
+		{
+			for (int l = 0; l < lists[i].items.Count; l++)
+			{
+				TweenPosition twnPos2 = lists[i].items[l].gameObject.GetComponent<TweenPosition>();
+				// The target point is taken in each card's parent space, so cards fly onto the
+				// target card whatever their column offset is.
+				twnPos2.to = lists[i].items[l].transform.parent.InverseTransformPoint(targetCard.transform.position);
+				twnPos2.enabled = true;
+				twnPos2.PlayForward();
+				TweenScale twnScale2 = lists[i].items[l].gameObject.GetComponent<TweenScale>();
+				twnScale2.PlayForward();
+				// Cards are destroyed when their tween ends, which leaves lists holding destroyed
+				// entries until the next render.
+				UnityEngine.Object.Destroy(lists[i].items[l].gameObject, twnPos2.duration);
+				yield return new WaitForSeconds(0.05f);
+			}
+		}
+	}
+
+	public void PlaySpawnParticle()
+	{
+		ParticleSystem particleSystem = targetCardContainer.InstantiatePrefab<ParticleSystem>(particleSpawnMatPrefab);
+		particleSystem.gameObject.layer = LayerMask.NameToLayer("UI3D");
+		particleSystem.Play();
+	}
+
+	private void OnSelectSkillSlot(int index)
+	{
+		// The index is bounded by the target's skill count, so left and right input stops at
+		// either end instead of wrapping.
+		if (index < 0 || index >= targetCard.data["skills"].Count)
+		{
+			return;
+		}
+		currentSkillIndex = index;
+		string text = (string)skillSlots[index].data["skillId"];
+		int num = (int)skillSlots[index].data["level"];
+		skillTip.transform.position = skillSlots[index].transform.position;
+		float upgradeSkillValue = ConfigManager.GetUpgradeSkillValue(text, num);
+		string text2 = string.Format((string)ConfigManager.DescConfig["upgradeSkills"][text], upgradeSkillValue);
+		UILabel componentInChildren = skillTip.GetComponentInChildren<UILabel>();
+		componentInChildren.text = text2;
+		skillTip.GetComponentInChildren<UISprite>().width = componentInChildren.width;
+	}
+
+	public void renderLists(string targetItemId)
+	{
+		this.targetItemId = targetItemId;
+		isCraftReady = true;
+		JsonData invCardDataById = ConfigManager.GetInvCardDataById(targetItemId);
+		invCardDataById["isCraftInv"] = true;
+		// The isCraftInv flag is set on the card data before the tooltip is built, and
+		// onSpinComplete_guiSpin clears it again to re-render the card as crafted.
+		targetCard = TooltipBase.CreateTooltip(invCardPrefab, invCardDataById, false, targetCardContainer);
+		targetCard.GetComponent<UIPanel>().depth = 110;
+		twnScaleCard = targetCard.gameObject.GetOrAddComponent<TweenScale>();
+		twnScaleCard.duration = 0.2f;
+		twnScaleCard.from = Vector3.one * 4f;
+		twnScaleCard.to = Vector3.one;
+		twnScaleCard.enabled = false;
+		// Only as many skill slots are shown as the card has skills; extra slots are hidden.
+		// Selecting slot 0 also points the tip at the first skill.
+		if (invCardDataById.ContainsKey("skills") && invCardDataById["skills"].Count > 0)
+		{
+			skillTip.gameObject.SetActive(true);
+			for (int i = 0; i < skillSlots.Length; i++)
+			{
+				if (i >= invCardDataById["skills"].Count)
+				{
+					skillSlots[i].gameObject.SetActive(false);
+					continue;
+				}
+				skillSlots[i].gameObject.SetActive(true);
+				JsonData jsonData = JsonMapper.ToObject("{}");
+				string keyByIndex = invCardDataById["skills"].GetKeyByIndex(i);
+				jsonData["skillId"] = keyByIndex;
+				jsonData["level"] = (int)invCardDataById["skills"][keyByIndex];
+				jsonData["icon"] = "upgade_skill_icon_" + keyByIndex;
+				jsonData["label"] = (int)invCardDataById["skills"][keyByIndex];
+				skillSlots[i].data = jsonData;
+				skillSlots[i].render(jsonData);
+				if (i == 0)
+				{
+					OnSelectSkillSlot(i);
+				}
+			}
+			skillGroup.enabled = true;
+			skillGroup.repositionNow = true;
+		}
+		else
+		{
+			// currentSkillIndex = -1 turns off left and right skill navigation in Update.
+			currentSkillIndex = -1;
+			skillTip.gameObject.SetActive(false);
+			for (int j = 0; j < skillSlots.Length; j++)
+			{
+				skillSlots[j].gameObject.SetActive(false);
+			}
+		}
+		string text = invCardDataById["type"].ToString();
+		if (text == "weapon")
+		{
+			// Equipped slot indices depend on the item type: 0 for weapon, 5 for offhand, 8 for
+			// tool. Any other type leaves equippedItemId as it was from the previous render.
+			equippedItemId = (string)ConfigManager.InventoryPlayerConfig["equipped"][0];
+		}
+		else if (text == "offhand")
+		{
+			equippedItemId = (string)ConfigManager.InventoryPlayerConfig["equipped"][5];
+		}
+		else if (text == "tool")
+		{
+			equippedItemId = (string)ConfigManager.InventoryPlayerConfig["equipped"][8];
+		}
+		else
+		{
+			Debug.LogError("MISSING EQUIPPED ITEM ID");
+		}
+		if (equippedCard != null)
+		{
+			UnityEngine.Object.Destroy(equippedCard.gameObject);
+		}
+		if (!string.IsNullOrEmpty(equippedItemId))
+		{
+			hasEquippedItem = true;
+			equippedCardContainer.SetActive(true);
+			JsonData invCardDataById2 = ConfigManager.GetInvCardDataById(equippedItemId);
+			equippedCard = TooltipBase.CreateTooltip(invCardPrefab, invCardDataById2, true, equippedCardContainer);
+			equippedCard.GetComponent<UIPanel>().depth = 110;
+		}
+		else
+		{
+			hasEquippedItem = false;
+			equippedCardContainer.SetActive(false);
+		}
+		if (lists != null)
+		{
+			for (int k = 0; k < lists.Count; k++)
+			{
+				UnityEngine.Object.Destroy(lists[k].gameObject);
+			}
+		}
+		lists = new List<ListCraftMats>();
+		// num accumulates a sort base per material list (count × 10), num2 holds the coin cost and
+		// num3 is the zero-based index of the last material column; it stays -1 when the recipe
+		// lists only coins.
+		int num = 0;
+		int num2 = 0;
+		int num3 = -1;
+		string text2 = ConfigManager.GetEquipmentConfig(targetItemId)["type"].ToString();
+		for (int l = 0; l < ConfigManager.craftingConfig[text2][targetItemId].Count; l++)
+		{
+			string keyByIndex2 = ConfigManager.craftingConfig[text2][targetItemId].GetKeyByIndex(l);
+			if (keyByIndex2 == "Nuts")
+			{
+				num2 = (int)ConfigManager.craftingConfig[text2][targetItemId][keyByIndex2];
+				// The raw recipe value read above is overwritten here, so the displayed and
+				// checked cost always comes from GetCraftCostById, the same call ConsumeMats uses
+				// to charge gold.
+				num2 = ConfigManager.GetCraftCostById(text2, targetItemId);
+				continue;
+			}
+			num3++;
+			ListCraftMats listCraftMats = listContainer.InstantiatePrefab<ListCraftMats>(listPrefab);
+			lists.Add(listCraftMats);
+			// baseOrder is the running total of earlier quantities times ten, so with quantities 2
+			// and 3 the second list starts at 20; each list gets a separate band of draw orders.
+			listCraftMats.baseOrder = num;
+			// Columns are laid out left to right, listWidth apart, so the third material sits at 2
+			// × 242 = 484.
+			listCraftMats.transform.localPosition = Vector3.right * listWidth * (float)num3;
+			JsonData invCardDataById3 = ConfigManager.GetInvCardDataById(keyByIndex2);
+			if (invCardDataById3["type"].ToString() == "misc")
+			{
+				listCraftMats.itemPrefab = listItemInvCardMatsPrefab;
+			}
+			else
+			{
+				listCraftMats.itemPrefab = listItemInvCardPrefab;
+				// Only non-misc materials set matItemId, so when a recipe has several of them the
+				// last one wins and becomes the item compared against the target when the Dash
+				// button is released.
+				matItemId = keyByIndex2;
+				JsonData itemConfigById = ConfigManager.GetItemConfigById(keyByIndex2);
+				JsonData itemConfigById2 = ConfigManager.GetItemConfigById(targetItemId);
+				if ((!itemConfigById.ContainsKey("cardType") || !(itemConfigById["cardType"].ToString() == "Spell")) && (!itemConfigById2.ContainsKey("cardType") || !(itemConfigById2["cardType"].ToString() == "Spell")))
+				{
+					ShowStatsComparison(itemConfigById, itemConfigById2);
+				}
+			}
+			JsonData jsonData2 = JsonMapper.ToObject("[]");
+			// Indexing by l reads the same entry as the key above, because both walk the recipe
+			// object in one order.
+			int num4 = ConfigManager.craftingConfig[text2][targetItemId][l].ToInt();
+			num += num4 * 10;
+			JsonData playerInvItemData = ConfigManager.GetPlayerInvItemData(keyByIndex2);
+			// A missing inventory entry means zero owned; an entry without a quantity field counts
+			// as exactly one owned.
+			int num5 = 0;
+			if (playerInvItemData != null)
+			{
+				if (playerInvItemData.ContainsKey("quantity"))
+				{
+					num5 = playerInvItemData["quantity"].ToInt();
+				}
+				else
+				{
+					num5 = 1;
+				}
+			}
+			for (int m = 0; m < num4; m++)
+			{
+				jsonData2.Add(invCardDataById3);
+			}
+			listCraftMats.renderList(jsonData2);
+			for (int n = 0; n < listCraftMats.items.Count; n++)
+			{
+				// Dims the first (required − owned) cards, so with 5 required and 2 owned, cards 0
+				// to 2 are dimmed and 3 to 4 stay lit; when owned ≥ required nothing is dimmed.
+				if (n >= num4 - num5)
+				{
+					continue;
+				}
+				UIWidget[] componentsInChildren = listCraftMats.items[n].gameObject.GetComponentsInChildren<UIWidget>();
+				if (componentsInChildren != null)
+				{
+					for (int num6 = 0; num6 < componentsInChildren.Length; num6++)
+					{
+						componentsInChildren[num6].color = GUIManager.COLOR_TEXT_DIMMED;
+					}
+				}
+			}
+			// Non-misc materials show an available or unavailable text instead of a count, and are
+			// flagged when they are currently equipped, so the craft can replace them in the
+			// equipped slots.
+			if (!ConfigManager.equipmentsConfig["misc"]["items"].ContainsKey(keyByIndex2))
+			{
+				listCraftMats.labelQuantity.text = ((num5 >= num4) ? ((string)ConfigManager.DescConfig["crafting"]["itemAvailable"]) : ((string)ConfigManager.DescConfig["crafting"]["itemNotAvailable"]));
+				listCraftMats.labelQuantity.color = ((num5 >= num4) ? GUIManager.COLOR_TEXT_WARNING : GUIManager.COLOR_TEXT_RED);
+				// isUsing and usingItem are overwritten per non-misc material, so only the last
+				// such material decides whether an equipped slot is swapped after crafting.
+				isUsing = ConfigManager.InventoryPlayerConfig["equipped"].ContainsString(keyByIndex2);
+				if (isUsing)
+				{
+					UILabel labelQuantity = listCraftMats.labelQuantity;
+					labelQuantity.text = labelQuantity.text + "\n" + (string)ConfigManager.DescConfig["crafting"]["itemEquipped"];
+					usingItem = keyByIndex2;
+				}
+			}
+			else
+			{
+				listCraftMats.labelQuantity.text = num5 + "/" + num4;
+				listCraftMats.labelQuantity.color = ((num5 >= num4) ? GUIManager.COLOR_TEXT_GREEN : GUIManager.COLOR_TEXT_RED);
+			}
+			if (num5 < num4)
+			{
+				isCraftReady = false;
+			}
+		}
+		costLabel.text = string.Empty + num2;
+		enoughNuts = (int)ConfigManager.InventoryPlayerConfig["gold"] >= num2;
+		costLabel.color = ((!enoughNuts) ? GUIManager.COLOR_TEXT_RED : GUIManager.COLOR_TEXT_WHITE);
+		if (!enoughNuts)
+		{
+			isCraftReady = false;
+		}
+		costLabel.gameObject.SetActive(Room.instance != null && Room.instance.roomData.name == "Base");
+		// Centers the row of columns: with two columns (num3 = 1) the container moves to −242,
+		// putting the column centers at −121 and +121.
+		listContainer.transform.localPosition = new Vector3(0f - (listWidth * (float)(num3 + 1)) / 2f + listWidth / 2f, listContainer.transform.localPosition.y, listContainer.transform.localPosition.z);
+		string sourceType = (string)invCardDataById["type"];
+		targetCardExist = ConfigManager.IsCraftingCardExist(sourceType, targetItemId);
+		cardExistLabel.text = (string)ConfigManager.DescConfig["crafting"]["itemCraftExist"];
+		cardExistLabel.color = GUIManager.COLOR_TEXT_GREEN;
+		cardExistLabel.gameObject.SetActive(targetCardExist);
+		// The dimmed alpha of 0.4 doubles as the craft-blocked signal that Craft reads back at its
+		// start.
+		btnCraft.GetComponent<UIWidget>().alpha = ((!targetCardExist && isCraftReady) ? 1f : 0.4f);
+		costLabel.alpha = ((!targetCardExist) ? 1f : 0.4f);
+		if (!targetCardExist && isUsing)
+		{
+			cardExistLabel.text = (string)ConfigManager.DescConfig["crafting"]["changeEquipAfterCraft"];
+			cardExistLabel.color = GUIManager.COLOR_TEXT_WARNING;
+			cardExistLabel.gameObject.SetActive(true);
+			cardExistLabel.GetComponent<TweenAlpha>().enabled = false;
+			cardExistLabel.alpha = 1f;
+		}
+	}
+
+	private void ShowStatsComparison(string sourceId, string desId)
+	{
+		Debug.Log(sourceId + " - " + desId);
+		JsonData itemConfigById = ConfigManager.GetItemConfigById(sourceId);
+		JsonData itemConfigById2 = ConfigManager.GetItemConfigById(desId);
+		if ((itemConfigById.ContainsKey("cardType") && itemConfigById["cardType"].ToString() == "Spell") || (itemConfigById2.ContainsKey("cardType") && itemConfigById2["cardType"].ToString() == "Spell"))
+		{
+			Transform statsCompareGroup = StatsCompareGroup;
+			for (int i = 0; i < statsCompareGroup.childCount; i++)
+			{
+				statsCompareGroup.GetChild(i).gameObject.SetActive(false);
+			}
+		}
+		else
+		{
+			ShowStatsComparison(itemConfigById, itemConfigById2);
+		}
+	}
+
+	private void ShowStatsComparison(JsonData sourceData, JsonData desData)
+	{
+		Transform transform = StatsCompareGroup;
+		transform.gameObject.SetActive(true);
+		string[] array = new string[3] { "critD", "critC", "knockB" };
+		int num = 0;
+		string[] array2 = array;
+		foreach (string key in array2)
+		{
+			if (!sourceData.ContainsKey(key) || !desData.ContainsKey(key))
+			{
+				num++;
+			}
+		}
+		// The panel is hidden only when every stat is missing from at least one side; otherwise a
+		// missing stat counts as 0, for example a source of 10 and a missing target gives a delta
+		// of −10.
+		if (num == array.Length)
+		{
+			transform.gameObject.SetActive(false);
+			return;
+		}
+		for (int j = 0; j < array.Length; j++)
+		{
+			string text = array[j];
+			int num2 = (sourceData.ContainsKey(text) ? ((int)sourceData[text]) : 0);
+			int num3 = (desData.ContainsKey(text) ? ((int)desData[text]) : 0);
+			int num4 = num3 - num2;
+			JsonData jsonData = new JsonData();
+			jsonData["statId"] = (string)ConfigManager.DescConfig["stats"][text];
+			jsonData["delta"] = num4;
+			// Existing rows are reused by index and new ones are created only when there are too
+			// few.
+			if (j < StatsCompareGroup.childCount)
+			{
+				StatsCompareGroup.GetChild(j).GetComponent<CraftStatCompareItem>().data = jsonData;
+				StatsCompareGroup.GetChild(j).GetComponent<CraftStatCompareItem>().RenderData();
+			}
+			else
+			{
+				InitStatCompareItem(jsonData);
+			}
+		}
+		for (int k = array.Length; k < StatsCompareGroup.childCount; k++)
+		{
+			StatsCompareGroup.GetChild(k).gameObject.SetActive(false);
+		}
+		transform.GetComponent<UIGrid>().repositionNow = true;
+	}
+
+	private GameObject InitStatCompareItem(JsonData iData)
+	{
+		GameObject gameObject = UnityEngine.Object.Instantiate(StatCompareItemPref);
+		gameObject.transform.parent = StatsCompareGroup;
+		gameObject.transform.localScale = Vector3.one;
+		gameObject.GetComponent<CraftStatCompareItem>().data = iData;
+		gameObject.GetComponent<CraftStatCompareItem>().RenderData();
+		return gameObject;
+	}
+
+	public override bool OnKeyPressed()
+	{
+		if (isPlayingAnimCraft)
+		{
+			return true;
+		}
+		// Attack crafts only outside the animation, once per opening of the screen, and only in
+		// "Base".
+		if (KeyManager.GetButtonDown("Attack") && !isCrafted && Room.instance != null && Room.instance.roomData.name == "Base")
+		{
+			Craft(targetItemId);
+			return true;
+		}
+		return base.OnKeyPressed();
+	}
+
+	public bool ValidateMaterials()
+	{
+		return isCraftReady;
+	}
+
+	public void ConsumeMats()
+	{
+		string text = ConfigManager.GetEquipmentConfig(targetItemId)["type"].ToString();
+		for (int i = 0; i < ConfigManager.craftingConfig[text][targetItemId].Count; i++)
+		{
+			string keyByIndex = ConfigManager.craftingConfig[text][targetItemId].GetKeyByIndex(i);
+			if (keyByIndex == "Nuts")
+			{
+				int craftCostById = ConfigManager.GetCraftCostById(text, targetItemId);
+				GameManager.instance.SetUseGold(-craftCostById);
+			}
+			else
+			{
+				string itemType = ConfigManager.GetItemType(keyByIndex);
+				ConfigManager.removeFromInventory(ConfigManager.InventoryPlayerConfig["inventory"], keyByIndex, itemType, ConfigManager.craftingConfig[text][targetItemId][i].ToInt());
+			}
+		}
+	}
+
+	public void ShowMessage(string message)
+	{
+		labelMessage.text = message;
+		twnAlpha_labelMessage.from = 0f;
+		twnAlpha_labelMessage.to = 1f;
+		twnAlpha_labelMessage.delay = 0f;
+		twnAlpha_labelMessage.duration = 0.2f;
+		twnAlpha_labelMessage.ResetToBeginning();
+		twnAlpha_labelMessage.PlayForward();
+		twnScaleMessage.ResetToBeginning();
+		twnScaleMessage.PlayForward();
+	}
+
+	private void onComplete_twnAlpha_labelMessage()
+	{
+		// The first fade-in finishes at alpha 1 and chains a fade-out after a 3 s hold. Once that
+		// fade-out ends after a craft, the screen returns to the inventory.
+		if (labelMessage.alpha == 1f)
+		{
+			twnAlpha_labelMessage.from = 1f;
+			twnAlpha_labelMessage.to = 0f;
+			twnAlpha_labelMessage.delay = 3f;
+			twnAlpha_labelMessage.duration = 0.5f;
+			twnAlpha_labelMessage.ResetToBeginning();
+			twnAlpha_labelMessage.PlayForward();
+		}
+		else if (isCrafted)
+		{
+			GUIManager.instance.showScreen(SCREEN.CraftInv);
+			if (ScreenCraftInv.instance != null)
+			{
+				ScreenCraftInv.instance.UpdateDisplayData();
+			}
+		}
+	}
+
+	private void Craft(string itemId)
+	{
+		// The warning pulses whenever the button is dimmed, including when crafting is blocked by
+		// materials or cost rather than by an existing card.
+		if (btnCraft.GetComponent<UIWidget>().alpha < 1f)
+		{
+			TweenAlpha component = cardExistLabel.GetComponent<TweenAlpha>();
+			component.ResetToBeginning();
+			component.PlayForward();
+		}
+		if (targetCardExist)
+		{
+			return;
+		}
+		if (cardExistLabel.gameObject.activeSelf)
+		{
+			cardExistLabel.gameObject.SetActive(false);
+		}
+		if (!ValidateMaterials())
+		{
+			if (!enoughNuts)
+			{
+				TweenAlpha component2 = costLabel.GetComponent<TweenAlpha>();
+				component2.ResetToBeginning();
+				component2.PlayForward();
+			}
+			else
+			{
+				ShowMessage(ConfigManager.DescConfig["crafting"]["notEnoughMaterial"].ToString());
+			}
+			return;
+		}
+		// Materials and gold are taken before the new item is added and before achievements and
+		// quests are updated.
+		ConsumeMats();
+		if (ConfigManager.achievementsData["currentAchievements"].ContainsKey("CraftThe1stThingEver"))
+		{
+			AchievementManager.instance.UpdateAchievement("CraftThe1stThingEver");
+		}
+		if (ConfigManager.achievementsData["currentAchievements"].ContainsKey("Craft1000Times"))
+		{
+			AchievementManager.instance.UpdateAchievement("Craft1000Times");
+		}
+		if (ConfigManager.InventoryPlayerConfig.ContainsKey("ProgressStats"))
+		{
+			ConfigManager.InventoryPlayerConfig["ProgressStats"]["Craft"] = 1 + (int)ConfigManager.InventoryPlayerConfig["ProgressStats"]["Craft"];
+		}
+		Debug.Log("CRAFT!! " + itemId);
+		GameManager.instance.StartDelay(1f, delegate
+		{
+			SoundManager.Play3dSound(SoundManager.instance.sfxGroup.gameObject, "Sounds/SFX/craft");
+		});
+		JsonData equipmentConfig = ConfigManager.GetEquipmentConfig(itemId);
+		string text = equipmentConfig["type"].ToString();
+		// The equipped material is swapped for the crafted item in the first equipped slot that
+		// holds it, and then the equip-change listeners fire.
+		if (isUsing)
+		{
+			JsonData jsonData = ConfigManager.InventoryPlayerConfig["equipped"];
+			for (int i = 0; i < jsonData.Count; i++)
+			{
+				if ((string)jsonData[i] == usingItem)
+				{
+					jsonData[i] = itemId;
+					break;
+				}
+			}
+		}
+		QuestManager.instance.UpdateSideQuests("Craft" + itemId, text, 1f, string.Empty);
+		ConfigManager.addToInventory(ConfigManager.InventoryPlayerConfig["inventory"], itemId, text);
+		if (!ConfigManager.instance.newItems.Contains(itemId))
+		{
+			ConfigManager.instance.newItems.Add(itemId);
+		}
+		if (ConfigManager.instance.OnPlayerEquipChange != null)
+		{
+			ConfigManager.instance.OnPlayerEquipChange();
+		}
+		StartCoroutine(PlayAnimConsumeCards());
+		PlayAnimCraft();
+		isCrafted = true;
+		btnCraft.gameObject.SetActive(false);
+	}
+
+	public void PlayAnimCraft()
+	{
+		isPlayingAnimCraft = true;
+		GUISpin orAddComponent = targetCard.gameObject.GetOrAddComponent<GUISpin>();
+		orAddComponent.rounds = 4f;
+		orAddComponent.spinDirection = new Vector3(0f, 1f, 0f);
+		orAddComponent.onSpinComplete = onSpinComplete_guiSpin;
+		orAddComponent.StartSpinning();
+		twnPosCraft.ResetToBeginning();
+		twnPosCraft.PlayForward();
+		for (int i = 0; i < lists.Count; i++)
+		{
+			lists[i].labelQuantity.gameObject.SetActive(false);
+		}
+		costLabel.gameObject.SetActive(false);
+	}
+
+	private void onSpinComplete_guiSpin()
+	{
+		targetCard.transform.localRotation = Quaternion.Euler(Vector3.zero);
+		JsonData equipmentConfig = ConfigManager.GetEquipmentConfig(targetItemId);
+		ShowMessage((string)ConfigManager.DescConfig["crafting"]["craftComplete"] + "[" + GUIManager.HEX_TEXT_HIGHLIGHT + "]" + ConfigManager.GetDisplayItemName(targetItemId) + "[-].");
+		twnScaleCard.ResetToBeginning();
+		twnScaleCard.PlayForward();
+		targetCard.data["isCraftInv"] = false;
+		targetCard.ShowTooltip(targetCard.data);
+		GameManager.instance.StartDelayRealtime(2f, delegate
+		{
+			isPlayingAnimCraft = false;
+		});
+		particleCraftSuccess.gameObject.SetActive(true);
+		particleCraftSuccess.Stop();
+		particleCraftSuccess.Play();
+		twnAlphaBG0.delay = 0f;
+		twnAlphaBG0.ResetToBeginning();
+		twnAlphaBG0.PlayForward();
+	}
+
+	private void onComplete_twnAlphaBG0()
+	{
+		// After the background fades in fully, it holds for 3 s and then fades back out; the
+		// reverse finish does nothing.
+		if (!(textureBG0.alpha < 1f))
+		{
+			twnAlphaBG0.delay = 3f;
+			twnAlphaBG0.PlayReverse();
+		}
+	}
+}

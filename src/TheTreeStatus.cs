@@ -1,0 +1,8 @@
+public enum TheTreeStatus
+{
+	/// <summary>
+	/// Values follow declaration order from zero; CLOSE is the default.
+	/// </summary>
+	CLOSE,
+	OPEN
+}
