@@ -216,7 +216,7 @@ public class AchievementManager : MonoBehaviour {
 	/// and ignores quantity: current 3 and crQuantity 5 gives 5, and crQuantity 2 keeps 3.
 	/// Otherwise quantity is added.
 	/// </summary>
-	public void UpdateAchievement(string achievementKey, int quantity, int crQuantity = 0){		
+	public void UpdateAchievement(string achievementKey, int quantity = 1, int crQuantity = 0){		
 		if (ConfigManager.achievementsData["currentAchievements"][achievementKey]["status"].ToBool()) {			
 			int achievementQuantity = (int)ConfigManager.achievementsConfig[achievementKey]["quantity"];
 			int currentQuantity = ConfigManager.achievementsData["currentAchievements"][achievementKey]["quantity"].ToInt();			

@@ -89,7 +89,7 @@ public class BossBase : MonoBehaviour {
 			}
 		}
 
-		CutSceneScreen.instance.PlayTalking(talks);
+		CutSceneScreen.instance.PlayTalking(talks, null);
 	}
 
 	public static void ShowDiedTalk(string mainBossName)

@@ -3,7 +3,6 @@ using UnityEngine;
 // this form is state based
 // 1. normal : unselected state
 // 2. hovered : selected state
-public enum CharWheelButtonState { Normal, Hovered }
 
 /// <summary>
 /// Selection-wheel button that tweens its background alpha and width between Normal and Hovered.

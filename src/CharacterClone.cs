@@ -7,6 +7,7 @@ using UnityEngine;
 public class CharacterClone : Character 
 {
     public int weaponIndex;
+    public float maxHeight;
     public bool IsOutOfCollider()
     {
         Vector3 playerSize = boxCollider2D.size;
@@ -166,7 +167,7 @@ public class CharacterClone : Character
         }
 
 
-        Debug.Log("visual " + characterEquiment.currentEquipIds[(int)EquipPart.Weapon]);
+        Debug.Log("visual " + characterEquiment.currentEquipIds[(int)EquipType.weapon]);
         loadEquipmentVisual(characterEquiment.currentEquipIds[0],
                             characterEquiment.currentEquipIds[5],
                             characterEquiment.currentEquipIds[3],
@@ -181,7 +182,7 @@ public class CharacterClone : Character
         offhandObj = model.FindChild("Offhand").gameObject;
         offhandObj.SetActive(false);
         weaponObj.SetActive(false);
-        string type = ConfigManager.GetEquipmentConfig(characterEquiment.currentEquipIds[(int)EquipPart.Weapon])["weaponType"].ToString();
+        string type = ConfigManager.GetEquipmentConfig(characterEquiment.currentEquipIds[(int)EquipType.weapon])["weaponType"].ToString();
     }
     void OnDestroy()
     {

@@ -135,7 +135,7 @@ public class Coffer : MonoBehaviour
         }
         else
         {
-            GameManager.instance.dropCoin(GetOpenPosition(), coinCount, 1f, outRange : true);
+            GameManager.instance.dropCoin(GetOpenPosition(), coinCount, 1f, isLeastCount : true);
         }
     }
 

@@ -193,7 +193,7 @@ public class ConfigManager : MonoBehaviour {
 		InventoryNPCConfig = loadConfig("inventoryNPC");
 		InventoryPlayerConfig = null;
 
-		if(InventoryPlayerConfig.ContainsKey("achievementsSaved")){
+		if(ExtensionMethods.ContainsKey(InventoryPlayerConfig, "achievementsSaved")){
 			achievementsData = InventoryPlayerConfig["achievementsSaved"];
 		}else{
 			achievementsData = loadConfig("achievementsSaved");
@@ -2228,7 +2228,7 @@ public class ConfigManager : MonoBehaviour {
 		return Mathf.FloorToInt(baseCost * modifier);
 	}
 
-	public static int GetUpgradeValueById(JsonData itemData, string valueId, int level){
+	public static int GetUpgradeValueById(JsonData itemData, string valueId, int level = 0){
 		JsonData values = itemData[valueId];
 		if(values.IsArray){
 			// Array values are per level from level 1; levels past the end reuse the last entry.

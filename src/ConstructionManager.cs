@@ -857,7 +857,7 @@ public class ConstructionManager : MonoBehaviour {
             ConstructionData["night"] = 0;
         } else {
             ConstructionData["RaidPool"] = raidPoint;
-            FormRaidResult.instance.Show(FormRaidResult.ResultStatus.Quiet, raidPoint);
+            FormRaidResult.instance.Show(FormRaidResult.ResultStatus.Quiet, raidPoint, 0);
         }
         ConfigManager.InventoryPlayerConfig["construction"]["NightPassedPoint"] = 0;
 

@@ -26,7 +26,7 @@ public class DropBlow : MonoBehaviour
             scale.z = -d;
             Character.instance.direction = -d;
             Character.instance.animator.transform.localScale = scale;
-            Character.instance.SetKnockBack(10, d, 30);
+            Character.instance.SetKnockBack(10, d, 30f);
         }
     }
     void Update()

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using System;
 
-public enum EnemyAttackStatus{ NONE, PREPARE_ATTACK, ATTACK, AFTER_ATTACK};
 
 public class EnemyAttacking : MonoBehaviour {
 

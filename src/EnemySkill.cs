@@ -81,9 +81,9 @@ public class EnemySkill : MonoBehaviour
         {
             kickTime -= Time.deltaTime;
             // kickTime only counts down while positive, so once it passes zero outside the
-            // Thinking state the hider never kicks again; resetting it to 6-9 seconds is what
+            // IDLE state the hider never kicks again; resetting it to 6-9 seconds is what
             // keeps the cycle going.
-            if (kickTime < 0 && enemyThinking.status == EnemyStatus.Thinking)
+            if (kickTime < 0 && enemyThinking.status == EnemyStatusEnum.IDLE)
             {
                 animator.SetTrigger("kick");
                 kickTime = Random.Range(6.0f, 9.0f);

@@ -10,5 +10,7 @@ public enum ItemEnum : byte {
 	DuctTape0,
 	DuctTape1,
 	DuctTape2,
-	Key
+	Key,
+	Chest_Challenge,
+	NONE = None, COIN = Coin, KEY = Key
 }

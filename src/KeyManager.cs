@@ -4,6 +4,8 @@ using UnityEngine;
 using LitJson;
  
 public class KeyManager : MonoBehaviour {
+	public enum CONTROL_TYPE { KEYBOARD, JOYSTICK }
+	public enum CONTROLLER_MODE { KEYBOARD, GAMEPAD_1 }
 
 	public delegate void OnControlsChange();
 	public OnControlsChange onControlsChange;

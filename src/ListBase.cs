@@ -494,7 +494,7 @@ public class ListBase : GUIObject
 	}
 	
 	public bool HoldDirect(int vDirect, int hDirect){
-		GUIObject itemResult = items[selectedIndex].findNeighbor(vDirect, hDirect, presetPriority:true);
+		GUIObject itemResult = items[selectedIndex].findNeighbor(vDirect, hDirect);
 		if(itemResult!=null) {
 			SoundManager.Play3dSound(SoundManager.instance.sfxGroup.gameObject, "Sounds/SFX/GUI_SFX/UI_move", false, true);
 			ListItem itemComp = itemResult.GetComponent<ListItem>();

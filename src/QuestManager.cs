@@ -1740,7 +1740,7 @@ public class QuestManager : MonoBehaviour
 		}
 	}
 
-	public void UpdateSideQuests(string targetName, string type, float amount, string lastHit)
+	public void UpdateSideQuests(string targetName, string type, float amount, string lastHit = "")
 	{
 		if (currentQuestsData == null) {
 			Debug.Log ("null");

@@ -1675,7 +1675,7 @@ public class Room : MonoBehaviour {
         return SpawnEnemy(enemyName, position, 0, -1, null);
     }
 
-    public GameObject SpawnEnemy(string enemyName, Vector3 position, float health, int level, Action<GameObject> OnDie) {
+    public GameObject SpawnEnemy(string enemyName, Vector3 position, float health, int level, Action<GameObject> OnDie = null) {
         GameObject enemySource = Resources.Load("Enemies/" + enemyName) as GameObject;
         if (enemySource == null) {
             Debug.LogError("Missiong enemy prefab " + enemyName);
@@ -1753,7 +1753,7 @@ public class Room : MonoBehaviour {
         Debug.Log("pre load enemnmy " + enemyName);
     }
 
-    public GameObject SpawnActivity(string activityName, Vector3 position, bool haveRoomType) {
+    public GameObject SpawnActivity(string activityName, Vector3 position, bool haveRoomType = false) {
         if (haveRoomType)
         {
             activityName = activityName + "_"+roomData.name;

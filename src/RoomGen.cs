@@ -298,7 +298,7 @@ public class RoomGen : MonoBehaviour {
                                     if (customOderObj == null) {
                                         meshRs[j2].sortingOrder = minDepth - 1;
                                     } else {
-                                        if (customOderObj.CompareTo == BlockCustomSortOrder.BlockCompareType.Min) {
+                                        if (customOderObj.CompareTo == BlockCustomSortOrder.BlockSortCompareOrder.Smallest) {
                                             meshRs[j2].sortingOrder = minDepth + customOderObj.Offset;
                                         } else {
                                             meshRs[j2].sortingOrder = maxDepth + customOderObj.Offset;
@@ -1694,7 +1694,7 @@ public class RoomGen : MonoBehaviour {
                             if (customOderObj == null) {
                                 meshRs[j].sortingOrder = minDepth - 1;
                             } else {
-                                if (customOderObj.CompareTo == BlockCustomSortOrder.BlockCompareType.Min) {
+                                if (customOderObj.CompareTo == BlockCustomSortOrder.BlockSortCompareOrder.Smallest) {
                                     meshRs[j].sortingOrder = minDepth + customOderObj.Offset;
                                 } else {
                                     meshRs[j].sortingOrder = maxDepth + customOderObj.Offset;

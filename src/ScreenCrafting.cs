@@ -193,7 +193,7 @@ public class ScreenCrafting : ScreenBase {
     // ++++++++++++++++++++++
     public void RevealMapItem(string itemId){
         var item = listCraftingMap.GetItemById(itemId);
-        var itemconfig = ConfigManager.GetEquipmentConfig(itemId, getLocked:true);
+        var itemconfig = ConfigManager.GetEquipmentConfig(itemId);
         item.render(item.data);
         item.background.color = Color.white;
         item.isToggleable = true;

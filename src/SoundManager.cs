@@ -183,7 +183,7 @@ public class SoundManager : MonoBehaviour
 	public Coroutine amCoroutine;
 	public Coroutine batCoroutine;
 
-	public IEnumerator UpdateThemeMusic (string roomName)
+	public IEnumerator UpdateThemeMusic (string roomName = "Base")
 	{
 		if (!bgMusic.gameObject.activeSelf)
 			yield break;

@@ -14,7 +14,7 @@ public class TheTower : BossBase {
 	public Texture textureMask;
 	public Transform topGroup;
 
-	private TowerComponent[] towerComponents;
+	private TowerBlock[] towerComponents;
 	public List<TowerBlock> bodyComponents;
 	public GameObject bodyGroup;
 

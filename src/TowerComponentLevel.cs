@@ -5,5 +5,6 @@ public enum TowerComponentLevel
 	/// </summary>
 	Bottom,
 	Mid,
-	Top
+	Top,
+	Level1 = Bottom
 }

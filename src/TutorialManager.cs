@@ -248,7 +248,7 @@ public class TutorialManager : MonoBehaviour
 		return null;
 	}
 	
-	public void FinishStep(string stepName, string nextStep)
+	public void FinishStep(string stepName, string nextStep = "")
 	{
 		if (stepName != null && listTut.ContainsKey(stepName) && listTut[stepName] != null)
 		{

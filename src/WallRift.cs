@@ -81,7 +81,7 @@ public class WallRift : InteractObject
     {
         // Plays a looping sound on each spawn with no handle kept, so these loops are never
         // stopped here.
-        SoundManager.Play3dSound(gameObject, "Sounds/SFX/rift_spawn", loop:true, isSpatial:true);
+        SoundManager.Play3dSound(gameObject, "Sounds/SFX/rift_spawn", isLoop:true, maxDistance:60);
     }
 
 
@@ -90,7 +90,7 @@ public class WallRift : InteractObject
         base.OnStartInteract();
 
 		//Play sound
-		interactSound = SoundManager.Play3dSound(gameObject, "Sounds/SFX/rift_seal", loop:true, isSpatial:true);
+		interactSound = SoundManager.Play3dSound(gameObject, "Sounds/SFX/rift_seal", isLoop:true, maxDistance:60);
     }
 
     public override void OnStopInteract()

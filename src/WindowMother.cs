@@ -115,7 +115,7 @@ public class WindowMother : MonoBehaviour
 
             // Keeps the knock-back at least 1 when the player sits right on the edge.
             bonusDamage++;
-            Character.instance.SetKnockBack(bonusDamage, 20, damageDir);
+            Character.instance.SetKnockBack(bonusDamage, 20f, damageDir);
         }
     }
     public void StartOpen()

@@ -1,0 +1,31 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+/// <summary>
+/// The save files' cipher: AES with the game's own key and IV, giving Base64 text.
+/// new Aes() makes the shared instance.
+/// </summary>
+public class Aes {
+	public static Aes instance;
+	static readonly byte[] key = Encoding.ASCII.GetBytes("tH3-Dark.h0use:S4ve-KEY/2016#v01");
+	static readonly byte[] iv = Encoding.ASCII.GetBytes("N1ght-T0ys:IV#16");
+
+	public Aes() {
+		instance = this;
+	}
+
+	public string Encrypt(string text) {
+		return Convert.ToBase64String(Crypt(Encoding.UTF8.GetBytes(text), true));
+	}
+
+	public string Decrypt(string text) {
+		return Encoding.UTF8.GetString(Crypt(Convert.FromBase64String(text), false));
+	}
+
+	static byte[] Crypt(byte[] data, bool encrypt) {
+		using (System.Security.Cryptography.Aes aes = System.Security.Cryptography.Aes.Create())
+		using (ICryptoTransform transform = encrypt ? aes.CreateEncryptor(key, iv) : aes.CreateDecryptor(key, iv))
+			return transform.TransformFinalBlock(data, 0, data.Length);
+	}
+}

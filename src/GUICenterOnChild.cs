@@ -1,0 +1,5 @@
+/// <summary>
+/// The game's UICenterOnChild, as GUIGrid is its UIGrid.
+/// </summary>
+public class GUICenterOnChild : UICenterOnChild {
+}
