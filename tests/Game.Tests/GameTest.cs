@@ -33,6 +33,14 @@ public abstract class GameTest : IDisposable
 		StandIn.Frames(frames);
 	}
 
+	/// <summary>Loads a save slot as choosing it on the slot screen does (a new game when it is empty).</summary>
+	protected static void LoadSlot(int slot = 0)
+	{
+		bool corrupted;
+		ConfigManager.gameSlot = slot;
+		ConfigManager.InventoryPlayerConfig = ConfigManager.loadData("inventoryPlayer", slot, true, out corrupted);
+	}
+
 	/// <summary>Presses a key for one frame and lets it go.</summary>
 	protected static void Tap(KeyCode key)
 	{
