@@ -8,8 +8,8 @@ using System.Text;
 /// </summary>
 public class Aes {
 	public static Aes instance;
-	static readonly byte[] key = Encoding.ASCII.GetBytes("tH3-Dark.h0use:S4ve-KEY/2016#v01");
-	static readonly byte[] iv = Encoding.ASCII.GetBytes("N1ght-T0ys:IV#16");
+	static readonly byte[] key = Encoding.ASCII.GetBytes("SaveSlotCipherKey-32-bytes-long!");
+	static readonly byte[] iv = Encoding.ASCII.GetBytes("SaveSlotCipherIV");
 
 	public Aes() {
 		instance = this;
