@@ -91,6 +91,7 @@ public class SpawnDoor : EnemySpawner
                                 em.direction = -1;
                             }
                             list.Add(enemy);
+                            if (OnEnemySpawned != null) OnEnemySpawned(enemy);
                             startSpawnTime = Random.Range(spawnTime[0], spawnTime[1]);
                             if (isRandomSpawner)
                             {
