@@ -31,6 +31,7 @@ public class ScreenGameSlot : ScreenBase {
 	}
 
 	private void Refresh() {
+		ConfigManager.instance.LoadGameSlotsData();
 		listMenu.renderList(ConfigManager.gameSlotsData);
 		int slot = PlayerPrefs.GetInt("gameSlot", 0);
 		// Only slots 0 to 2 exist; a stored value out of range falls back to the first slot.

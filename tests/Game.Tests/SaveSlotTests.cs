@@ -1,0 +1,114 @@
+using System.Collections;
+using System.IO;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+public class SaveSlotTests : GameTest
+{
+	string SlotFile(int slot) { return Path.Combine(dataPath, "inventoryPlayer_" + slot); }
+
+	/// <summary>The slot screen as its prefab holds it: the list of slots with its item, the delete key's prompt.</summary>
+	static ScreenGameSlot OpenSlotScreen()
+	{
+		UIScene.Build();
+		GameObject item = StandIn.NewPrefab("ListItemGameSlot");
+		item.AddComponent<UIWidget>();
+		item.AddComponent<TweenAlpha>();
+		ListItemGameSlot slot = item.AddComponent<ListItemGameSlot>();
+		slot.icon = UIScene.Add<UISprite>(item, "Icon");
+		slot.nightText = UIScene.Add<UILabel>(item, "Night");
+		slot.nightLabel = UIScene.Add<UILabel>(item, "NightLabel");
+		slot.dateText = UIScene.Add<UILabel>(item, "Date");
+		slot.slotText = UIScene.Add<UILabel>(item, "Slot");
+		slot.dataCorrutedText = UIScene.Add<UILabel>(item, "Corrupted");
+		slot.dataCorrutedText.gameObject.SetActive(false);
+
+		GameObject go = new GameObject("ScreenGameSlot");
+		go.SetActive(false);
+		go.transform.parent = GUIManager.instance.screenContainer.transform;
+		ScreenGameSlot screen = go.AddComponent<ScreenGameSlot>();
+		screen.listMenu = UIScene.Add<ListBase>(go, "List");
+		screen.listMenu.itemPrefab = item;
+		UIScene.Add<UIGrid>(screen.listMenu.gameObject, "Grid");
+		screen.saveTypeText = UIScene.Add<UILabel>(go, "SaveType");
+		screen.deleteBtn = UIScene.Button(go, "Attack").gameObject;
+		screen.selectGroup = UIScene.Child(go, "Select");
+		go.SetActive(true);
+		return screen;
+	}
+
+	/// <summary>Chooses a slot as the list's toggle does; the loading it starts is the next job's, so its input lock is lifted.</summary>
+	static void Choose(ScreenGameSlot screen, int slot)
+	{
+		screen.onToggleItem_listMenu(slot, -1);
+		GUIManager.hotLock = false;
+	}
+
+	[Fact]
+	public void ChoosingAnEmptySlotWritesANewGameToItAndRemembersIt()
+	{
+		StartGame();
+		ScreenGameSlot screen = OpenSlotScreen();
+		Choose(screen, 2);
+		Assert.False(File.Exists(SlotFile(2)));
+		StandIn.Run(0.2f);
+
+		Choose(screen, 2);
+
+		AssertNoException();
+		JsonData saved = JsonMapper.ToObject(Aes.instance.Decrypt(ReadText.DecompressString(File.ReadAllBytes(SlotFile(2)))));
+		Assert.Equal(ConfigManager.loadConfig("inventoryPlayer").ToJson(), saved.ToJson());
+		Assert.Equal(saved.ToJson(), ConfigManager.InventoryPlayerConfig.ToJson());
+		Assert.Equal(2, PlayerPrefs.GetInt("gameSlot", 0));
+	}
+
+	[Fact]
+	public void ASavedSlotContinuesWithTheKeysOlderSavesLackAndADamagedOneIsShownAsDamaged()
+	{
+		StartGame();
+		string[] newKeys = { "equippedVisual", "UsedWeaponType", "UsedEquipmentType", "KilledEnemy", "VisitedRoomType", "CollectedMaterial" };
+		JsonData old = ConfigManager.loadConfig("inventoryPlayer");
+		old["gold"] = 123;
+		foreach (string key in newKeys) ((IDictionary)old).Remove(key);
+		ConfigManager.saveData(old, "inventoryPlayer", 1);
+		File.WriteAllBytes(SlotFile(2), ReadText.CompressString(Aes.instance.Encrypt("{\"gold\": 1")));
+
+		ScreenGameSlot screen = OpenSlotScreen();
+		StandIn.Run(0.2f);
+		Choose(screen, 1);
+
+		AssertNoException();
+		ListItemGameSlot damaged = screen.listMenu.items[2].GetComponent<ListItemGameSlot>();
+		Assert.Null(damaged.data);
+		Assert.True(damaged.dataCorrutedText.gameObject.activeSelf);
+		Assert.False(screen.listMenu.items[1].GetComponent<ListItemGameSlot>().dataCorrutedText.gameObject.activeSelf);
+		JsonData loaded = ConfigManager.InventoryPlayerConfig;
+		Assert.Equal(123, (int)loaded["gold"]);
+		foreach (string key in newKeys) Assert.True(loaded.ContainsKey(key), key);
+		Assert.Equal(loaded["equipped"].ToJson(), loaded["equippedVisual"].ToJson());
+		Assert.NotSame(loaded["equipped"], loaded["equippedVisual"]);
+	}
+
+	[Fact]
+	public void DeletingTheSelectedSlotLeavesItEmptyOnlyOnceConfirmed()
+	{
+		StartGame();
+		LoadSlot(1);
+		PlayerPrefs.SetInt("gameSlot", 1);
+		ScreenGameSlot screen = OpenSlotScreen();
+		Assert.NotNull(ConfigManager.gameSlotsData[1]);
+
+		Tap(KeyCode.J);
+		Tap(KeyCode.I);
+		Assert.NotEqual(0, new FileInfo(SlotFile(1)).Length);
+		Tap(KeyCode.J);
+		Tap(KeyCode.Space);
+
+		AssertNoException();
+		Assert.Equal(0, new FileInfo(SlotFile(1)).Length);
+		Assert.Null(ConfigManager.gameSlotsData[1]);
+		Assert.Null(screen.listMenu.items[1].data);
+		Assert.False(screen.deleteBtn.activeSelf);
+	}
+}
