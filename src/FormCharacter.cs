@@ -640,7 +640,8 @@ public class FormCharacter : FormBase {
 			}
 		}
 
-		InitUpgradedItemIcons( null, this.selectedItemType );
+		if( !string.IsNullOrEmpty( this.selectedItemType ) )
+			InitUpgradedItemIcons( null, this.selectedItemType );
 	}
 
 	private void renderUpgradeBtns(){

@@ -474,11 +474,11 @@ public class GameManager : MonoBehaviour
 										var levelCount = (int)data["levelCount"];
 										if (level >= levelCount) {
 												result= false;
-										}
-								} else {
+										} else {
 										var usingGold = (int)ConfigManager.InventoryPlayerConfig["gold"];
 										if (usingGold >= price) {
 												result = true;
+										}
 										}
 								}
 						

@@ -1,0 +1,259 @@
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+public class EquipmentTests : EconomyTest
+{
+	/// <summary>
+	/// The player's Character as the scene holds it: Character, LifeUnit, the model "Animation"
+	/// (CharacterGenerator, Animator, "Weapon"/"Offhand" meshes), the ItemMagnet, CharacterEquipment;
+	/// with the main camera and the backpack view (held) it reads. Character.Start deactivates it and
+	/// the night's start activates it again. The order of the Starts that follow is the project's
+	/// Script Execution Order (not in the repo): the model comes first, so that its generator has read
+	/// its config when the equipment first dresses the character. The item meshes
+	/// Character/&lt;Slot&gt;_&lt;id&gt; are art: their blank prefabs get an empty mesh and no bones.
+	/// </summary>
+	static Character BuildCharacter()
+	{
+		foreach (string mesh in new[] { "Weapon_PlasticSword", "Weapon_KitchenKnife", "Head_PaperHat", "Body_CardboardVest", "Body_TinVest", "Coat_Towel", "Hand_OvenMitts", "Foot_Slippers" }) {
+			GameObject part = Resources.Load<GameObject>("Character/" + mesh);
+			part.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh();
+			part.AddComponent<ElementBoneData>();
+		}
+		GameManager.instance.blopShadowPref = Prefab<SpriteRenderer>("BlopShadow").gameObject;
+		CharBagUI bag = Add<CharBagUI>(GameManager.instance.uIIngame.gameObject, "CharBag");
+		bag.gameObject.SetActive(false);
+		bag.goldText = Add<UILabel>(bag.gameObject);
+		bag.slotText = Add<UILabel>(bag.gameObject);
+		bag.slotsGrid = Add<UIGrid>(bag.gameObject);
+		bag.slotsGroup = bag.slotsGrid.gameObject;
+		GameManager.instance.uIIngame.charBag = bag;
+		new GameObject("Main Camera").AddComponent<Camera>();
+		CameraController.instance = Held<CameraController>("CameraController");
+		GameObject go = new GameObject("Character");
+		go.AddComponent<Character>();
+		go.AddComponent<LifeUnit>();
+		go.AddComponent<BoxCollider2D>();
+		GameObject model = Add<CharacterGenerator>(go, "Animation").gameObject;
+		model.AddComponent<SkinnedMeshRenderer>().materials = new[] { new Material("") };
+		model.AddComponent<Animator>();
+		Add<SkinnedMeshRenderer>(model, "Weapon");
+		Add<SkinnedMeshRenderer>(model, "Offhand");
+		ItemMagnet magnet = Add<ItemMagnet>(go);
+		magnet.box = magnet.gameObject.AddComponent<BoxCollider2D>();
+		go.AddComponent<CharacterEquipment>();
+		StandIn.Frame();
+		go.SetActive(true);
+		StandIn.Frame();
+		return go.GetComponent<Character>();
+	}
+
+	/// <summary>
+	/// Slots of the character wheel with the backgrounds and label their Awake reads, awake before
+	/// the form (whose Awake already selects them) as the prefab's children are.
+	/// </summary>
+	static CharWheelButton[] Wheel(GameObject form, string name, int count)
+	{
+		GameObject group = new GameObject(name);
+		CharWheelButton[] slots = new CharWheelButton[count];
+		for (int i = 0; i < count; i++) {
+			GameObject go = new GameObject("Slot");
+			go.SetActive(false);
+			go.transform.parent = group.transform;
+			Add<UISprite>(go, "BackgroundNormal");
+			Add<UISprite>(go, "BackgroundPressed");
+			Add<UILabel>(go);
+			slots[i] = go.AddComponent<CharWheelButton>();
+			go.SetActive(true);
+		}
+		group.transform.parent = form.transform;
+		return slots;
+	}
+
+	/// <summary>
+	/// The character screen (ScreenCharacter with its FormCharacter) with the parts its code reads,
+	/// opened as GUIManager.showScreen does (it makes lastSelectedGUIObjects).
+	/// </summary>
+	static FormCharacter OpenCharacterScreen()
+	{
+		GUIManager.instance.lastSelectedGUIObjects = new System.Collections.Generic.Dictionary<SCREEN, GUIObject>();
+		GUIManager.instance.tooltipContainerScreen = Add<Transform>(GUIManager.instance.gameObject).gameObject;
+		GUIManager.instance.screenContainer = Add<Transform>(GUIManager.instance.gameObject).gameObject;
+		Transform goldGroup = Add<UIPanel>(GameManager.instance.uIIngame.gameObject, "GoldGroup").transform;
+		Add<Transform>(goldGroup.gameObject, "GoldIcon");
+		GameManager.instance.uIIngame.goldGroup = goldGroup;
+		GameObject go = new GameObject("ScreenCharacter");
+		go.SetActive(false);
+		ScreenCharacter screen = go.AddComponent<ScreenCharacter>();
+		screen.prefabTooltipBase = Card();
+		FormCharacter form = Add<FormCharacter>(go, "FormCharacter");
+		screen.formCharacter = form;
+		GameObject f = form.gameObject;
+		form.equipButtonSlots = Wheel(f, "Equipments", 10);
+		form.upgradeButtonSlots = Wheel(f, "Upgrades", 5);
+		form.equipmentsGroup = form.equipButtonSlots[0].transform.parent.gameObject;
+		form.upgradesGroup = form.upgradeButtonSlots[0].transform.parent.gameObject;
+		form.equipmentsTab = Add<Transform>(f, "EquipmentsTab").gameObject;
+		form.upgradesTab = Add<Transform>(f, "UpgradesTab").gameObject;
+		form.listInv = Add<ListBase>(f, "ListInv");
+		form.listStat = Add<ListBase>(f, "ListStat");
+		form.labelDamage = Add<UILabel>(f);
+		form.labelHealth = Add<UILabel>(f);
+		form.labelMana = Add<UILabel>(f);
+		form.btnHelp = Button(f, "Interact");
+		form.btnDetails = Button(f, "Attack");
+		form.btnChangeAppearance = Button(f, "Attack");
+		form.skillsGroup = Add<UIGrid>(f, "Skills").transform;
+		for (int i = 0; i < 3; i++) {
+			ButtonBase skill = Add<ButtonBase>(form.skillsGroup.gameObject, "Skill");
+			Add<UISprite>(skill.gameObject, "SlotIcon");
+			skill.gameObject.AddComponent<ParticleSystem>();
+		}
+		form.skillTip = Add<Transform>(f, "SkillTip").gameObject;
+		form.changeEquipBtn = Add<Transform>(f, "ChangeEquip");
+		UpgradeItemInfo info = Add<UpgradeItemInfo>(f, "UpgradeItemInfo");
+		GameObject i0 = info.gameObject;
+		i0.AddComponent<ParticleSystem>();
+		info.icon = Add<UISprite>(i0);
+		info.levelText = Add<UILabel>(i0);
+		info.healthText = Add<UILabel>(i0);
+		info.itemNameText = Add<UILabel>(i0);
+		info.changeText = Add<UILabel>(i0);
+		info.costText = Add<UILabel>(i0);
+		info.costText.gameObject.AddComponent<TweenAlpha>();
+		info.healthGroup = Add<Transform>(i0);
+		info.costGroup = Add<Transform>(i0);
+		info.skillsGroup = Add<Transform>(i0);
+		info.upgradedIconGroup = Add<Transform>(i0);
+		form.upgradeItemInfo = info;
+		form.upgradeBtn = Add<UIWidget>(f, "UpgradeBtn");
+		form.upgradeBtn.gameObject.AddComponent<TweenScale>();
+		UpgradedIcon icon = Prefab<UpgradedIcon>("UpgradedIcon");
+		icon.uiSprite = Add<UISprite>(icon.gameObject);
+		form.upgradedIconPref = icon.gameObject;
+		go.SetActive(true);
+		StandIn.Frame();
+		return form;
+	}
+
+	static readonly string[] skillTutorials = { "FirstSkill", "glideTut", "dashTut", "doubleJumpTut" };
+
+	/// <summary>Opens the Upgrades tab (Inventory key).</summary>
+	static void UpgradesTab()
+	{
+		Tap(KeyCode.Tab);
+	}
+
+	/// <summary>Moves from the first upgrade slot down to the armour's, which shows its cost and whether it is affordable.</summary>
+	static void SelectVest(FormCharacter form)
+	{
+		GUIManager.instance.selectedGUIObject = form.upgradeButtonSlots[0];
+		GUIManager.instance.selectedGUIObject = form.upgradeButtonSlots[1];
+	}
+
+	/// <summary>The upgrade button takes two presses: the first shows the cost, the second buys.</summary>
+	static void Buy()
+	{
+		Press(KeyCode.Space, GUIManager.instance.processKey);
+		Press(KeyCode.Space, GUIManager.instance.processKey);
+	}
+
+	[Fact]
+	public void EquippingAnOwnedWeaponChangesTheCharacterStats()
+	{
+		StartSlot(skillTutorials);
+		Character character = BuildCharacter();
+		FormCharacter form = OpenCharacterScreen();
+		ConfigManager.addToInventory(inventory, "KitchenKnife");
+		Assert.Equal(14, character.characterStats.damage);
+
+		form._selectedButtonIndex = 0; // the weapon slot clicked (its setter then opens ScreenInventory)
+		Assert.True(form.equip("KitchenKnife"));
+
+		Assert.Equal("KitchenKnife", (string)save["equipped"][0]);
+		Assert.Equal(16, character.characterStats.damage);
+		Assert.Equal(15, character.characterStats.critC);
+		Assert.Equal("[\"weapon\"]", save["UsedEquipmentType"].ToJson());
+		Assert.Equal("[\"dagger\"]", save["UsedWeaponType"].ToJson());
+		AssertNoException();
+	}
+
+	[Fact]
+	public void AnItemNotOwnedFallsBackToTheLastOwnedOfItsType()
+	{
+		StartSlot(skillTutorials);
+		Character character = BuildCharacter();
+		FormCharacter form = OpenCharacterScreen();
+		ConfigManager.addToInventory(inventory, "KitchenKnife");
+
+		form._selectedButtonIndex = 0;
+		form.equip("IronSword");
+
+		Assert.Equal("KitchenKnife", (string)save["equipped"][0]);
+		Assert.Equal(16, character.characterStats.damage);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void UpgradingTheVestTakesItsCostAndRaisesItsLevel()
+	{
+		StartSlot(skillTutorials);
+		Character character = BuildCharacter();
+		FormCharacter form = OpenCharacterScreen();
+		UpgradesTab();
+		SelectVest(form);
+
+		Buy();
+
+		Assert.Equal(10, gold);
+		Assert.Equal(2, (int)inventory["armor"]["CardboardVest"]["level"]);
+		Assert.Equal(116, character.characterStats.health);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void AtItsLastLevelTheVestBecomesTheNextOfItsChainWhoseLastLevelIsTheEnd()
+	{
+		StartSlot(skillTutorials);
+		inventory["armor"]["CardboardVest"]["level"] = 2;
+		save["gold"] = 10;
+		Character character = BuildCharacter();
+		FormCharacter form = OpenCharacterScreen();
+		UpgradesTab();
+		SelectVest(form);
+
+		Buy();
+		Assert.Equal(10, gold);
+		Assert.Equal(2, (int)inventory["armor"]["CardboardVest"]["level"]);
+
+		save["gold"] = 100;
+		SelectVest(form);
+		Buy();
+		Assert.Equal(75, gold);
+		Assert.Equal("{\"TinVest\":{\"level\":1}}", inventory["armor"].ToJson());
+		Assert.Equal("TinVest", (string)save["equipped"][2]);
+		Assert.Equal("TinVest", (string)save["equippedVisual"][2]);
+		Assert.Equal(2, character.JumpCountMax);
+
+		Buy();
+		Assert.Equal(15, gold);
+		save["gold"] = 100;
+		SelectVest(form);
+		Buy();
+		Assert.Equal(100, gold);
+		Assert.Equal(2, (int)inventory["armor"]["TinVest"]["level"]);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void AnUpgradeIsAvailableWhileAPieceBelowItsLastLevelIsAffordable()
+	{
+		StartSlot();
+		Assert.True(GameManager.instance.CheckUpgradeAvailable());
+		save["gold"] = 7;
+		Assert.False(GameManager.instance.CheckUpgradeAvailable());
+		save["gold"] = 100;
+		foreach (string type in new[] { "helmet", "armor", "gloves", "cloak", "boots" }) inventory[type][0]["level"] = 3;
+		Assert.False(GameManager.instance.CheckUpgradeAvailable());
+	}
+}
