@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		Material[] mats;
+		[System.NonSerialized] Material[] mats;
 
 		public bool enabled { get; set; } = true;
 		public int sortingOrder { get; set; }

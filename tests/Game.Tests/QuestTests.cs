@@ -1,0 +1,243 @@
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+public class QuestTests : GameTest
+{
+	static JsonData main { get { return ConfigManager.instance.questData["main"]; } }
+	static JsonData sideQuests { get { return ConfigManager.instance.questData["sideQuests"]; } }
+	static GameObject pike { get { return GameManager.instance.GetNPC("Pike").gameObject; } }
+
+	/// <summary>
+	/// Starts the game with the slot (a new game unless saved) and the scene parts QuestManager's paths
+	/// reach, holding only the references they read: the quest board (GameManager.questBoard) and its
+	/// item prefabs, the cut-scene screen's talk, the player it locks (its Start hides it), the
+	/// minimap, the tutorial manager StartGame adds, the npc group with Pike (hidden) and the base room.
+	/// </summary>
+	void StartQuests()
+	{
+		StartGame();
+		LoadSlot();
+		GameObject player = new GameObject("Character");
+		player.AddComponent<CharController>();
+		player.AddComponent<Character>();
+		NewChild(player, "Model").AddComponent<SpriteRenderer>();
+		GameManager.instance.blopShadowPref = StandIn.NewPrefab("BlopShadow");
+		GameManager.instance.blopShadowPref.AddComponent<SpriteRenderer>();
+		TutorialManager.instance = GameManager.instance.gameObject.AddComponent<TutorialManager>();
+		CutSceneScreen.playedCutscene = true; // the intro played at boot
+		CutSceneScreen cutScenes = new GameObject("CutSceneScreen").AddComponent<CutSceneScreen>();
+		cutScenes.dialogsGroup = NewChild(cutScenes.gameObject, "Dialogs");
+		cutScenes.talkingDialogue = cutScenes.dialogsGroup.AddComponent<TalkingDialogue>();
+		cutScenes.talkingDialogue.contentText = NewChild(cutScenes.dialogsGroup, "Content").AddComponent<UILabel>();
+		cutScenes.talkingDialogue.npcAvatar = NewChild(cutScenes.dialogsGroup, "Avatar").AddComponent<UISprite>();
+		cutScenes.dialogsGroup.SetActive(false);
+		GameManager.instance.keyGroup = new GameObject("KeyGroup").transform;
+		new GameObject("MiniMap").AddComponent<MiniMap>();
+		GameManager.instance.npc = new GameObject("npcGroup");
+		GameManager.instance.npcGroup = GameManager.instance.npc.transform;
+		GameObject npc = NewChild(GameManager.instance.npc, "Pike");
+		npc.SetActive(false); // its status icons are UI
+		npc.AddComponent<NPCBase>();
+		npc.AddComponent<BoxCollider2D>();
+
+		GameObject boardObject = new GameObject("QuestBoard");
+		boardObject.AddComponent<UIPanel>();
+		boardObject.AddComponent<TweenAlpha>();
+		QuestBoard board = boardObject.AddComponent<QuestBoard>();
+		QuestActionTree tree = board.questActionTree = ActionItem<QuestActionTree>(NewChild(boardObject, "Tree"));
+		tree.questBoard = board;
+		tree.questNameText = tree.text;
+		tree.questActionItemPref = ActionItem<QuestActionItem>(StandIn.NewPrefab("QuestActionItem")).gameObject;
+		board.sideQuestGroup = NewChild(boardObject, "SideQuests").AddComponent<SideQuestGroupController>();
+		board.sideQuestGroup.sideQuestGroup = board.sideQuestGroup.transform;
+		SideQuestBoard sideQuestBoard = StandIn.NewPrefab("SideQuestBoard").AddComponent<SideQuestBoard>();
+		sideQuestBoard.descText = NewChild(sideQuestBoard.gameObject, "Desc").AddComponent<UILabel>();
+		sideQuestBoard.particlePref = NewChild(sideQuestBoard.gameObject, "Particle");
+		sideQuestBoard.particlePref.AddComponent<ParticleSystem>();
+		sideQuestBoard.seqGroup = NewChild(sideQuestBoard.gameObject, "Seq").transform;
+		TargetLabel label = StandIn.NewPrefab("TargetLabel").AddComponent<TargetLabel>();
+		label.targetText = NewChild(label.gameObject, "Text").AddComponent<UILabel>();
+		label.exclamIcon = NewChild(label.gameObject, "Icon").AddComponent<UISprite>();
+		label.targetToggle = label.gameObject.AddComponent<UIToggle>();
+		label.checkSprite = NewChild(label.gameObject, "Check").AddComponent<UISprite>();
+		sideQuestBoard.seqObjPref = label.gameObject;
+		board.sideQuestGroup.sideQuestPref = sideQuestBoard.gameObject;
+		GameManager.instance.questBoard = board;
+		ConstructionManager.instance.ConstructionData = ConfigManager.InventoryPlayerConfig["construction"]; // as the base room's Init does
+		EnterRoom("Base");
+		StandIn.Frame();
+	}
+
+	static T ActionItem<T>(GameObject g) where T : QuestActionItem
+	{
+		T item = g.AddComponent<T>();
+		item.text = NewChild(g, "Text").AddComponent<UILabel>();
+		item.icon = NewChild(g, "Icon").AddComponent<UISprite>();
+		item.displayGroup = NewChild(g, "Display").transform;
+		item.subActionsGroup = NewChild(g, "SubActions").transform;
+		item.particlePref = NewChild(g, "Particle");
+		item.particlePref.AddComponent<ParticleSystem>();
+		item.finishToogle = NewChild(g, "Toggle").AddComponent<UIToggle>();
+		GameObject check = NewChild(item.finishToogle.gameObject, "Check");
+		check.AddComponent<UISprite>();
+		check.AddComponent<TweenScale>();
+		return item;
+	}
+
+	static GameObject NewChild(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		return child;
+	}
+
+	/// <summary>The main quest runs as EnableQuestManager leaves it once the start cut-scene is over.</summary>
+	static void EnableMainQuest()
+	{
+		if (!ConfigManager.IsEnabledMainQuest()) ConfigManager.SetEnableMainQuest();
+		GameManager.instance.questManager.enabled = true;
+		StandIn.Run(0.5f);
+	}
+
+	/// <summary>A room the map loads becomes the current one, and its Start tells the quests.</summary>
+	static void EnterRoom(string name)
+	{
+		Room room = StandIn.NewPrefab(name).AddComponent<Room>();
+		room.roomData = new RoomData(name);
+		Room.instance = room;
+		QuestManager.instance.UpdateMoveToRoomAction();
+	}
+
+	/// <summary>Jump runs the talk on screen to its end.</summary>
+	static void EndTalk()
+	{
+		for (int i = 0; i < 6; i++) Tap(KeyCode.Space);
+		Assert.False(CutSceneScreen.instance.dialogsGroup.activeSelf);
+	}
+
+	static void AssertStep(int index, int seq)
+	{
+		Assert.Equal(index, (int)main["index"]);
+		Assert.Equal(seq, (int)main["seq"]);
+	}
+
+	[Fact]
+	public void MainQuestOpensItsFirstSequenceAndMovesOnAsItsActionsComplete()
+	{
+		StartQuests();
+		EnableMainQuest();
+		QuestManager quests = QuestManager.instance;
+
+		Assert.Same(ConfigManager.cutSceneConfig["talkingDialogues"]["Begin"]["talks"], CutSceneScreen.instance.talkingDialogue.talkingsData);
+		quests.UpdateTalkAction("Begin");
+		AssertStep(0, 0);
+		CutSceneScreen.instance.PlayTalking("MeetBuck");
+		EndTalk();
+		AssertStep(0, 1);
+		EnterRoom("Kitchen");
+		AssertStep(0, 1);
+		EnterRoom("LivingRoom");
+		AssertStep(0, 2);
+		quests.UpdateActionKillEnemy("Rat");
+		quests.UpdateActionKillEnemy("FirstEnemy");
+		AssertStep(0, 3);
+		quests.UpdateActionCollection("Wood", 2);
+		quests.UpdateActionCollection("Screw", 5);
+		AssertStep(0, 3);
+		quests.UpdateActionCollection("Wood", 5);
+		AssertStep(1, -1);
+		Assert.Equal("WhereIsTheOthers_display", (string)quests.mainQuestConfig["display"]);
+		ConfigManager.applyDataChange();
+		LoadSlot();
+		AssertStep(1, -1);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void ASavedStepReopensWithItsCountAndWithoutTheGiversTalk()
+	{
+		StartQuests();
+		main["index"] = 0;
+		main["seq"] = 3;
+		main["collections"]["Wood"] = 1;
+		EnableMainQuest();
+
+		Assert.False(CutSceneScreen.instance.dialogsGroup.activeSelf);
+		Assert.Equal(1, (int)main["collections"]["Wood"]);
+		QuestManager.instance.UpdateActionKillEnemy("FirstEnemy");
+		EnterRoom("LivingRoom");
+		AssertStep(0, 3);
+		QuestManager.instance.UpdateActionCollection("Wood", 1);
+		AssertStep(1, -1);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void AQuestWithAGiverOpensOnItsTalkAndTalkActionsCompleteThroughTheNPC()
+	{
+		StartQuests();
+		main["index"] = 1;
+		EnableMainQuest();
+		QuestManager quests = QuestManager.instance;
+
+		Assert.False(CutSceneScreen.instance.dialogsGroup.activeSelf);
+		Assert.True(quests.IsReadyGiverQuest("WhereIsTheOthers"));
+		quests.UpdateTalkAction("MeetBuck");
+		AssertStep(1, -1);
+		Assert.True(quests.OnInteractNPC(pike));
+		EndTalk();
+		AssertStep(1, 0);
+		Assert.False(quests.OnInteractNPC(pike));
+		ConstructionManager.instance.Build("Workshop", "Production");
+		AssertStep(1, 1);
+		Assert.True(quests.OnInteractNPC(pike));
+		EndTalk();
+		AssertStep(2, -1);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void SideQuestCountsItsGoalAndIsFinishedAtTheGiver()
+	{
+		StartQuests();
+		EnableMainQuest();
+		QuestManager quests = QuestManager.instance;
+		NPCBase giver = pike.GetComponent<NPCBase>();
+
+		Assert.Equal("PikeRats", quests.GetSideQuests("Pike"));
+		quests.AddSideQuest("PikeRats");
+		Assert.Equal("", quests.GetSideQuests("Pike"));
+		quests.UpdateSideQuests("Bat", "enemy", 1, "PlasticSword");
+		quests.UpdateSideQuests("Rat", "enemy", 1, "PlasticSword");
+		quests.UpdateSideQuests("Rat", "enemy", 1, "PlasticSword");
+		Assert.Equal(1f, sideQuests["currentQuest"]["PikeRats"]["Rat"]["Quantity"].ToFloat());
+		Assert.False(giver.isHaveCompletedQuest);
+		quests.UpdateSideQuests("Rat", "enemy", 1, "PlasticSword");
+		Assert.True(giver.isHaveCompletedQuest);
+		Assert.Equal("PikeRats", giver.GetCompletedSideQuest());
+
+		quests.FinishedSideQuest(giver.GetCompletedSideQuest());
+		Assert.False(giver.isHaveCompletedQuest);
+		Assert.Equal("PikeRats", (string)sideQuests["finishedQuest"][0]);
+		Assert.Equal(0, sideQuests["currentQuest"].Count);
+		quests.AddSideQuest("PikeRats");
+		Assert.Equal(0, sideQuests["currentQuest"].Count);
+		Assert.Equal("PikeBlade", quests.GetSideQuests("Pike"));
+		AssertNoException();
+	}
+
+	[Fact]
+	public void ACraftQuestForAnItemAlreadyOwnedIsDoneWhenAdded()
+	{
+		StartQuests();
+		EnableMainQuest();
+		ConfigManager.addToInventory(ConfigManager.InventoryPlayerConfig["inventory"], "IronSword");
+
+		QuestManager.instance.AddSideQuest("PikeBlade");
+		Assert.False(pike.GetComponent<NPCBase>().isHaveCompletedQuest);
+		StandIn.Run(3.1f);
+		Assert.Equal("PikeBlade", pike.GetComponent<NPCBase>().GetCompletedSideQuest());
+		AssertNoException();
+	}
+}
