@@ -69,6 +69,49 @@ public class QuestTests : GameTest
 		StandIn.Frame();
 	}
 
+	/// <summary>
+	/// The giver's interaction and the reward popup it opens (the GUI/QuestRewardBoard prefab): the
+	/// NPC manager, the GUI manager and camera the popup reaches (their Awake only: their Start sets
+	/// up screens and image effects the job does not read), the gold effect and the run's GameData.
+	/// </summary>
+	static void AddRewardScreen()
+	{
+		UIRoot root = GameManager.instance.uiRoot = new GameObject("UI Root").AddComponent<UIRoot>();
+		new GameObject("Camera").AddComponent<Camera>().gameObject.AddComponent<CameraController>().enabled = false;
+		GameObject guiObject = NewChild(root.gameObject, "GUIManager");
+		guiObject.SetActive(false);
+		GUIManager gui = guiObject.AddComponent<GUIManager>();
+		gui.enabled = false;
+		gui.rootSize = guiObject.AddComponent<UIWidget>();
+		gui.uiCamera = guiObject.AddComponent<UICamera>();
+		gui.miniMaps = new GameObject[] { guiObject };
+		gui.screenContainer = guiObject;
+		gui.uiRootBackground = new GameObject("UI Root Background");
+		NewChild(gui.uiRootBackground, "BackgroundContainer").AddComponent<KeepPosition>();
+		gui.screenFloorBackground = NewChild(gui.uiRootBackground, "FloorBG").AddComponent<UISprite>();
+		gui.listMenuBackground = NewChild(gui.uiRootBackground, "BackgroundDim").AddComponent<UISprite>();
+		guiObject.SetActive(true);
+		new GameObject("NPCManager").AddComponent<NPCManager>();
+		UIIngame.instance.goldLabel.text = "0";
+		UIIngame.instance.goldLabel.gameObject.AddComponent<TweenNumericText>();
+		UIIngame.instance.goldLabelPlusPrefab = StandIn.NewPrefab("GoldPlus");
+		UIIngame.instance.goldLabelPlusPrefab.AddComponent<UILabel>();
+		UIIngame.instance.goldLabelPlusPrefab.AddComponent<UpAndGone>();
+		new GameData();
+		QuestRewardGroup rewards = Resources.Load<GameObject>("GUI/QuestRewardBoard").AddComponent<QuestRewardGroup>();
+		rewards.btnAccept = NewChild(rewards.gameObject, "Accept");
+		rewards.lbDesc = NewChild(rewards.gameObject, "Desc").AddComponent<UILabel>();
+		rewards.grid = NewChild(rewards.gameObject, "Grid").AddComponent<UIGrid>();
+		ListItem item = StandIn.NewPrefab("RewardItem").AddComponent<ListItem>();
+		item.topLabel = NewChild(item.gameObject, "TopLabel").AddComponent<UILabel>();
+		item.icon = NewChild(item.gameObject, "Icon").AddComponent<UISprite>();
+		GameObject toggle = NewChild(item.gameObject, "Toggle");
+		NewChild(toggle, "Select");
+		NewChild(toggle, "Deselect");
+		rewards.itemPrefab = item.gameObject;
+		StandIn.Frame();
+	}
+
 	static T ActionItem<T>(GameObject g) where T : QuestActionItem
 	{
 		T item = g.AddComponent<T>();
@@ -201,6 +244,8 @@ public class QuestTests : GameTest
 	public void SideQuestCountsItsGoalAndIsFinishedAtTheGiver()
 	{
 		StartQuests();
+		main["index"] = 1; // Pike's own quest is under way: talking to him is not its giver talk
+		main["seq"] = 0;
 		EnableMainQuest();
 		QuestManager quests = QuestManager.instance;
 		NPCBase giver = pike.GetComponent<NPCBase>();
@@ -217,7 +262,17 @@ public class QuestTests : GameTest
 		Assert.True(giver.isHaveCompletedQuest);
 		Assert.Equal("PikeRats", giver.GetCompletedSideQuest());
 
-		quests.FinishedSideQuest(giver.GetCompletedSideQuest());
+		AddRewardScreen();
+		NPCManager.instance.Interact(pike);
+		StandIn.Run(1.1f);
+		StandIn.Press(KeyCode.Space);
+		StandIn.Frame();
+		QuestRewardGroup.instance.OnKeyPressed(); // as GUIManager passes keys to the selected screen
+		StandIn.Release(KeyCode.Space);
+		StandIn.Run(3);
+		Assert.True(QuestRewardGroup.instance == null);
+		Assert.Equal(50, GameData.instance.playerData.gold);
+		Assert.Equal(2, (int)ConfigManager.InventoryPlayerConfig["inventory"]["misc"]["Cloth"]["quantity"]);
 		Assert.False(giver.isHaveCompletedQuest);
 		Assert.Equal("PikeRats", (string)sideQuests["finishedQuest"][0]);
 		Assert.Equal(0, sideQuests["currentQuest"].Count);
