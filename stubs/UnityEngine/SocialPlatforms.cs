@@ -4,12 +4,6 @@ namespace UnityEngine.SocialPlatforms
 	public interface ISocialPlatform { }
 }
 
-namespace UnityEngine.SocialPlatforms.GameCenter
-{
-	class GameCenterPlatform { }
-}
+namespace UnityEngine.SocialPlatforms.GameCenter { }
 
-namespace UnityEngine.SocialPlatforms.Impl
-{
-	class LocalUser { }
-}
+namespace UnityEngine.SocialPlatforms.Impl { }

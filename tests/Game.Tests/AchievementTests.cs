@@ -23,7 +23,7 @@ public class AchievementTests : GameTest
 		AchievementManager achievements = StartAchievements();
 
 		Assert.False(SteamManager.Initialized);
-		Assert.Equal(4, current.Count);
+		Assert.Equal(ConfigManager.achievementsConfig.Count, current.Count);
 		for (int i = 0; i < 99; i++) achievements.UpdateAchievement("Open100Doors", 1);
 		Assert.Equal(99, (int)current["Open100Doors"]["quantity"]);
 		achievements.UpdateAchievement("Open100Doors", 1);
