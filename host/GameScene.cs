@@ -30,6 +30,7 @@ public static class GameScene
 		ingameObject.SetActive(false);
 		UIIngame ingame = ingameObject.AddComponent<UIIngame>();
 		ingame.goldLabel = NewChild(ingameObject, "Gold").AddComponent<UILabel>();
+		ingame.goldLabel.text = "0";
 		ingame.goldLabelPlus = NewChild(ingameObject, "GoldPlus").AddComponent<UILabel>();
 		ingame.navMapControllerGroup = NewChild(ingameObject, "NavMapController");
 		ingame.navMapKeyBoardGroup = NewChild(ingameObject, "NavMapKeyBoard");

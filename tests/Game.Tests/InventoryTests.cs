@@ -27,7 +27,6 @@ public abstract class EconomyTest : GameTest
 		GameObject manager = GameManager.instance.gameObject;
 		AchievementManager.instance = manager.AddComponent<AchievementManager>();
 		TutorialManager.instance = manager.AddComponent<TutorialManager>();
-		GameManager.instance.uIIngame.goldLabel.text = "0";
 		GUIManager.instance = Held<GUIManager>("GUIManager");
 		SoundManager.instance = Held<SoundManager>("SoundManager");
 		SoundManager.instance.sfxGroup = SoundManager.instance.transform;

@@ -19,7 +19,6 @@ public abstract class NightTest : GameTest, System.IDisposable
 		StartGame();
 		LoadSlot();
 		ConfigManager.InventoryPlayerConfig["night"] = savedNight;
-		UIIngame.instance.goldLabel.text = "0"; // the scene's label shows a number: UIIngame.UpdateGold parses it
 		// Rooms/Map carries a Map; the house it builds in its Start is the map job's, so here it stays disabled.
 		Resources.Load<GameObject>("Rooms/Map").AddComponent<Map>().enabled = false;
 		GameManager.instance.StartCoroutine(GameManager.instance.StartGame());

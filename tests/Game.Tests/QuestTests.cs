@@ -92,7 +92,6 @@ public class QuestTests : GameTest
 		gui.listMenuBackground = NewChild(gui.uiRootBackground, "BackgroundDim").AddComponent<UISprite>();
 		guiObject.SetActive(true);
 		new GameObject("NPCManager").AddComponent<NPCManager>();
-		UIIngame.instance.goldLabel.text = "0";
 		UIIngame.instance.goldLabel.gameObject.AddComponent<TweenNumericText>();
 		UIIngame.instance.goldLabelPlusPrefab = StandIn.NewPrefab("GoldPlus");
 		UIIngame.instance.goldLabelPlusPrefab.AddComponent<UILabel>();
