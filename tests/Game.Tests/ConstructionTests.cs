@@ -9,6 +9,30 @@ public class ConstructionTests : NightTest
 
 	static int Misc(string id) { return (int)Save["inventory"]["misc"][id]["quantity"]; }
 
+	/// <summary>A night with the UI root, and the raid result prefab as it holds the parts its Show reads.</summary>
+	void StartBase(int savedNight = 0)
+	{
+		StartNight(savedNight);
+		UIScene.Build();
+		GameObject go = Resources.Load<GameObject>("GUI/FormRaidResult");
+		FormRaidResult form = go.AddComponent<FormRaidResult>();
+		form.textBG = UIScene.Add<UITexture>(go, "BG");
+		form.twnAlpha_BG = form.textBG.gameObject.AddComponent<TweenAlpha>();
+		form.title = UIScene.Add<UILabel>(go, "Title");
+		form.twnScale_Title = form.title.gameObject.AddComponent<TweenScale>();
+		form.subTitle = UIScene.Add<UILabel>(go, "Desc");
+		form.aniLabel_Desc = form.subTitle.gameObject.AddComponent<AnimatedLabel>();
+		form.listItems = UIScene.Add<ListBase>(go, "Items");
+		form.btn = UIScene.Add<ButtonBase>(go, "NPC");
+		form.btn.icon = UIScene.Add<UISprite>(form.btn.gameObject, "Icon");
+		form.btn.label = UIScene.Add<UILabel>(form.btn.gameObject, "Label");
+		form.aniLabel_NPC = form.btn.label.gameObject.AddComponent<AnimatedLabel>();
+		form.twnScale_NPC = form.btn.gameObject.AddComponent<TweenScale>();
+		form.twnAlpha_NPC = form.btn.gameObject.AddComponent<TweenAlpha>();
+		form.twnScale_NPCcaptured = UIScene.Add<UILabel>(form.btn.gameObject, "Captured").gameObject.AddComponent<TweenScale>();
+		form.btnNext = UIScene.Button(go, "Jump");
+	}
+
 	[Fact]
 	public void AWorkshopIsPaidForThenBuiltAsItsHoursPass()
 	{
@@ -39,42 +63,46 @@ public class ConstructionTests : NightTest
 	[Fact]
 	public void StartBuildingRefusesForWantOfNutsOrMaterialsOrAtTheLimitAndTakesNothing()
 	{
-		StartNight();
+		StartBase();
 		Save["gold"] = 14;
-		AssertRefused("Workshop", "Production");
+		AssertRefused("Workshop", "Production", "insufficientNuts");
 		Save["gold"] = 100;
 		Save["inventory"]["misc"]["Wood"]["quantity"] = 0;
-		AssertRefused("Workshop", "Production");
+		AssertRefused("Workshop", "Production", "insufficientMaterials");
 		Save["construction"]["Defensive"]["BoardUp"]["Count"] = 3;
-		AssertRefused("BoardUp", "Defensive");
+		AssertRefused("BoardUp", "Defensive", "buildLimit");
 
 		Assert.Equal(100, (int)Save["gold"]);
 		Assert.Equal(1, Misc("Screw"));
 		Assert.Equal("", (string)Save["construction"]["CurrentBuildingId"]);
+		AssertNoException();
 	}
 
-	// A refusal shows FormPopUp, which is made under GUIManager's popup container: GUIManager is not in this scene.
-	static void AssertRefused(string id, string type)
+	static void AssertRefused(string id, string type, string message)
 	{
-		Assert.Contains("FormPopUp", Assert.Throws<NullReferenceException>(() => ConstructionManager.instance.StartBuilding(id, type)).StackTrace);
+		Assert.False(ConstructionManager.instance.StartBuilding(id, type));
+		Assert.Equal((string)ConfigManager.DescConfig["construction"][message], FormPopUp.instance.label.text);
 	}
 
 	[Fact]
 	public void ABuildSavedInProgressResumesAtTheBaseFasterForWorkshopToysAndAddsADefense()
 	{
-		StartNight(2);
+		StartBase(2);
 		JsonData con = Save["construction"];
 		con["Production"]["Workshop"]["Level"] = 0;
 		con["Production"]["Workshop"]["Toys"] = 2;
 		con["CurrentBuildingId"] = "BoardUp";
 		con["StartBuildTime"] = DateTime.Now.AddSeconds(-28).ToString();
 		ConstructionManager manager = GameManager.instance.constructionManager;
+		UnityEngine.Random.source = new Fixed(0.5);
 
 		manager.enabled = true;
-		// Init resumes the build, then checks the night's raid, whose result screen needs GUIManager.
-		Assert.Contains("CheckRaid", Assert.Throws<NullReferenceException>(() => manager.Init()).StackTrace);
+		manager.Init();
 		// BoardUp takes half an hour, less 5 % for each Workshop toy: 27 s.
 		Assert.Equal(0.45f, ConstructionManager.TotalBuildingTime, 4);
+		// The night's 10 points give a raid chance of 20 %: a roll of 0.5 passes quietly and the points are kept.
+		Assert.Equal((string)ConfigManager.DescConfig["raid"]["resultQuietTitle"], FormRaidResult.instance.title.text);
+		Assert.Equal(10, con["RaidPool"].ToInt());
 		StandIn.Frames(2);
 
 		Assert.Equal(1, (int)con["Defensive"]["BoardUp"]["Count"]);
@@ -85,18 +113,23 @@ public class ConstructionTests : NightTest
 	[Fact]
 	public void ALostRaidTakesStorageGoldToysAndAFriendByItsSettingsBracket()
 	{
-		StartNight(3);
+		StartBase(3);
 		Save["gold"] = 100;
 		Save["inventory"]["misc"]["Wood"]["quantity"] = 10;
 		Save["inventory"]["misc"]["Screw"]["quantity"] = 4;
 		Save["construction"]["FreeToys"] = 3;
+		Save["construction"]["RaidPool"] = 20;
 		Save["quest"]["npcs"].Add("Pike");
 		Save["quest"]["npcs"].Add("Buck");
+		// A slot past its first raid: the first raid's talks are the cut scenes' job.
+		Save["guidedObjects"].Add("FirstRaided");
+		Save["isFirstTimeRaided"] = true;
 		UnityEngine.Random.source = new Fixed(0);
 
-		// 30 points over a defense of 0 fall in the bracket from 20: storage lost 10 to 20 %, toys lost 1 to 2,
-		// toy chance 50 %, friend chance 10 % less the free toys. The result screen then needs GUIManager.
-		Assert.Throws<NullReferenceException>(() => ConstructionManager.instance.Raid(30, 0));
+		// The base's night: 20 pooled points and the night's 10 give a raid chance of 60 %, won by the raiders
+		// (80 % over a defense of 0). 30 points fall in the bracket from 20: storage lost 10 to 20 %, toys lost
+		// 1 to 2, toy chance 50 %, friend chance 10 % less the free toys.
+		GameManager.instance.constructionManager.Init();
 
 		// 10 % of the 50 nuts' worth of storage is one Screw; 10 % of the gold.
 		Assert.Equal(3, Misc("Screw"));
@@ -104,5 +137,107 @@ public class ConstructionTests : NightTest
 		Assert.Equal(90, (int)Save["gold"]);
 		Assert.Equal(2, Save["construction"]["FreeToys"].ToInt());
 		Assert.Equal("Buck", (string)Save["construction"]["LostNPC"]);
+		Assert.Equal(0, Save["construction"]["RaidPool"].ToInt());
+		FormRaidResult result = FormRaidResult.instance;
+		Assert.Equal((string)ConfigManager.DescConfig["raid"]["resultLoseTitle"], result.title.text);
+		Assert.Equal(3, result.listItems.data.Count);
+		Assert.True(result.btn.gameObject.activeSelf);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void ToysMoveBetweenTheFreePoolAndABuiltBuildingWithinItsLevelsToysAndThePool()
+	{
+		StartBase();
+		JsonData con = Save["construction"];
+		con["Production"]["Workshop"]["Level"] = 0;
+		con["FreeToys"] = 2;
+		ScreenBuild screen = OpenBuildScreen();
+		// The Workshop toggled in the list, then opened with the select key.
+		screen.RenderDetail("Workshop", "Production");
+		Press(KeyCode.Space, screen);
+		StandIn.Run(0.6f);
+
+		// Map moves a toy in, up to the level's 1; Inventory takes it back, down to 0. A refused move leaves the
+		// key to GUIManager.
+		AssertToys(screen, KeyCode.M, true, 1, 1);
+		AssertToys(screen, KeyCode.M, false, 1, 1);
+		AssertToys(screen, KeyCode.Tab, true, 0, 2);
+		AssertToys(screen, KeyCode.Tab, false, 0, 2);
+		con["FreeToys"] = 0;
+		AssertToys(screen, KeyCode.M, false, 0, 0);
+		AssertNoException();
+	}
+
+	static void AssertToys(ScreenBuild screen, KeyCode key, bool moved, int toys, int free)
+	{
+		Assert.Equal(moved, Press(key, screen));
+		Assert.Equal(toys, Save["construction"]["Production"]["Workshop"]["Toys"].ToInt());
+		Assert.Equal(free, Save["construction"]["FreeToys"].ToInt());
+	}
+
+	/// <summary>Holds a key down for a frame and hands it to the screen, as GUIManager's Update does.</summary>
+	static bool Press(KeyCode key, ScreenBuild screen)
+	{
+		StandIn.Press(key);
+		StandIn.Frame();
+		bool used = screen.OnKeyPressed();
+		StandIn.Release(key);
+		StandIn.Frame();
+		return used;
+	}
+
+	/// <summary>The build screen as its prefab holds it, with the parts the toy moves read.</summary>
+	static ScreenBuild OpenBuildScreen()
+	{
+		// The test hands the keys to the screen; the HUD's gold count animates from prefab parts not here.
+		GUIManager.instance.enabled = false;
+		GameManager.instance.uIIngame.enabled = false;
+		// A refused move pulses its stat row, with the quest board's curve.
+		GameObject hidden = new GameObject("QuestBoard");
+		hidden.SetActive(false);
+		GameManager.instance.questBoard = hidden.AddComponent<QuestBoard>();
+		GameManager.instance.questBoard.questActionTree = hidden.AddComponent<QuestActionTree>();
+		GameObject row = StandIn.NewPrefab("StatRow");
+		row.AddComponent<ListItem>();
+
+		GameObject go = UIScene.Child(GUIManager.instance.screenContainer, "ScreenBuild");
+		go.SetActive(false);
+		ScreenBuild screen = go.AddComponent<ScreenBuild>();
+		screen.listProduction = UIScene.Add<ListBase>(go, "Production");
+		screen.listDefensive = UIScene.Add<ListBase>(go, "Defensive");
+		screen.listTotalStats = StatList(go, row);
+		screen.listStats = StatList(go, row);
+		screen.listMats = UIScene.Add<ListBase>(go, "Mats");
+		screen.groupBuild = UIScene.Child(go, "GroupBuild");
+		screen.btnAdd = UIScene.Button(screen.groupBuild, "Map");
+		screen.btnAdd.name = "ButtonAdd";
+		screen.twBtnAdd = screen.btnAdd.twScale;
+		screen.btnRemove = UIScene.Button(screen.groupBuild, "Inventory");
+		screen.btnRemove.name = "ButtonRemove";
+		screen.twBtnRemove = screen.btnRemove.twScale;
+		screen.btnSelect = UIScene.Button(go, "Jump");
+		screen.btnBuild = UIScene.Button(go, "Jump");
+		screen.btnHelp = UIScene.Button(go, "Interact");
+		screen.btnBack = UIScene.Button(go, "Technique");
+		screen.btnCurrentBuilding = UIScene.Add<ButtonBase>(go, "CurrentBuilding");
+		screen.btnTitle = UIScene.Add<ButtonBase>(go, "Title");
+		screen.btnTitle.icon = UIScene.Add<UISprite>(screen.btnTitle.gameObject, "Icon");
+		screen.labelDesc = UIScene.Add<UILabel>(go, "Desc");
+		screen.labelMats = UIScene.Add<UILabel>(go, "Mats");
+		screen.bonusDefense = UIScene.Add<UILabel>(UIScene.Child(go, "BonusDefense"), "Label");
+		screen.bonusToys = UIScene.Add<UILabel>(UIScene.Child(go, "BonusToys"), "Label");
+		go.SetActive(true);
+		// Opening waits for its panels' slide.
+		StandIn.Run(0.6f);
+		return screen;
+	}
+
+	static ListBase StatList(GameObject parent, GameObject row)
+	{
+		ListBase list = UIScene.Add<ListBase>(parent, "Stats");
+		list.itemPrefab = row;
+		UIScene.Add<UIGrid>(list.gameObject, "Grid");
+		return list;
 	}
 }
