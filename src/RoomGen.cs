@@ -133,13 +133,6 @@ public class RoomGen : MonoBehaviour {
 			}
 		}
         gameBlocksMap = new GameBlock[room.roomData.height, room.roomData.width];
-
-		foreach (JsonData data in allBlocksList) {
-			if (data ["allowedRooms"].ContainsString (room.roomData.name)) {
-				data ["value"] = GetBlockValue (data);
-				roomTypeBlocksList.Add (data);
-			}
-		}
         
 		InitForgroundBlockList ();
         // Static rooms skip generation. Only the room named "Base" builds its portals here.
@@ -1226,6 +1219,13 @@ public class RoomGen : MonoBehaviour {
         generateComplete = false;
         Dictionary<string, int> difCount = new Dictionary<string, int>();
 		usedBlockIds = new List<string>();
+		roomTypeBlocksList.Clear();
+		foreach (JsonData data in allBlocksList) {
+			if (data ["allowedRooms"].ContainsString (room.roomData.name)) {
+				data ["value"] = GetBlockValue (data);
+				roomTypeBlocksList.Add (data);
+			}
+		}
 
         VentilationData vd = room.roomData as VentilationData;
 
@@ -2393,6 +2393,7 @@ public class RoomGen : MonoBehaviour {
 	}
 
 	private void InitLogicBlocksInNormalRoom() {
+		crMainLayerIndex = 0;
 		PutBottomBlocksToNormalRoom(null);
 	}
 

@@ -17,6 +17,6 @@ public class TestManager : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
         if(Input.GetKeyDown(KeyCode.Space))
-            room.generate();
+            StartCoroutine(room.generate());
 	}
 }

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Resources and TextAsset: text assets from StandIn.resourcesPath, blank placeholders for the rest.
+// Stands in for UnityEngine.Resources and TextAsset: text assets from StandIn.resourcesPath, blank placeholders for the rest; LoadAll gives those loaded under the path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -46,8 +46,17 @@ namespace UnityEngine
 			return cache[key] = o;
 		}
 
-		public static Object[] LoadAll(string path) { return new Object[0]; }
-		public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+		public static Object[] LoadAll(string path) { return LoadAll<Object>(path); }
+
+		// A folder's or a sheet's contents: the assets of that type loaded so far under path + "/".
+		public static T[] LoadAll<T>(string path) where T : Object
+		{
+			List<T> found = new List<T>();
+			foreach (KeyValuePair<string, Object> e in cache) {
+				if (e.Value is T && e.Key.Substring(e.Key.IndexOf(':') + 1).StartsWith(path + "/")) found.Add((T)e.Value);
+			}
+			return found.ToArray();
+		}
 
 		public static ResourceRequest LoadAsync(string path)
 		{

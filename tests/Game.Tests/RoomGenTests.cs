@@ -1,0 +1,118 @@
+using System.Collections;
+using System.Collections.Generic;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+public class RoomGenTests : GameTest
+{
+	// Besides the base room's: TestManager's room stops at its bounds (so nothing subscribes OnGenerateComplete),
+	// and the generation, after the logic blocks, at placing the character (the scene's rat-hole group).
+	static readonly string[] Stops = { "Room.InitBoundColliders", "Room.InitBaseRoom", "RoomGen.UpdateCharPositionWhenMoveToRoom" };
+
+	/// <summary>
+	/// TestManager's scene in the night's house: its room (Room, RoomGen, TestManager) at the far
+	/// right of the map, level 0, with the given doors. The logic block prefabs carry their GameBlock,
+	/// the portal prefabs their Model sprite, the shade atlas its sprites.
+	/// </summary>
+	RoomGen TestScene(int width, params int[] doors)
+	{
+		StartGame();
+		LoadSlot();
+		MapTests.BuildHouse();
+		JsonData blocks = ConfigManager.ObjectBlockConfigLogic;
+		foreach (string id in ((IDictionary)blocks).Keys) {
+			GameBlock block = Resources.Load<GameObject>("Environments/BlockLogic/" + id).AddComponent<GameBlock>();
+			block.ladder = ExtensionMethods.ContainsKey(blocks[id]["positionLevel"], "ladder");
+		}
+		foreach (string shade in ConfigManager.RoomGenConfig["extShade"].ToArrayString()) {
+			Resources.Load<Sprite>("Environments/Blocks/ExtShade/Surround_Shade_Atlas/" + shade);
+		}
+		foreach (string portal in ConfigManager.RoomGenConfig["portals"].ToArrayString()) {
+			GameObject model = new GameObject("Model");
+			model.transform.parent = Resources.Load<GameObject>("Environments/Blocks/Portal/" + portal).transform;
+			model.AddComponent<SpriteRenderer>();
+		}
+
+		RoomData data = new RoomData("LivingRoom") { posX = 500, width = width, height = 3 };
+		data.InitHorizontalLayerY();
+		for (int i = 0; i < doors.Length; i += 2) {
+			RoomData next = new RoomData("BedRoom") { posX = 500 + doors[i], posY = doors[i + 1] };
+			data.doors.Add(new DoorData { posX = 500 + doors[i], posY = doors[i + 1], from = data, to = next });
+		}
+		GameObject go = new GameObject("LivingRoom");
+		go.SetActive(false);
+		go.AddComponent<Room>().roomData = data;
+		RoomGen gen = go.AddComponent<RoomGen>();
+		gen.fogSquarePref = StandIn.NewPrefab("FogSquare");
+		gen.fogSquarePref.AddComponent<SpriteRenderer>();
+		go.AddComponent<TestManager>().room = gen;
+		go.SetActive(true);
+		StandIn.Run(0.2f);
+		return gen;
+	}
+
+	static JsonData Config(GameBlock block)
+	{
+		return ConfigManager.ObjectBlockConfigLogic[block.name.Replace("(Clone)", "")];
+	}
+
+	/// <summary>Every cell of each main layer holds a logic block allowed in the room.</summary>
+	static void AssertLayersFilled(RoomGen gen)
+	{
+		foreach (int row in gen.room.roomData.mainLayerYList) {
+			for (int col = 0; col < gen.roomWidth; col++) {
+				Assert.True(gen.blocksMap[row, col] != null, "empty cell " + row + "," + col);
+				Assert.True(Config(gen.blocksMap[row, col])["allowedRooms"].ContainsString("LivingRoom"));
+			}
+		}
+	}
+
+	[Fact]
+	public void TestManagersRoomIsGeneratedFromTheLogicBlocksAndSpaceGeneratesItAgain()
+	{
+		RoomGen gen = TestScene(8, 8, 0);
+		GameBlock[,] first = gen.blocksMap;
+		AssertLayersFilled(gen);
+
+		Tap(KeyCode.Space);
+		StandIn.Run(0.2f);
+
+		Assert.NotSame(first, gen.blocksMap);
+		AssertLayersFilled(gen);
+		Assert.Equal("Door", gen.cells[0, 7]);
+		Assert.DoesNotContain("Not enough", log);
+		MapTests.AssertStopsOnlyAt(log, Stops);
+	}
+
+	[Fact]
+	public void BlocksKeepTheirPlacesLaddersJoinTheLayersDoorsGetDoorBlocksAndEachBlockComesOnce()
+	{
+		// A 4x3 room with a door on each side: left and top on the top layer, right and bottom below.
+		RoomGen gen = TestScene(4, -1, 2, 1, 3, 4, 0, 2, -1);
+		for (int n = 0; n < 10; n++) {
+			Tap(KeyCode.Space);
+			StandIn.Run(0.2f);
+			AssertLayersFilled(gen);
+			HashSet<GameBlock> placed = new HashSet<GameBlock>();
+			HashSet<string> names = new HashSet<string>();
+			for (int row = 0; row < 3; row++) {
+				for (int col = 0; col < 4; col++) {
+					GameBlock block = gen.blocksMap[row, col];
+					if (block == null || !placed.Add(block)) continue;
+					Assert.True(names.Add(block.name), block.name + " twice");
+					JsonData at = Config(block)["positionLevel"];
+					Assert.False((bool)at["top"] && row != 2 || (bool)at["bottom"] && row != 0 || (bool)at["left"] && col != 0 || (bool)at["right"] && col + (int)Config(block)["width"] != 4, block.name + " at " + row + "," + col);
+					Assert.NotEqual("Spikes(Clone)", block.name);
+					if (block.ladder) {
+						Assert.True(ExtensionMethods.ContainsKey(Config(gen.blocksMap[0, col])["positionLevel"], "connector"));
+						Assert.True(ExtensionMethods.ContainsKey(Config(gen.blocksMap[2, col])["positionLevel"], "connector"));
+					}
+				}
+			}
+			Assert.True((bool)Config(gen.blocksMap[2, 0])["positionLevel"]["door"] && (bool)Config(gen.blocksMap[2, 1])["positionLevel"]["door"]);
+		}
+		Assert.DoesNotContain("Not enough", log);
+		MapTests.AssertStopsOnlyAt(log, Stops);
+	}
+}
