@@ -101,7 +101,7 @@ public class RoomGen : MonoBehaviour {
 
     /// <summary>
     /// The shade atlas and the logic block list are static, loaded once and shared by every room.
-    /// Each room then filters the blocks allowed for its name and writes a weight "value" onto the
+    /// Each generation then filters the blocks allowed for its name and writes a weight "value" onto the
     /// shared data.
     /// </summary>
     void Start()

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using LitJson;
 using UnityEngine;
@@ -21,7 +20,7 @@ public class RoomGenTests : GameTest
 		LoadSlot();
 		MapTests.BuildHouse();
 		JsonData blocks = ConfigManager.ObjectBlockConfigLogic;
-		foreach (string id in ((IDictionary)blocks).Keys) {
+		foreach (string id in blocks.Keys) {
 			GameBlock block = Resources.Load<GameObject>("Environments/BlockLogic/" + id).AddComponent<GameBlock>();
 			block.ladder = ExtensionMethods.ContainsKey(blocks[id]["positionLevel"], "ladder");
 		}
@@ -103,6 +102,7 @@ public class RoomGenTests : GameTest
 					Assert.True(names.Add(block.name), block.name + " twice");
 					JsonData at = Config(block)["positionLevel"];
 					Assert.False((bool)at["top"] && row != 2 || (bool)at["bottom"] && row != 0 || (bool)at["left"] && col != 0 || (bool)at["right"] && col + (int)Config(block)["width"] != 4, block.name + " at " + row + "," + col);
+					// A level 0 room has no difficulty budget for Spikes (difficulty 1).
 					Assert.NotEqual("Spikes(Clone)", block.name);
 					if (block.ladder) {
 						Assert.True(ExtensionMethods.ContainsKey(Config(gen.blocksMap[0, col])["positionLevel"], "connector"));
