@@ -16,20 +16,20 @@ public class ConstructionTests : NightTest
 		UIScene.Build();
 		GameObject go = Resources.Load<GameObject>("GUI/FormRaidResult");
 		FormRaidResult form = go.AddComponent<FormRaidResult>();
-		form.textBG = UIScene.Add<UITexture>(go, "BG");
+		form.textBG = Add<UITexture>(go, "BG");
 		form.twnAlpha_BG = form.textBG.gameObject.AddComponent<TweenAlpha>();
-		form.title = UIScene.Add<UILabel>(go, "Title");
+		form.title = Add<UILabel>(go, "Title");
 		form.twnScale_Title = form.title.gameObject.AddComponent<TweenScale>();
-		form.subTitle = UIScene.Add<UILabel>(go, "Desc");
+		form.subTitle = Add<UILabel>(go, "Desc");
 		form.aniLabel_Desc = form.subTitle.gameObject.AddComponent<AnimatedLabel>();
-		form.listItems = UIScene.Add<ListBase>(go, "Items");
-		form.btn = UIScene.Add<ButtonBase>(go, "NPC");
-		form.btn.icon = UIScene.Add<UISprite>(form.btn.gameObject, "Icon");
-		form.btn.label = UIScene.Add<UILabel>(form.btn.gameObject, "Label");
+		form.listItems = Add<ListBase>(go, "Items");
+		form.btn = Add<ButtonBase>(go, "NPC");
+		form.btn.icon = Add<UISprite>(form.btn.gameObject, "Icon");
+		form.btn.label = Add<UILabel>(form.btn.gameObject, "Label");
 		form.aniLabel_NPC = form.btn.label.gameObject.AddComponent<AnimatedLabel>();
 		form.twnScale_NPC = form.btn.gameObject.AddComponent<TweenScale>();
 		form.twnAlpha_NPC = form.btn.gameObject.AddComponent<TweenAlpha>();
-		form.twnScale_NPCcaptured = UIScene.Add<UILabel>(form.btn.gameObject, "Captured").gameObject.AddComponent<TweenScale>();
+		form.twnScale_NPCcaptured = Add<UILabel>(form.btn.gameObject, "Captured").gameObject.AddComponent<TweenScale>();
 		form.btnNext = UIScene.Button(go, "Jump");
 	}
 
@@ -201,15 +201,15 @@ public class ConstructionTests : NightTest
 		GameObject row = StandIn.NewPrefab("StatRow");
 		row.AddComponent<ListItem>();
 
-		GameObject go = UIScene.Child(GUIManager.instance.screenContainer, "ScreenBuild");
+		GameObject go = Child(GUIManager.instance.screenContainer, "ScreenBuild");
 		go.SetActive(false);
 		ScreenBuild screen = go.AddComponent<ScreenBuild>();
-		screen.listProduction = UIScene.Add<ListBase>(go, "Production");
-		screen.listDefensive = UIScene.Add<ListBase>(go, "Defensive");
+		screen.listProduction = Add<ListBase>(go, "Production");
+		screen.listDefensive = Add<ListBase>(go, "Defensive");
 		screen.listTotalStats = StatList(go, row);
 		screen.listStats = StatList(go, row);
-		screen.listMats = UIScene.Add<ListBase>(go, "Mats");
-		screen.groupBuild = UIScene.Child(go, "GroupBuild");
+		screen.listMats = Add<ListBase>(go, "Mats");
+		screen.groupBuild = Child(go, "GroupBuild");
 		screen.btnAdd = UIScene.Button(screen.groupBuild, "Map");
 		screen.btnAdd.name = "ButtonAdd";
 		screen.twBtnAdd = screen.btnAdd.twScale;
@@ -220,13 +220,13 @@ public class ConstructionTests : NightTest
 		screen.btnBuild = UIScene.Button(go, "Jump");
 		screen.btnHelp = UIScene.Button(go, "Interact");
 		screen.btnBack = UIScene.Button(go, "Technique");
-		screen.btnCurrentBuilding = UIScene.Add<ButtonBase>(go, "CurrentBuilding");
-		screen.btnTitle = UIScene.Add<ButtonBase>(go, "Title");
-		screen.btnTitle.icon = UIScene.Add<UISprite>(screen.btnTitle.gameObject, "Icon");
-		screen.labelDesc = UIScene.Add<UILabel>(go, "Desc");
-		screen.labelMats = UIScene.Add<UILabel>(go, "Mats");
-		screen.bonusDefense = UIScene.Add<UILabel>(UIScene.Child(go, "BonusDefense"), "Label");
-		screen.bonusToys = UIScene.Add<UILabel>(UIScene.Child(go, "BonusToys"), "Label");
+		screen.btnCurrentBuilding = Add<ButtonBase>(go, "CurrentBuilding");
+		screen.btnTitle = Add<ButtonBase>(go, "Title");
+		screen.btnTitle.icon = Add<UISprite>(screen.btnTitle.gameObject, "Icon");
+		screen.labelDesc = Add<UILabel>(go, "Desc");
+		screen.labelMats = Add<UILabel>(go, "Mats");
+		screen.bonusDefense = Add<UILabel>(Child(go, "BonusDefense"), "Label");
+		screen.bonusToys = Add<UILabel>(Child(go, "BonusToys"), "Label");
 		go.SetActive(true);
 		// Opening waits for its panels' slide.
 		StandIn.Run(0.6f);
@@ -235,9 +235,9 @@ public class ConstructionTests : NightTest
 
 	static ListBase StatList(GameObject parent, GameObject row)
 	{
-		ListBase list = UIScene.Add<ListBase>(parent, "Stats");
+		ListBase list = Add<ListBase>(parent, "Stats");
 		list.itemPrefab = row;
-		UIScene.Add<UIGrid>(list.gameObject, "Grid");
+		Add<UIGrid>(list.gameObject, "Grid");
 		return list;
 	}
 }

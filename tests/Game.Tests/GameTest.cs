@@ -41,6 +41,19 @@ public abstract class GameTest : IDisposable
 		ConfigManager.InventoryPlayerConfig = ConfigManager.loadData("inventoryPlayer", slot, true, out corrupted);
 	}
 
+	/// <summary>A new object under parent, as a scene or prefab holds its parts.</summary>
+	public static GameObject Child(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		return child;
+	}
+
+	public static T Add<T>(GameObject parent, string name = "Child") where T : Component
+	{
+		return Child(parent, name).AddComponent<T>();
+	}
+
 	/// <summary>Presses a key for one frame and lets it go.</summary>
 	protected static void Tap(KeyCode key)
 	{

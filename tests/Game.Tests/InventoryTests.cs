@@ -74,13 +74,6 @@ public abstract class EconomyTest : GameTest
 		return go.AddComponent<T>();
 	}
 
-	protected static T Add<T>(GameObject parent, string name = "Child") where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
-	}
-
 	protected static T Prefab<T>(string name) where T : Component
 	{
 		return StandIn.NewPrefab(name).AddComponent<T>();

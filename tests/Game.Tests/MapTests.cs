@@ -12,13 +12,6 @@ public class MapTests : GameTest
 		return g;
 	}
 
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject g = new GameObject(name);
-		g.transform.parent = parent.transform;
-		return g;
-	}
-
 	/// <summary>The gold counter as the scene carries it: UpdateGold reads its number, then animates it.</summary>
 	internal static void GoldCounter()
 	{

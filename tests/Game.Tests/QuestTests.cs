@@ -21,22 +21,22 @@ public class QuestTests : GameTest
 		GameObject player = new GameObject("Character");
 		player.AddComponent<CharController>();
 		player.AddComponent<Character>();
-		NewChild(player, "Model").AddComponent<SpriteRenderer>();
+		Child(player, "Model").AddComponent<SpriteRenderer>();
 		GameManager.instance.blopShadowPref = StandIn.NewPrefab("BlopShadow");
 		GameManager.instance.blopShadowPref.AddComponent<SpriteRenderer>();
 		TutorialManager.instance = GameManager.instance.gameObject.AddComponent<TutorialManager>();
 		CutSceneScreen.playedCutscene = true; // the intro played at boot
 		CutSceneScreen cutScenes = new GameObject("CutSceneScreen").AddComponent<CutSceneScreen>();
-		cutScenes.dialogsGroup = NewChild(cutScenes.gameObject, "Dialogs");
+		cutScenes.dialogsGroup = Child(cutScenes.gameObject, "Dialogs");
 		cutScenes.talkingDialogue = cutScenes.dialogsGroup.AddComponent<TalkingDialogue>();
-		cutScenes.talkingDialogue.contentText = NewChild(cutScenes.dialogsGroup, "Content").AddComponent<UILabel>();
-		cutScenes.talkingDialogue.npcAvatar = NewChild(cutScenes.dialogsGroup, "Avatar").AddComponent<UISprite>();
+		cutScenes.talkingDialogue.contentText = Child(cutScenes.dialogsGroup, "Content").AddComponent<UILabel>();
+		cutScenes.talkingDialogue.npcAvatar = Child(cutScenes.dialogsGroup, "Avatar").AddComponent<UISprite>();
 		cutScenes.dialogsGroup.SetActive(false);
 		GameManager.instance.keyGroup = new GameObject("KeyGroup").transform;
 		new GameObject("MiniMap").AddComponent<MiniMap>();
 		GameManager.instance.npc = new GameObject("npcGroup");
 		GameManager.instance.npcGroup = GameManager.instance.npc.transform;
-		GameObject npc = NewChild(GameManager.instance.npc, "Pike");
+		GameObject npc = Child(GameManager.instance.npc, "Pike");
 		npc.SetActive(false); // its status icons are UI
 		npc.AddComponent<NPCBase>();
 		npc.AddComponent<BoxCollider2D>();
@@ -45,22 +45,22 @@ public class QuestTests : GameTest
 		boardObject.AddComponent<UIPanel>();
 		boardObject.AddComponent<TweenAlpha>();
 		QuestBoard board = boardObject.AddComponent<QuestBoard>();
-		QuestActionTree tree = board.questActionTree = ActionItem<QuestActionTree>(NewChild(boardObject, "Tree"));
+		QuestActionTree tree = board.questActionTree = ActionItem<QuestActionTree>(Child(boardObject, "Tree"));
 		tree.questBoard = board;
 		tree.questNameText = tree.text;
 		tree.questActionItemPref = ActionItem<QuestActionItem>(StandIn.NewPrefab("QuestActionItem")).gameObject;
-		board.sideQuestGroup = NewChild(boardObject, "SideQuests").AddComponent<SideQuestGroupController>();
+		board.sideQuestGroup = Child(boardObject, "SideQuests").AddComponent<SideQuestGroupController>();
 		board.sideQuestGroup.sideQuestGroup = board.sideQuestGroup.transform;
 		SideQuestBoard sideQuestBoard = StandIn.NewPrefab("SideQuestBoard").AddComponent<SideQuestBoard>();
-		sideQuestBoard.descText = NewChild(sideQuestBoard.gameObject, "Desc").AddComponent<UILabel>();
-		sideQuestBoard.particlePref = NewChild(sideQuestBoard.gameObject, "Particle");
+		sideQuestBoard.descText = Child(sideQuestBoard.gameObject, "Desc").AddComponent<UILabel>();
+		sideQuestBoard.particlePref = Child(sideQuestBoard.gameObject, "Particle");
 		sideQuestBoard.particlePref.AddComponent<ParticleSystem>();
-		sideQuestBoard.seqGroup = NewChild(sideQuestBoard.gameObject, "Seq").transform;
+		sideQuestBoard.seqGroup = Child(sideQuestBoard.gameObject, "Seq").transform;
 		TargetLabel label = StandIn.NewPrefab("TargetLabel").AddComponent<TargetLabel>();
-		label.targetText = NewChild(label.gameObject, "Text").AddComponent<UILabel>();
-		label.exclamIcon = NewChild(label.gameObject, "Icon").AddComponent<UISprite>();
+		label.targetText = Child(label.gameObject, "Text").AddComponent<UILabel>();
+		label.exclamIcon = Child(label.gameObject, "Icon").AddComponent<UISprite>();
 		label.targetToggle = label.gameObject.AddComponent<UIToggle>();
-		label.checkSprite = NewChild(label.gameObject, "Check").AddComponent<UISprite>();
+		label.checkSprite = Child(label.gameObject, "Check").AddComponent<UISprite>();
 		sideQuestBoard.seqObjPref = label.gameObject;
 		board.sideQuestGroup.sideQuestPref = sideQuestBoard.gameObject;
 		GameManager.instance.questBoard = board;
@@ -78,7 +78,7 @@ public class QuestTests : GameTest
 	{
 		UIRoot root = GameManager.instance.uiRoot = new GameObject("UI Root").AddComponent<UIRoot>();
 		new GameObject("Camera").AddComponent<Camera>().gameObject.AddComponent<CameraController>().enabled = false;
-		GameObject guiObject = NewChild(root.gameObject, "GUIManager");
+		GameObject guiObject = Child(root.gameObject, "GUIManager");
 		guiObject.SetActive(false);
 		GUIManager gui = guiObject.AddComponent<GUIManager>();
 		gui.enabled = false;
@@ -87,9 +87,9 @@ public class QuestTests : GameTest
 		gui.miniMaps = new GameObject[] { guiObject };
 		gui.screenContainer = guiObject;
 		gui.uiRootBackground = new GameObject("UI Root Background");
-		NewChild(gui.uiRootBackground, "BackgroundContainer").AddComponent<KeepPosition>();
-		gui.screenFloorBackground = NewChild(gui.uiRootBackground, "FloorBG").AddComponent<UISprite>();
-		gui.listMenuBackground = NewChild(gui.uiRootBackground, "BackgroundDim").AddComponent<UISprite>();
+		Child(gui.uiRootBackground, "BackgroundContainer").AddComponent<KeepPosition>();
+		gui.screenFloorBackground = Child(gui.uiRootBackground, "FloorBG").AddComponent<UISprite>();
+		gui.listMenuBackground = Child(gui.uiRootBackground, "BackgroundDim").AddComponent<UISprite>();
 		guiObject.SetActive(true);
 		new GameObject("NPCManager").AddComponent<NPCManager>();
 		UIIngame.instance.goldLabel.gameObject.AddComponent<TweenNumericText>();
@@ -98,15 +98,15 @@ public class QuestTests : GameTest
 		UIIngame.instance.goldLabelPlusPrefab.AddComponent<UpAndGone>();
 		new GameData();
 		QuestRewardGroup rewards = Resources.Load<GameObject>("GUI/QuestRewardBoard").AddComponent<QuestRewardGroup>();
-		rewards.btnAccept = NewChild(rewards.gameObject, "Accept");
-		rewards.lbDesc = NewChild(rewards.gameObject, "Desc").AddComponent<UILabel>();
-		rewards.grid = NewChild(rewards.gameObject, "Grid").AddComponent<UIGrid>();
+		rewards.btnAccept = Child(rewards.gameObject, "Accept");
+		rewards.lbDesc = Child(rewards.gameObject, "Desc").AddComponent<UILabel>();
+		rewards.grid = Child(rewards.gameObject, "Grid").AddComponent<UIGrid>();
 		ListItem item = StandIn.NewPrefab("RewardItem").AddComponent<ListItem>();
-		item.topLabel = NewChild(item.gameObject, "TopLabel").AddComponent<UILabel>();
-		item.icon = NewChild(item.gameObject, "Icon").AddComponent<UISprite>();
-		GameObject toggle = NewChild(item.gameObject, "Toggle");
-		NewChild(toggle, "Select");
-		NewChild(toggle, "Deselect");
+		item.topLabel = Child(item.gameObject, "TopLabel").AddComponent<UILabel>();
+		item.icon = Child(item.gameObject, "Icon").AddComponent<UISprite>();
+		GameObject toggle = Child(item.gameObject, "Toggle");
+		Child(toggle, "Select");
+		Child(toggle, "Deselect");
 		rewards.itemPrefab = item.gameObject;
 		StandIn.Frame();
 	}
@@ -114,24 +114,17 @@ public class QuestTests : GameTest
 	static T ActionItem<T>(GameObject g) where T : QuestActionItem
 	{
 		T item = g.AddComponent<T>();
-		item.text = NewChild(g, "Text").AddComponent<UILabel>();
-		item.icon = NewChild(g, "Icon").AddComponent<UISprite>();
-		item.displayGroup = NewChild(g, "Display").transform;
-		item.subActionsGroup = NewChild(g, "SubActions").transform;
-		item.particlePref = NewChild(g, "Particle");
+		item.text = Child(g, "Text").AddComponent<UILabel>();
+		item.icon = Child(g, "Icon").AddComponent<UISprite>();
+		item.displayGroup = Child(g, "Display").transform;
+		item.subActionsGroup = Child(g, "SubActions").transform;
+		item.particlePref = Child(g, "Particle");
 		item.particlePref.AddComponent<ParticleSystem>();
-		item.finishToogle = NewChild(g, "Toggle").AddComponent<UIToggle>();
-		GameObject check = NewChild(item.finishToogle.gameObject, "Check");
+		item.finishToogle = Child(g, "Toggle").AddComponent<UIToggle>();
+		GameObject check = Child(item.finishToogle.gameObject, "Check");
 		check.AddComponent<UISprite>();
 		check.AddComponent<TweenScale>();
 		return item;
-	}
-
-	static GameObject NewChild(GameObject parent, string name)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		return child;
 	}
 
 	/// <summary>The main quest runs as EnableQuestManager leaves it once the start cut-scene is over.</summary>

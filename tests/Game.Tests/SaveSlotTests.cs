@@ -16,24 +16,24 @@ public class SaveSlotTests : GameTest
 		item.AddComponent<UIWidget>();
 		item.AddComponent<TweenAlpha>();
 		ListItemGameSlot slot = item.AddComponent<ListItemGameSlot>();
-		slot.icon = UIScene.Add<UISprite>(item, "Icon");
-		slot.nightText = UIScene.Add<UILabel>(item, "Night");
-		slot.nightLabel = UIScene.Add<UILabel>(item, "NightLabel");
-		slot.dateText = UIScene.Add<UILabel>(item, "Date");
-		slot.slotText = UIScene.Add<UILabel>(item, "Slot");
-		slot.dataCorrutedText = UIScene.Add<UILabel>(item, "Corrupted");
+		slot.icon = Add<UISprite>(item, "Icon");
+		slot.nightText = Add<UILabel>(item, "Night");
+		slot.nightLabel = Add<UILabel>(item, "NightLabel");
+		slot.dateText = Add<UILabel>(item, "Date");
+		slot.slotText = Add<UILabel>(item, "Slot");
+		slot.dataCorrutedText = Add<UILabel>(item, "Corrupted");
 		slot.dataCorrutedText.gameObject.SetActive(false);
 
 		GameObject go = new GameObject("ScreenGameSlot");
 		go.SetActive(false);
 		go.transform.parent = GUIManager.instance.screenContainer.transform;
 		ScreenGameSlot screen = go.AddComponent<ScreenGameSlot>();
-		screen.listMenu = UIScene.Add<ListBase>(go, "List");
+		screen.listMenu = Add<ListBase>(go, "List");
 		screen.listMenu.itemPrefab = item;
-		UIScene.Add<UIGrid>(screen.listMenu.gameObject, "Grid");
-		screen.saveTypeText = UIScene.Add<UILabel>(go, "SaveType");
+		Add<UIGrid>(screen.listMenu.gameObject, "Grid");
+		screen.saveTypeText = Add<UILabel>(go, "SaveType");
 		screen.deleteBtn = UIScene.Button(go, "Attack").gameObject;
-		screen.selectGroup = UIScene.Child(go, "Select");
+		screen.selectGroup = Child(go, "Select");
 		go.SetActive(true);
 		return screen;
 	}

@@ -12,31 +12,31 @@ public class SettingsTests : GameTest
 		GUIManager gui = UIScene.Build();
 		GameObject row = StandIn.NewPrefab("ListSettingsItem");
 		ListSettingsItem item = row.AddComponent<ListSettingsItem>();
-		item.labelValue = UIScene.Add<UILabel>(row, "Value");
+		item.labelValue = Add<UILabel>(row, "Value");
 		item.labelValue.gameObject.AddComponent<TweenAlpha>();
-		item.checkBox = UIScene.Add<GUICheckBox>(row, "CheckBox");
+		item.checkBox = Add<GUICheckBox>(row, "CheckBox");
 		item.checkBox.gameObject.AddComponent<UISprite>();
 		item.checkBox.gameObject.AddComponent<TweenAlpha>();
 
-		GameObject go = UIScene.Child(gui.screenContainer, "FormSettings");
+		GameObject go = Child(gui.screenContainer, "FormSettings");
 		go.SetActive(false);
 		FormSettings form = go.AddComponent<FormSettings>();
 		form.listControls = List(form, "Controls");
 		form.listSettings = List(form, "Settings");
 		form.listSettings.itemPrefab = row;
-		form.siControlType = UIScene.Add<SlideItem>(go, "ControlType");
-		form.siControlType.labelLabel = UIScene.Add<UILabel>(form.siControlType.gameObject, "Label");
-		form.siControlType.labelValue = UIScene.Add<UILabel>(form.siControlType.gameObject, "Value");
-		form.siControlType.goSelect = UIScene.Child(form.siControlType.gameObject, "Select");
-		form.mouseInputHit = UIScene.Add<UIWidget>(go, "MouseInputHit");
-		form.label = UIScene.Add<UILabel>(go, "Label");
+		form.siControlType = Add<SlideItem>(go, "ControlType");
+		form.siControlType.labelLabel = Add<UILabel>(form.siControlType.gameObject, "Label");
+		form.siControlType.labelValue = Add<UILabel>(form.siControlType.gameObject, "Value");
+		form.siControlType.goSelect = Child(form.siControlType.gameObject, "Select");
+		form.mouseInputHit = Add<UIWidget>(go, "MouseInputHit");
+		form.label = Add<UILabel>(go, "Label");
 		form.btnNext = UIScene.Button(go, "Map");
 		form.btnBack = UIScene.Button(go, "Inventory");
 		form.btnApply = UIScene.Button(go, "Jump");
 		form.btnCancel = UIScene.Button(go, "Technique");
-		form.goSubSelect_Controls = UIScene.Child(go, "SubSelect");
+		form.goSubSelect_Controls = Child(go, "SubSelect");
 		form.labelLT = form.labelRT = form.labelLB = form.labelRB = form.labelAnalogLeft = form.labelAnalogRight = form.labelSelect
-			= form.labelStart = form.labelA = form.labelB = form.labelX = form.labelY = new UILabel[] { UIScene.Add<UILabel>(go, "Pad"), UIScene.Add<UILabel>(go, "Pad") };
+			= form.labelStart = form.labelA = form.labelB = form.labelX = form.labelY = new UILabel[] { Add<UILabel>(go, "Pad"), Add<UILabel>(go, "Pad") };
 		go.SetActive(true);
 		// Rendering a list sets the controller mode, which locks the keys for half a second.
 		StandIn.Run(0.6f);
@@ -45,8 +45,8 @@ public class SettingsTests : GameTest
 
 	static ListBase List(FormSettings form, string name)
 	{
-		ListBase list = UIScene.Add<ListBase>(form.gameObject, name);
-		UIScene.Add<UIGrid>(list.gameObject, "Grid");
+		ListBase list = Add<ListBase>(form.gameObject, name);
+		Add<UIGrid>(list.gameObject, "Grid");
 		list.parent = form;
 		list.isKeyHandledOnParent = true;
 		return list;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using static GameTest;
 
 /// <summary>
 /// The UI part of the "game" scene that host/ leaves out (its first screen is a prefab not written
@@ -77,18 +78,6 @@ static class UIScene
 		// As Character.Start does (its meshes and animator are art, not here).
 		character.SetActive(false);
 		return gui;
-	}
-
-	public static GameObject Child(GameObject parent, string name)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		return child;
-	}
-
-	public static T Add<T>(GameObject parent, string name) where T : Component
-	{
-		return Child(parent, name).AddComponent<T>();
 	}
 
 	/// <summary>A key prompt (CustomButton) with the parts its Start and UpdateCurrentKey read.</summary>
