@@ -20,6 +20,8 @@ public abstract class GameTest : IDisposable
 	{
 		StandIn.dataPath = dataPath;
 		StandIn.Reset();
+		// A new start: no room is being generated (static state that an earlier test's room leaves).
+		RoomGen.generating = RoomGen.generateComplete = false;
 		Console.SetOut(logWriter);
 	}
 
