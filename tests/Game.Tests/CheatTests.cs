@@ -9,7 +9,9 @@ public class CheatTests : GameTest
 	{
 		StartGame();
 		LoadSlot();
-		MapTests.BuildHouse();
+		GameObject ch = EquipmentTests.CharacterRig();
+		MapTests.BuildHouse(ch);
+		ch.SetActive(true); // as the night's start shows it: its equipment starts
 		GameManager gm = GameManager.instance;
 		gm.keyCountUpParticle = new GameObject("KeyCountUp").AddComponent<ParticleSystem>();
 		new GameObject("CheatManager").AddComponent<CheatManager>().instructionGroup = new GameObject("Instructions");
@@ -30,14 +32,19 @@ public class CheatTests : GameTest
 		LifeUnit life = Character.instance.lifeUnit;
 		Assert.True(life.healthMax == 1000000 && life.health == 1000000 && life.manaMax == 1000 && life.mana == 1000);
 		Assert.True(Character.instance.JumpCountMax == 20 && Character.instance.DashCountMax == 3);
+		JsonData stats = Character.instance.characterEquiment.totalEquipmentStats;
+		Assert.True(stats["grapple"].ToInt() == 1 && (int)slot["backpack"]["gold"] == 10000);
+
+		ConfigManager.dataChanged = false;
 
 		Tap(KeyCode.F4);
 		JsonData cheat = ConfigManager.loadConfig("inventoryPlayerCheat");
 		foreach (string type in cheat["inventory"].Keys) Assert.Equal(cheat["inventory"][type].ToJson(), slot["inventory"][type].ToJson());
 		Assert.Equal(cheat["craftables"].ToJson(), slot["craftables"].ToJson());
 		Assert.True((int)slot["gold"] == 1000000 && (int)slot["backpack"]["gold"] == 10000);
-		// The character's equipment stats come from CharacterEquipment.Start, which runs once the night shows the character
-		// (its rig is not here): F3 stops at them (before the backpack gold), F4 at refreshing the equipment.
-		MapTests.AssertStopsOnlyAt(log, "Room.InitBoundColliders", "Room.InitBaseRoom", "CheatManager.Update", "CharacterEquipment.GetTotalHealth");
+		// The equipment refreshed from the cheat inventory, and the slot marked to be saved.
+		stats = Character.instance.characterEquiment.totalEquipmentStats;
+		Assert.True(life.healthMax == Character.instance.characterStats.health && stats["grapple"].ToInt() == 0 && ConfigManager.dataChanged);
+		MapTests.AssertStopsOnlyAt(log, MapTests.BaseRoomStops);
 	}
 }

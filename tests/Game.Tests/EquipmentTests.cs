@@ -5,22 +5,21 @@ using Xunit;
 public class EquipmentTests : EconomyTest
 {
 	/// <summary>
-	/// The player's Character as the scene holds it: Character, LifeUnit, the model "Animation"
+	/// The player's Character as the scene holds it: Character, LifeUnit, Rigidbody2D, the model "Animation"
 	/// (CharacterGenerator, Animator, "Weapon"/"Offhand" meshes), the ItemMagnet, CharacterEquipment;
-	/// with the main camera and the backpack view (held) it reads. Character.Start deactivates it and
+	/// with the backpack view (held) it reads. Character.Start deactivates it and
 	/// the night's start activates it again. The order of the Starts that follow is the project's
 	/// Script Execution Order (not in the repo): the model comes first, so that its generator has read
 	/// its config when the equipment first dresses the character. The item meshes
 	/// Character/&lt;Slot&gt;_&lt;id&gt; are art: their blank prefabs get an empty mesh and no bones.
 	/// </summary>
-	static Character BuildCharacter()
+	internal static GameObject CharacterRig()
 	{
 		foreach (string mesh in new[] { "Weapon_PlasticSword", "Weapon_KitchenKnife", "Head_PaperHat", "Body_CardboardVest", "Body_TinVest", "Coat_Towel", "Hand_OvenMitts", "Foot_Slippers" }) {
 			GameObject part = Resources.Load<GameObject>("Character/" + mesh);
 			part.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh();
 			part.AddComponent<ElementBoneData>();
 		}
-		GameManager.instance.blopShadowPref = Prefab<SpriteRenderer>("BlopShadow").gameObject;
 		CharBagUI bag = Add<CharBagUI>(GameManager.instance.uIIngame.gameObject, "CharBag");
 		bag.gameObject.SetActive(false);
 		bag.goldText = Add<UILabel>(bag.gameObject);
@@ -28,11 +27,10 @@ public class EquipmentTests : EconomyTest
 		bag.slotsGrid = Add<UIGrid>(bag.gameObject);
 		bag.slotsGroup = bag.slotsGrid.gameObject;
 		GameManager.instance.uIIngame.charBag = bag;
-		new GameObject("Main Camera").AddComponent<Camera>();
-		CameraController.instance = Held<CameraController>("CameraController");
 		GameObject go = new GameObject("Character");
 		go.AddComponent<Character>();
 		go.AddComponent<LifeUnit>();
+		go.AddComponent<Rigidbody2D>();
 		go.AddComponent<BoxCollider2D>();
 		GameObject model = Add<CharacterGenerator>(go, "Animation").gameObject;
 		model.AddComponent<SkinnedMeshRenderer>().materials = new[] { new Material("") };
@@ -42,6 +40,16 @@ public class EquipmentTests : EconomyTest
 		ItemMagnet magnet = Add<ItemMagnet>(go);
 		magnet.box = magnet.gameObject.AddComponent<BoxCollider2D>();
 		go.AddComponent<CharacterEquipment>();
+		return go;
+	}
+
+	/// <summary>The character shown as after the night's start, with the main camera and the shadow it reads.</summary>
+	static Character BuildCharacter()
+	{
+		GameManager.instance.blopShadowPref = Prefab<SpriteRenderer>("BlopShadow").gameObject;
+		new GameObject("Main Camera").AddComponent<Camera>();
+		CameraController.instance = Held<CameraController>("CameraController");
+		GameObject go = CharacterRig();
 		StandIn.Frame();
 		go.SetActive(true);
 		StandIn.Frame();

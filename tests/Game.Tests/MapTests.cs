@@ -26,7 +26,7 @@ public class MapTests : GameTest
 	/// The scene objects the house map reads (minimap, map legend, camera, character) and
 	/// the prefabs' scripts (Rooms/Map, Rooms/Room), then the night's start: GameManager.StartGame.
 	/// </summary>
-	internal static void BuildHouse()
+	internal static void BuildHouse(GameObject ch = null)
 	{
 		GameManager gm = GameManager.instance;
 		GoldCounter();
@@ -53,16 +53,19 @@ public class MapTests : GameTest
 		cam.AddComponent<CameraController>().depth = cam.AddComponent<DepthOfFieldScatter>();
 		Child(cam, "Foreground Camera").AddComponent<Camera>();
 
-		// The character, whose Start runs (and hides it) as at the scene's load.
+		// The character (a bare one unless given), whose Start runs (and hides it) as at the scene's load.
 		gm.blopShadowPref = Prefab<SpriteRenderer>("BlopShadow");
-		GameObject ch = new GameObject("Character");
-		ch.SetActive(false);
-		gm.character = ch.AddComponent<Character>();
-		ch.AddComponent<LifeUnit>();
-		ch.AddComponent<CharacterEquipment>();
-		ch.AddComponent<Rigidbody2D>();
-		Child(ch, "Animation").AddComponent<SpriteRenderer>().material = new Material("");
-		ch.SetActive(true);
+		if (ch == null) {
+			ch = new GameObject("Character");
+			ch.SetActive(false);
+			ch.AddComponent<Character>();
+			ch.AddComponent<LifeUnit>();
+			ch.AddComponent<CharacterEquipment>();
+			ch.AddComponent<Rigidbody2D>();
+			Child(ch, "Animation").AddComponent<SpriteRenderer>().material = new Material("");
+			ch.SetActive(true);
+		}
+		gm.character = ch.GetComponent<Character>();
 
 		Resources.Load<GameObject>("Rooms/Map").AddComponent<Map>();
 		Resources.Load<GameObject>("Rooms/Room").AddComponent<Room>();
