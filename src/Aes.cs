@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 /// <summary>
-/// The save files' cipher: AES with the game's own key and IV, giving Base64 text.
+/// The save files' cipher: AES with this class's own neutral key and IV, giving Base64 text.
 /// new Aes() makes the shared instance.
 /// </summary>
 public class Aes {

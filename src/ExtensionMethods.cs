@@ -84,7 +84,7 @@ public static class ExtensionMethods {
 	}
 
 	/// <summary>
-	/// Makes data an array holding one {"label": label} object a label, and returns it.
+	/// Makes data an array with one {"label": label} object for each label, and returns it.
 	/// </summary>
 	public static JsonData ToListDataFromLabels(this JsonData data, params string[] labels) {
 		data.SetJsonType(JsonType.Array);
@@ -165,9 +165,10 @@ public static class ExtensionMethods {
 	}
 
 	/// <summary>
-	/// Scales the sprite to a fraction of its present (pixel-perfect) size.
+	/// Scales the sprite to a fraction of its pixel-perfect size.
 	/// </summary>
 	public static void SetSizePercent(this UISprite sprite, float percent) {
+		sprite.MakePixelPerfect();
 		sprite.width = Mathf.RoundToInt(sprite.width * percent);
 		sprite.height = Mathf.RoundToInt(sprite.height * percent);
 	}

@@ -473,7 +473,7 @@ public class GameManager : MonoBehaviour
 								if (data.ContainsKey("levelCount")) {
 										var levelCount = (int)data["levelCount"];
 										if (level >= levelCount) {
-												result= false;
+												continue;
 										} else {
 										var usingGold = (int)ConfigManager.InventoryPlayerConfig["gold"];
 										if (usingGold >= price) {

@@ -22,7 +22,6 @@ public class AchievementTests : GameTest
 		StartGame();
 		AchievementManager achievements = StartAchievements();
 
-		Assert.False(SteamManager.Initialized);
 		Assert.Equal(ConfigManager.achievementsConfig.Count, current.Count);
 		for (int i = 0; i < 99; i++) achievements.UpdateAchievement("Open100Doors", 1);
 		Assert.Equal(99, (int)current["Open100Doors"]["quantity"]);

@@ -25,7 +25,7 @@ public class CheatTests : GameTest
 		Assert.Equal(keys, gm.keyCount);
 		Assert.DoesNotContain("USING CHEAT INVENTORY", log);
 
-		// No room finishes generating here (job 6 stops before the end), so the test opens the gate as a finished room leaves it.
+		// No room finishes generating here (the new room stops at its prefab parts), so the test opens the gate as a finished room leaves it.
 		RoomGen.generateComplete = true;
 		Tap(KeyCode.F3);
 		Assert.Equal(keys + 100, gm.keyCount);

@@ -121,9 +121,18 @@ public class ConstructionTests : NightTest
 		Save["construction"]["RaidPool"] = 20;
 		Save["quest"]["npcs"].Add("Pike");
 		Save["quest"]["npcs"].Add("Buck");
-		// A slot past its first raid: the first raid's talks are the cut scenes' job.
+		// A slot past the tutorials and the first raid's guide, not yet past its tutorial talk, which the talk box types out.
+		Save["guidedObjects"].Add("BasicTut");
 		Save["guidedObjects"].Add("FirstRaided");
-		Save["isFirstTimeRaided"] = true;
+		CutSceneScreen talks = GUIManager.instance.cutSceneScreen;
+		CutSceneScreen.instance = talks;
+		talks.dialogsGroup = Child(talks.gameObject, "Dialogs");
+		TalkingDialogue box = talks.dialogsGroup.AddComponent<TalkingDialogue>();
+		box.contentText = Add<UILabel>(talks.dialogsGroup, "Content");
+		box.npcAvatar = Add<UISprite>(talks.dialogsGroup, "Avatar");
+		talks.talkingDialogue = box;
+		talks.dialogsGroup.SetActive(false);
+		MapTests.GoldCounter();
 		UnityEngine.Random.source = new Fixed(0);
 
 		// The base's night: 20 pooled points and the night's 10 give a raid chance of 60 %, won by the raiders
@@ -142,6 +151,8 @@ public class ConstructionTests : NightTest
 		Assert.Equal((string)ConfigManager.DescConfig["raid"]["resultLoseTitle"], result.title.text);
 		Assert.Equal(3, result.listItems.data.Count);
 		Assert.True(result.btn.gameObject.activeSelf);
+		StandIn.Run(3f);
+		Assert.Equal((string)ConfigManager.cutSceneConfig["talkingDialogues"]["RaidTutorial_0"]["talks"][0]["content"], box.contentText.text);
 		AssertNoException();
 	}
 

@@ -261,6 +261,9 @@ public class EquipmentTests : EconomyTest
 		save["gold"] = 7;
 		Assert.False(GameManager.instance.CheckUpgradeAvailable());
 		save["gold"] = 100;
+		// A piece at its last level does not undo an earlier piece's yes.
+		inventory["boots"][0]["level"] = 3;
+		Assert.True(GameManager.instance.CheckUpgradeAvailable());
 		foreach (string type in new[] { "helmet", "armor", "gloves", "cloak", "boots" }) inventory[type][0]["level"] = 3;
 		Assert.False(GameManager.instance.CheckUpgradeAvailable());
 	}

@@ -155,7 +155,10 @@ public class InventoryTests : EconomyTest
 	{
 		StartSlot();
 		StartQuests();
-		JsonData goal = Accept("MongerKit");
+		// A side quest for an offhand and a material, which the shipped quests do not ask for.
+		ConfigManager.sideQuestsConfig["Kit"] = JsonMapper.ToObject("{\"QuestGiver\": \"Monger\", \"WeaponCondition\": \"\", \"RoomCondition\": \"\","
+			+ " \"Goal\": {\"Dart\": {\"Type\": \"offhand\", \"Quantity\": 1}, \"Cloth\": {\"Type\": \"material\", \"Quantity\": 2}}}");
+		JsonData goal = Accept("Kit");
 
 		ConfigManager.addToInventory(inventory, "Cloth", "misc", 2);
 		ConfigManager.addToInventory(inventory, "Dart");

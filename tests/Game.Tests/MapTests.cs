@@ -81,7 +81,7 @@ public class MapTests : GameTest
 		}
 	}
 
-	// The base room's own build (job 8) stops at the Room prefab's bounds and the base's construction prefab.
+	// The base room's own build (the night's start) stops at the Room prefab's bounds and the base's construction prefab.
 	internal static readonly string[] BaseRoomStops = { "Room.InitBoundColliders", "Room.InitBaseRoom" };
 
 	/// <summary>The house's rooms and ducts, walked from the base through the doors.</summary>

@@ -70,6 +70,7 @@ public class SaveSlotTests : GameTest
 		string[] newKeys = { "equippedVisual", "UsedWeaponType", "UsedEquipmentType", "KilledEnemy", "VisitedRoomType", "CollectedMaterial" };
 		JsonData old = ConfigManager.loadConfig("inventoryPlayer");
 		old["gold"] = 123;
+		old["lastTimePlay"] = new System.DateTime(2024, 3, 17).ToString();
 		foreach (string key in newKeys) ((IDictionary)old).Remove(key);
 		ConfigManager.saveData(old, "inventoryPlayer", 1);
 		File.WriteAllBytes(SlotFile(2), ReadText.CompressString(Aes.instance.Encrypt("{\"gold\": 1")));
@@ -83,6 +84,7 @@ public class SaveSlotTests : GameTest
 		Assert.Null(damaged.data);
 		Assert.True(damaged.dataCorrutedText.gameObject.activeSelf);
 		Assert.False(screen.listMenu.items[1].GetComponent<ListItemGameSlot>().dataCorrutedText.gameObject.activeSelf);
+		Assert.Equal("March 17, 2024", screen.listMenu.items[1].GetComponent<ListItemGameSlot>().dateText.text);
 		JsonData loaded = ConfigManager.InventoryPlayerConfig;
 		Assert.Equal(123, (int)loaded["gold"]);
 		foreach (string key in newKeys) Assert.True(loaded.ContainsKey(key), key);

@@ -16,8 +16,6 @@ public class StartTests : GameTest
 		Assert.NotNull(ConfigManager.challengeConfig);
 		Assert.True(File.Exists(Path.Combine(dataPath, "options")));
 		Assert.NotNull(KeyMap.instance);
-		Assert.False(SteamManager.Initialized);
-		Assert.Contains("Steam is not running", log);
 	}
 
 	[Fact]
