@@ -12,7 +12,7 @@ namespace UnityEngine
 
 	public struct AnimatorStateInfo
 	{
-		// No controller steps through the states, so any state a caller waits for counts as reached.
+		// No controller steps through the states, so any state a caller waits for counts as reached, by name or hash.
 		public bool IsName(string name) { return true; }
 
 		public int nameHash { get { return 0; } }
@@ -25,7 +25,7 @@ namespace UnityEngine
 		public float speed { get; set; } = 1f;
 		public AnimatorUpdateMode updateMode { get; set; }
 
-		public static int StringToHash(string name) { return name.GetHashCode(); }
+		public static int StringToHash(string name) { return 0; } // every state's nameHash
 
 		public void SetTrigger(string name) { parameters[name] = true; }
 		public void SetBool(string name, bool value) { parameters[name] = value; }
