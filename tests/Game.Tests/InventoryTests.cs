@@ -40,7 +40,7 @@ public abstract class EconomyTest : GameTest
 	/// Starts the QuestManager as the night's start does (EnableQuestManager), with the parts of the
 	/// scene its Start reads: a minimap, the quest board (an empty tree and side-quest group).
 	/// </summary>
-	protected static void StartQuests()
+	internal static void StartQuests()
 	{
 		GameManager.instance.keyGroup = Add<Transform>(GameManager.instance.uIIngame.gameObject, "KeyGroup");
 		Add<UIPanel>(GameManager.instance.uIIngame.gameObject, "MiniMap").gameObject.AddComponent<MiniMap>();
@@ -60,7 +60,7 @@ public abstract class EconomyTest : GameTest
 	}
 
 	/// <summary>A side quest accepted: its goal copied into the slot's current quests, as AddSideQuest does.</summary>
-	protected static JsonData Accept(string quest)
+	internal static JsonData Accept(string quest)
 	{
 		JsonData goal = JsonMapper.ToObject(ConfigManager.sideQuestsConfig[quest]["Goal"].ToJson());
 		QuestManager.instance.GetCurrentQuestsData()[quest] = goal;
