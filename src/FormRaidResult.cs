@@ -359,7 +359,7 @@ public class FormRaidResult : GUIObject
         // Storage Bring Back
         JsonData brbakData = ConstructionManager.instance.BringBackData;
         JsonData brStorageData = new JsonData();
-        if (brbakData.ContainsKey("NutStorage"))
+        if (ExtensionMethods.ContainsKey(brbakData, "NutStorage"))
         {
             if (brbakData["NutStorage"].ContainsKey("coinCount"))
             {
@@ -387,7 +387,7 @@ public class FormRaidResult : GUIObject
         }
 
         JsonData brJunkData = new JsonData();
-        if (brbakData.ContainsKey("JunkStorage"))
+        if (ExtensionMethods.ContainsKey(brbakData, "JunkStorage"))
         {
             if (brbakData["JunkStorage"].ContainsKey("coinCount"))
             {
@@ -686,7 +686,7 @@ public class FormRaidResult : GUIObject
     {
         int coinCount = (int)ConfigManager.instance.backpackData["gold"];
 
-        if (ConstructionManager.instance.BringBackData.ContainsKey("NutStorage") 
+        if (ExtensionMethods.ContainsKey(ConstructionManager.instance.BringBackData, "NutStorage") 
             && ConstructionManager.instance.BringBackData["NutStorage"].ContainsKey("coinCount"))
         {
             coinCount += (int)ConstructionManager.instance.BringBackData["NutStorage"]["coinCount"];

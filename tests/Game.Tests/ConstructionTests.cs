@@ -30,7 +30,45 @@ public class ConstructionTests : NightTest
 		form.twnScale_NPC = form.btn.gameObject.AddComponent<TweenScale>();
 		form.twnAlpha_NPC = form.btn.gameObject.AddComponent<TweenAlpha>();
 		form.twnScale_NPCcaptured = Add<UILabel>(form.btn.gameObject, "Captured").gameObject.AddComponent<TweenScale>();
+		form.twnAlpha_NPCcaptured = form.twnScale_NPCcaptured.gameObject.AddComponent<TweenAlpha>();
 		form.btnNext = UIScene.Button(go, "Jump");
+		// The bring-back page that a key press turns to, and the groups it shows or hides.
+		form.raidGroup = Add<UIWidget>(go, "Raid").gameObject;
+		form.bringBackGroup = Add<UIWidget>(go, "BringBack").gameObject;
+		form.bringBackGroup.SetActive(false);
+		form.listBringBackItems = Add<ListBase>(form.bringBackGroup, "Items");
+		form.lblEmptyBackpack = Add<UILabel>(form.bringBackGroup, "EmptyBackpack");
+		form.nutStorageGroup = Child(form.bringBackGroup, "NutStorage");
+		form.junkStorageGroup = Child(form.bringBackGroup, "JunkStorage");
+		form.bringBackNPC = Add<ButtonBase>(form.bringBackGroup, "NPC");
+	}
+
+	/// <summary>
+	/// What the base reaches as its night goes on past the raid result: the HUD's backpack view (its gold count
+	/// animates from prefab parts not here), the base room (held) where the toys stand by their buildings, and
+	/// what closing the result starts (GameManager.EnableQuestManager): the character (its Start sets the
+	/// instance), the night's story board, the camera's dim effects, the quest board, the music sources (held).
+	/// </summary>
+	static void NightGoesOn()
+	{
+		EquipmentTests.BackpackView();
+		GameManager.instance.uIIngame.enabled = false;
+		Room.instance = EconomyTest.Held<Room>("Base");
+		Room.instance.npcsGroup = Child(Room.instance.gameObject, "NPCs").transform;
+		foreach (string piece in new[] { "Queen", "Knight", "Rook", "Bishop" }) ConstructionManager.instance.listBuildingPos[piece] = Vector3.zero;
+		Character.instance = CharController.instance.GetComponent<Character>();
+		CutSceneScreen cutScenes = GUIManager.instance.cutSceneScreen;
+		cutScenes.nightStoryBoard = Child(cutScenes.gameObject, "NightStoryBoard");
+		cutScenes.nightText = Add<UILabel>(cutScenes.nightStoryBoard, "Night");
+		cutScenes.nightStoryText = Add<UILabel>(cutScenes.nightStoryBoard, "Story");
+		CameraController camera = CameraController.instance;
+		camera.depth = camera.gameObject.AddComponent<DepthOfFieldScatter>();
+		camera.tintColor = camera.gameObject.AddComponent<TintColorEffect>();
+		camera.tweenBlurCam = camera.gameObject.AddComponent<TweenBlurCam>();
+		camera.tweenTintColor = camera.gameObject.AddComponent<TweenTintColorEffect>();
+		EconomyTest.QuestBoard();
+		SoundManager.instance.themeMusic = new[] { EconomyTest.Held<AudioSource>("Theme") };
+		SoundManager.instance.amMusics = new[] { EconomyTest.Held<AudioSource>("Ambience") };
 	}
 
 	[Fact]
@@ -85,7 +123,7 @@ public class ConstructionTests : NightTest
 	}
 
 	[Fact]
-	public void ABuildSavedInProgressResumesAtTheBaseFasterForWorkshopToysAndAddsADefense()
+	public void ABuildSavedInProgressResumesAtTheBaseFasterForWorkshopToysAndAddsADefenseThenClosingTheRaidResultEmptiesTheBackpack()
 	{
 		StartBase(2);
 		JsonData con = Save["construction"];
@@ -93,6 +131,10 @@ public class ConstructionTests : NightTest
 		con["Production"]["Workshop"]["Toys"] = 2;
 		con["CurrentBuildingId"] = "BoardUp";
 		con["StartBuildTime"] = DateTime.Now.AddSeconds(-28).ToString();
+		// A slot past the first night's cut-scene and basic tutorial.
+		ConfigManager.SetEnableMainQuest();
+		Save["guidedObjects"].Add("BasicMovement");
+		Save["backpack"]["slots"].Add(JsonMapper.ToObject("{\"Wood\": {\"quantity\": 2}}"));
 		ConstructionManager manager = GameManager.instance.constructionManager;
 		UnityEngine.Random.source = new Fixed(0.5);
 
@@ -107,6 +149,25 @@ public class ConstructionTests : NightTest
 
 		Assert.Equal(1, (int)con["Defensive"]["BoardUp"]["Count"]);
 		Assert.Equal(0, (int)con["Production"]["Workshop"]["Level"]);
+
+		// No room past the base was reached, so no trip distance is saved and nothing comes back from the storages.
+		// Jump skips the animation, then turns to the bring-back page (a fade, then keys wait 1.25 s): the
+		// backpack's Wood, the storages' groups hidden.
+		NightGoesOn();
+		FormRaidResult result = FormRaidResult.instance;
+		Tap(KeyCode.Space);
+		Tap(KeyCode.Space);
+		StandIn.Run(2f);
+		Assert.True(result.bringBackGroup.activeSelf && !result.raidGroup.activeSelf);
+		Assert.Equal("+2", (string)result.listBringBackItems.data[0]["value"]);
+		Assert.False(result.nutStorageGroup.activeSelf || result.junkStorageGroup.activeSelf);
+		// Jump again closes the form and empties the backpack into the inventory (the frame of the key: the quest
+		// manager it enables starts on the next one, the quest tests' part).
+		StandIn.Press(KeyCode.Space);
+		StandIn.Frame();
+		Assert.Equal(4, Misc("Wood"));
+		Assert.Equal(0, Save["backpack"]["slots"].Count);
+		Assert.True(result == null);
 		AssertNoException();
 	}
 

@@ -20,13 +20,7 @@ public class EquipmentTests : EconomyTest
 			part.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh();
 			part.AddComponent<ElementBoneData>();
 		}
-		CharBagUI bag = Add<CharBagUI>(GameManager.instance.uIIngame.gameObject, "CharBag");
-		bag.gameObject.SetActive(false);
-		bag.goldText = Add<UILabel>(bag.gameObject);
-		bag.slotText = Add<UILabel>(bag.gameObject);
-		bag.slotsGrid = Add<UIGrid>(bag.gameObject);
-		bag.slotsGroup = bag.slotsGrid.gameObject;
-		GameManager.instance.uIIngame.charBag = bag;
+		BackpackView();
 		GameObject go = new GameObject("Character");
 		go.AddComponent<Character>();
 		go.AddComponent<LifeUnit>();
@@ -41,6 +35,18 @@ public class EquipmentTests : EconomyTest
 		magnet.box = magnet.gameObject.AddComponent<BoxCollider2D>();
 		go.AddComponent<CharacterEquipment>();
 		return go;
+	}
+
+	/// <summary>The HUD's backpack view (held) with the labels and grid its UpdateData reads.</summary>
+	internal static void BackpackView()
+	{
+		CharBagUI bag = Add<CharBagUI>(GameManager.instance.uIIngame.gameObject, "CharBag");
+		bag.gameObject.SetActive(false);
+		bag.goldText = Add<UILabel>(bag.gameObject);
+		bag.slotText = Add<UILabel>(bag.gameObject);
+		bag.slotsGrid = Add<UIGrid>(bag.gameObject);
+		bag.slotsGroup = bag.slotsGrid.gameObject;
+		GameManager.instance.uIIngame.charBag = bag;
 	}
 
 	/// <summary>The character shown as after the night's start, with the main camera and the shadow it reads.</summary>

@@ -44,6 +44,16 @@ public abstract class EconomyTest : GameTest
 	{
 		GameManager.instance.keyGroup = Add<Transform>(GameManager.instance.uIIngame.gameObject, "KeyGroup");
 		Add<UIPanel>(GameManager.instance.uIIngame.gameObject, "MiniMap").gameObject.AddComponent<MiniMap>();
+		QuestBoard();
+		GameManager.instance.npcGroup = new GameObject("npcGroup").transform;
+		StandIn.Frame();
+		GameManager.instance.questManager.enabled = true;
+		StandIn.Frame();
+	}
+
+	/// <summary>The quest board (GameManager.questBoard) with an empty tree and side-quest group.</summary>
+	internal static void QuestBoard()
+	{
 		GameObject board = new GameObject("QuestBoard");
 		board.AddComponent<UIPanel>();
 		board.AddComponent<TweenAlpha>();
@@ -53,10 +63,6 @@ public abstract class EconomyTest : GameTest
 		questBoard.sideQuestGroup = Add<SideQuestGroupController>(board, "SideQuests");
 		questBoard.sideQuestGroup.sideQuestGroup = questBoard.sideQuestGroup.transform;
 		GameManager.instance.questBoard = questBoard;
-		GameManager.instance.npcGroup = new GameObject("npcGroup").transform;
-		StandIn.Frame();
-		GameManager.instance.questManager.enabled = true;
-		StandIn.Frame();
 	}
 
 	/// <summary>A side quest accepted: its goal copied into the slot's current quests, as AddSideQuest does.</summary>
@@ -67,7 +73,7 @@ public abstract class EconomyTest : GameTest
 		return goal;
 	}
 
-	protected static T Held<T>(string name) where T : Component
+	internal static T Held<T>(string name) where T : Component
 	{
 		GameObject go = new GameObject(name);
 		go.SetActive(false);

@@ -35,7 +35,7 @@ static class UIScene
 		GameObject container = Child(background, "BackgroundContainer");
 		container.AddComponent<KeepPosition>();
 		Add<UISprite>(container, "FloorBG");
-		Add<UISprite>(container, "BackgroundDim");
+		Add<UISprite>(container, "BackgroundDim").gameObject.AddComponent<TweenAlpha>();
 
 		GameObject root = new GameObject("UI Root");
 		root.SetActive(false);
