@@ -135,6 +135,7 @@ public class ConstructionTests : NightTest
 		ConfigManager.SetEnableMainQuest();
 		Save["guidedObjects"].Add("BasicMovement");
 		Save["backpack"]["slots"].Add(JsonMapper.ToObject("{\"Wood\": {\"quantity\": 2}}"));
+		Save["backpack"]["gold"] = 7;
 		ConstructionManager manager = GameManager.instance.constructionManager;
 		UnityEngine.Random.source = new Fixed(0.5);
 
@@ -152,20 +153,23 @@ public class ConstructionTests : NightTest
 
 		// No room past the base was reached, so no trip distance is saved and nothing comes back from the storages.
 		// Jump skips the animation, then turns to the bring-back page (a fade, then keys wait 1.25 s): the
-		// backpack's Wood, the storages' groups hidden.
+		// backpack's nuts and Wood, the storages' groups hidden.
 		NightGoesOn();
 		FormRaidResult result = FormRaidResult.instance;
+		int gold = (int)Save["gold"];
 		Tap(KeyCode.Space);
 		Tap(KeyCode.Space);
 		StandIn.Run(2f);
 		Assert.True(result.bringBackGroup.activeSelf && !result.raidGroup.activeSelf);
-		Assert.Equal("+2", (string)result.listBringBackItems.data[0]["value"]);
+		Assert.Equal("+7", (string)result.listBringBackItems.data[0]["value"]);
+		Assert.Equal("+2", (string)result.listBringBackItems.data[1]["value"]);
 		Assert.False(result.nutStorageGroup.activeSelf || result.junkStorageGroup.activeSelf);
 		// Jump again closes the form and empties the backpack into the inventory (the frame of the key: the quest
 		// manager it enables starts on the next one, the quest tests' part).
 		StandIn.Press(KeyCode.Space);
 		StandIn.Frame();
 		Assert.Equal(4, Misc("Wood"));
+		Assert.Equal(gold + 7, (int)Save["gold"]);
 		Assert.Equal(0, Save["backpack"]["slots"].Count);
 		Assert.True(result == null);
 		AssertNoException();
