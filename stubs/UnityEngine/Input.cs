@@ -1,4 +1,5 @@
-// Stands in for UnityEngine.Input: no key is down unless StandIn.Press'ed; no mouse, axes or joysticks.
+// Stands in for UnityEngine.Input: no key is down unless StandIn.Press'ed; no mouse, axes or joysticks;
+// inputString gives the letters and digits of the keys pressed this frame, unshifted.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -35,7 +36,14 @@ namespace UnityEngine
 		public static bool GetButtonDown(string buttonName) { return false; }
 		public static string[] GetJoystickNames() { return new string[0]; }
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static string inputString { get { return ""; } }
+		public static string inputString
+		{
+			get {
+				string s = "";
+				foreach (KeyCode k in down) if (k >= KeyCode.Alpha0 && k <= KeyCode.Alpha9 || k >= KeyCode.A && k <= KeyCode.Z) s += (char)k;
+				return s;
+			}
+		}
 		public static bool GetMouseButton(int button) { return false; }
 		public static bool GetMouseButtonDown(int button) { return false; }
 	}

@@ -3,53 +3,15 @@ using Xunit;
 
 public class SettingsTests : GameTest
 {
-	/// <summary>
-	/// The settings form as its screen holds it (lists of controls and settings, whose keys go to the
-	/// form, the control-type picker, the key prompts), opened on the controls.
-	/// </summary>
+	/// <summary>The settings screen opened, on the controls.</summary>
 	static FormSettings OpenSettings()
 	{
-		GUIManager gui = UIScene.Build();
-		GameObject row = StandIn.NewPrefab("ListSettingsItem");
-		ListSettingsItem item = row.AddComponent<ListSettingsItem>();
-		item.labelValue = Add<UILabel>(row, "Value");
-		item.labelValue.gameObject.AddComponent<TweenAlpha>();
-		item.checkBox = Add<GUICheckBox>(row, "CheckBox");
-		item.checkBox.gameObject.AddComponent<UISprite>();
-		item.checkBox.gameObject.AddComponent<TweenAlpha>();
-
-		GameObject go = Child(gui.screenContainer, "FormSettings");
-		go.SetActive(false);
-		FormSettings form = go.AddComponent<FormSettings>();
-		form.listControls = List(form, "Controls");
-		form.listSettings = List(form, "Settings");
-		form.listSettings.itemPrefab = row;
-		form.siControlType = Add<SlideItem>(go, "ControlType");
-		form.siControlType.labelLabel = Add<UILabel>(form.siControlType.gameObject, "Label");
-		form.siControlType.labelValue = Add<UILabel>(form.siControlType.gameObject, "Value");
-		form.siControlType.goSelect = Child(form.siControlType.gameObject, "Select");
-		form.mouseInputHit = Add<UIWidget>(go, "MouseInputHit");
-		form.label = Add<UILabel>(go, "Label");
-		form.btnNext = UIScene.Button(go, "Map");
-		form.btnBack = UIScene.Button(go, "Inventory");
-		form.btnApply = UIScene.Button(go, "Jump");
-		form.btnCancel = UIScene.Button(go, "Technique");
-		form.goSubSelect_Controls = Child(go, "SubSelect");
-		form.labelLT = form.labelRT = form.labelLB = form.labelRB = form.labelAnalogLeft = form.labelAnalogRight = form.labelSelect
-			= form.labelStart = form.labelA = form.labelB = form.labelX = form.labelY = new UILabel[] { Add<UILabel>(go, "Pad"), Add<UILabel>(go, "Pad") };
-		go.SetActive(true);
+		UIScene.Build();
+		UIScene.SettingScreen();
+		GUIManager.instance.showScreen(SCREEN.Setting);
 		// Rendering a list sets the controller mode, which locks the keys for half a second.
 		StandIn.Run(0.6f);
-		return form;
-	}
-
-	static ListBase List(FormSettings form, string name)
-	{
-		ListBase list = Add<ListBase>(form.gameObject, name);
-		Add<UIGrid>(list.gameObject, "Grid");
-		list.parent = form;
-		list.isKeyHandledOnParent = true;
-		return list;
+		return ScreenSetting.instance.formSettings;
 	}
 
 	static bool Answers(KeyCode key, string action)
@@ -90,14 +52,27 @@ public class SettingsTests : GameTest
 	}
 
 	[Fact]
-	public void AReboundKeyAnswersForItsActionUntilTheResetKeyIsHeldTwoSeconds()
+	public void AKeyTypedOnAToggledRowAnswersForItsActionAUsedOneSwapsOnceAcceptedAndHoldingTheResetKeyTwoSecondsRestoresThem()
 	{
 		StartGame();
 		OpenSettings();
-		ConfigManager.OptionsConfig["controls"]["Jump"][0] = "K";
-		KeyManager.instance.onControlsChange();
+		for (int i = 0; i < 4; i++) Tap(KeyCode.DownArrow);
+		Tap(KeyCode.Space);
+		Tap(KeyCode.K);
+		// The row closes two frames after the key.
+		StandIn.Frames(2);
+		for (int i = 0; i < 8; i++) Tap(KeyCode.DownArrow);
+		Tap(KeyCode.K);
+		Tap(KeyCode.UpArrow);
+		Assert.Equal("UpArrow is already used by Up. Swap?", FormPopUp.instance.label.text);
+		Tap(KeyCode.K);
+		StandIn.Frames(2);
+		// Closed, so that the keys below toggle no row.
+		Tap(KeyCode.I);
 		Assert.True(Answers(KeyCode.K, "Jump"));
 		Assert.False(Answers(KeyCode.Space, "Jump"));
+		Assert.True(Answers(KeyCode.UpArrow, "Look Above"));
+		Assert.True(Answers(KeyCode.PageUp, "Up"));
 
 		HoldResetKey(1.5f);
 		Assert.True(Answers(KeyCode.K, "Jump"));

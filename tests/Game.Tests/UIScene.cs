@@ -37,6 +37,10 @@ static class UIScene
 		Add<UISprite>(container, "FloorBG");
 		Add<UISprite>(container, "BackgroundDim");
 
+		// The full map, closed (back keys look at it first).
+		GameManager.instance.largeMiniMap = new GameObject("LargeMiniMap");
+		GameManager.instance.largeMiniMap.SetActive(false);
+
 		GameObject root = new GameObject("UI Root");
 		root.SetActive(false);
 		root.AddComponent<UIRoot>();
@@ -76,8 +80,72 @@ static class UIScene
 		root.SetActive(true);
 		StandIn.Frame();
 		// As Character.Start does (its meshes and animator are art, not here).
+		Character.instance = character.GetComponent<Character>();
 		character.SetActive(false);
 		return gui;
+	}
+
+	/// <summary>
+	/// The settings screen's prefab (GUI/Screens/ScreenSetting): its form with the lists of controls and
+	/// settings, whose keys go to the form, the control-type picker, the key prompts; and the key images'
+	/// atlas the rebinding reads (art: blank, a sprite per key name).
+	/// </summary>
+	public static void SettingScreen()
+	{
+		GameObject controlRow = StandIn.NewPrefab("ListItemText3");
+		ListItemText3 control = controlRow.AddComponent<ListItemText3>();
+		control.label = Add<UILabel>(controlRow, "Label");
+		control.labelValue = Add<UILabel>(controlRow, "Value");
+		control.labelValue.gameObject.AddComponent<TweenAlpha>();
+		control.labelValue2 = Add<UILabel>(controlRow, "Value2");
+		control.labelValue2.gameObject.AddComponent<TweenAlpha>();
+		GameObject row = StandIn.NewPrefab("ListSettingsItem");
+		ListSettingsItem item = row.AddComponent<ListSettingsItem>();
+		item.labelValue = Add<UILabel>(row, "Value");
+		item.labelValue.gameObject.AddComponent<TweenAlpha>();
+		item.checkBox = Add<GUICheckBox>(row, "CheckBox");
+		item.checkBox.gameObject.AddComponent<UISprite>();
+		item.checkBox.gameObject.AddComponent<TweenAlpha>();
+
+		GameObject screen = Resources.Load<GameObject>("GUI/Screens/ScreenSetting");
+		ScreenSetting setting = screen.AddComponent<ScreenSetting>();
+		setting.hintLabel = Add<UILabel>(screen, "Hint");
+		FormSettings form = setting.formSettings = Add<FormSettings>(screen, "FormSettings");
+		GameObject go = form.gameObject;
+		form.listControls = List(form, "Controls");
+		form.listControls.itemPrefab = controlRow;
+		form.listSettings = List(form, "Settings");
+		form.listSettings.itemPrefab = row;
+		form.siControlType = Add<SlideItem>(go, "ControlType");
+		form.siControlType.labelLabel = Add<UILabel>(form.siControlType.gameObject, "Label");
+		form.siControlType.labelValue = Add<UILabel>(form.siControlType.gameObject, "Value");
+		form.siControlType.goSelect = Child(form.siControlType.gameObject, "Select");
+		form.mouseInputHit = Add<UIWidget>(go, "MouseInputHit");
+		form.label = Add<UILabel>(go, "Label");
+		form.btnNext = Button(go, "Map");
+		form.btnBack = Button(go, "Inventory");
+		form.btnApply = Button(go, "Jump");
+		form.btnCancel = Button(go, "Technique");
+		form.goSubSelect_Controls = Child(go, "SubSelect");
+		form.labelLT = form.labelRT = form.labelLB = form.labelRB = form.labelAnalogLeft = form.labelAnalogRight = form.labelSelect
+			= form.labelStart = form.labelA = form.labelB = form.labelX = form.labelY = new UILabel[] { Add<UILabel>(go, "Pad"), Add<UILabel>(go, "Pad") };
+
+		UIAtlas keys = StandIn.NewPrefab("KeyAtlas").AddComponent<UIAtlas>();
+		foreach (string name in System.Enum.GetNames(typeof(KeyCode))) {
+			UISpriteData sprite = new UISpriteData();
+			sprite.name = name;
+			keys.spriteList.Add(sprite);
+		}
+		ConfigManager.instance.keyAtlas = keys;
+	}
+
+	static ListBase List(FormSettings form, string name)
+	{
+		ListBase list = Add<ListBase>(form.gameObject, name);
+		Add<UIGrid>(list.gameObject, "Grid");
+		list.parent = form;
+		list.isKeyHandledOnParent = true;
+		return list;
 	}
 
 	/// <summary>A key prompt (CustomButton) with the parts its Start and UpdateCurrentKey read.</summary>
