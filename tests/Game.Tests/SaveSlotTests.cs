@@ -8,34 +8,13 @@ public class SaveSlotTests : GameTest
 {
 	string SlotFile(int slot) { return Path.Combine(dataPath, "inventoryPlayer_" + slot); }
 
-	/// <summary>The slot screen as its prefab holds it: the list of slots with its item, the delete key's prompt.</summary>
+	/// <summary>The slot screen opened.</summary>
 	static ScreenGameSlot OpenSlotScreen()
 	{
 		UIScene.Build();
-		GameObject item = StandIn.NewPrefab("ListItemGameSlot");
-		item.AddComponent<UIWidget>();
-		item.AddComponent<TweenAlpha>();
-		ListItemGameSlot slot = item.AddComponent<ListItemGameSlot>();
-		slot.icon = Add<UISprite>(item, "Icon");
-		slot.nightText = Add<UILabel>(item, "Night");
-		slot.nightLabel = Add<UILabel>(item, "NightLabel");
-		slot.dateText = Add<UILabel>(item, "Date");
-		slot.slotText = Add<UILabel>(item, "Slot");
-		slot.dataCorrutedText = Add<UILabel>(item, "Corrupted");
-		slot.dataCorrutedText.gameObject.SetActive(false);
-
-		GameObject go = new GameObject("ScreenGameSlot");
-		go.SetActive(false);
-		go.transform.parent = GUIManager.instance.screenContainer.transform;
-		ScreenGameSlot screen = go.AddComponent<ScreenGameSlot>();
-		screen.listMenu = Add<ListBase>(go, "List");
-		screen.listMenu.itemPrefab = item;
-		Add<UIGrid>(screen.listMenu.gameObject, "Grid");
-		screen.saveTypeText = Add<UILabel>(go, "SaveType");
-		screen.deleteBtn = UIScene.Button(go, "Attack").gameObject;
-		screen.selectGroup = Child(go, "Select");
-		go.SetActive(true);
-		return screen;
+		UIScene.SlotScreen();
+		UIScene.Open(SCREEN.GameSlot);
+		return ScreenGameSlot.instance;
 	}
 
 	/// <summary>Chooses a slot as the list's toggle does; the loading it starts is the next job's, so its input lock is lifted.</summary>

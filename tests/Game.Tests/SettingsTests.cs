@@ -8,7 +8,7 @@ public class SettingsTests : GameTest
 	{
 		UIScene.Build();
 		UIScene.SettingScreen();
-		GUIManager.instance.showScreen(SCREEN.Setting);
+		UIScene.Open(SCREEN.Setting);
 		// Rendering a list sets the controller mode, which locks the keys for half a second.
 		StandIn.Run(0.6f);
 		return ScreenSetting.instance.formSettings;

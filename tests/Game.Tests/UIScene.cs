@@ -4,15 +4,16 @@ using static GameTest;
 /// <summary>
 /// The UI part of the "game" scene that host/ leaves out (its first screen is a prefab not written
 /// here): UI Root with GUIManager and what its Awake, Start and Update read, the cameras, the
-/// character's controller, the loading screen and the prefabs of the popup and the key images.
-/// Built after StartGame, as GUIManager.Start reads the configs.
+/// character's controller, the loading screen, the pause menu and the prefabs of the popup and the key
+/// images. Built after StartGame, as GUIManager.Start reads the configs. The screens' prefabs are built
+/// by the helpers below, and Open shows one.
 /// </summary>
 static class UIScene
 {
 	public static GUIManager Build()
 	{
-		// Static across scenes: the start screen is a prefab not written here, and a loading that an
-		// earlier test left unfinished would keep the keys locked.
+		// Static across scenes: the start screen is a prefab built only where a test opens it, and a
+		// loading that an earlier test left unfinished would keep the keys locked.
 		GUIManager.isMainMenuOpenOnStart = false;
 		GUIManager.hotLock = false;
 		Resources.Load<GameObject>("GUI/ButtonImage").AddComponent<UISprite>();
@@ -26,10 +27,19 @@ static class UIScene
 		GameObject camera = new GameObject("Main Camera");
 		camera.AddComponent<Camera>();
 		camera.AddComponent<NoiseEffect>();
-		camera.AddComponent<CameraController>().enabled = false;
+		CameraController cameraController = camera.AddComponent<CameraController>();
+		cameraController.enabled = false;
+		// The start screen sets the tint.
+		cameraController.tintColor = camera.AddComponent<TintColorEffect>();
+		cameraController.tweenTintColor = camera.AddComponent<TweenTintColorEffect>();
 		SoundManager sound = new GameObject("SoundManager").AddComponent<SoundManager>();
 		sound.enabled = false;
 		sound.sfxGroup = Child(sound.gameObject, "SFX").transform;
+		// Music is off: its source is inactive (the volume settings still reach it).
+		GameObject music = Child(sound.gameObject, "Music");
+		music.SetActive(false);
+		sound.themeMusic = sound.amMusics = new AudioSource[] { music.AddComponent<AudioSource>() };
+		music.AddComponent<AudioVolume>().audioSource = sound.themeMusic[0];
 
 		GameObject background = new GameObject("UI Root Background");
 		GameObject container = Child(background, "BackgroundContainer");
@@ -54,6 +64,8 @@ static class UIScene
 		gui.selectionIndicator = Add<UIWidget>(root, "Selection");
 		gui.selectionIndicatorGuide = Add<UIWidget>(root, "SelectionGuide");
 		gui.listMenu = Add<ListBase>(root, "ListMenu");
+		gui.listMenu.itemPrefab = Row();
+		Add<UIGrid>(gui.listMenu.gameObject, "Grid");
 		gui.btnResume = Button(root, "Technique");
 		gui.labelMenuLeft = Add<UILabel>(root, "MenuLeft");
 		gui.labelMenuRight = Add<UILabel>(root, "MenuRight");
@@ -80,9 +92,52 @@ static class UIScene
 		root.SetActive(true);
 		StandIn.Frame();
 		// As Character.Start does (its meshes and animator are art, not here).
-		Character.instance = character.GetComponent<Character>();
 		character.SetActive(false);
 		return gui;
+	}
+
+	/// <summary>
+	/// Opens a screen as the menus do (the start screen as GUIManager.showStartMenu), with Character.instance
+	/// as the character's Start sets it in the scene: a screen turns the character's preview to it.
+	/// </summary>
+	public static void Open(SCREEN screen)
+	{
+		Character.instance = CharController.instance.GetComponent<Character>();
+		if (screen == SCREEN.Start) GUIManager.instance.showStartMenu();
+		else GUIManager.instance.showScreen(screen);
+	}
+
+	/// <summary>A menu row's prefab: the list item with its label.</summary>
+	public static GameObject Row()
+	{
+		GameObject row = StandIn.NewPrefab("ListItem");
+		row.AddComponent<ListItem>().label = Add<UILabel>(row, "Label");
+		return row;
+	}
+
+	/// <summary>The slot screen's prefab (GUI/Screens/ScreenGameSlot): the list of slots with its item, the delete key's prompt.</summary>
+	public static void SlotScreen()
+	{
+		GameObject item = StandIn.NewPrefab("ListItemGameSlot");
+		item.AddComponent<UIWidget>();
+		item.AddComponent<TweenAlpha>();
+		ListItemGameSlot slot = item.AddComponent<ListItemGameSlot>();
+		slot.icon = Add<UISprite>(item, "Icon");
+		slot.nightText = Add<UILabel>(item, "Night");
+		slot.nightLabel = Add<UILabel>(item, "NightLabel");
+		slot.dateText = Add<UILabel>(item, "Date");
+		slot.slotText = Add<UILabel>(item, "Slot");
+		slot.dataCorrutedText = Add<UILabel>(item, "Corrupted");
+		slot.dataCorrutedText.gameObject.SetActive(false);
+
+		GameObject go = Resources.Load<GameObject>("GUI/Screens/ScreenGameSlot");
+		ScreenGameSlot screen = go.AddComponent<ScreenGameSlot>();
+		screen.listMenu = Add<ListBase>(go, "List");
+		screen.listMenu.itemPrefab = item;
+		Add<UIGrid>(screen.listMenu.gameObject, "Grid");
+		screen.saveTypeText = Add<UILabel>(go, "SaveType");
+		screen.deleteBtn = Button(go, "Attack").gameObject;
+		screen.selectGroup = Child(go, "Select");
 	}
 
 	/// <summary>
