@@ -2,31 +2,29 @@ using LitJson;
 using UnityEngine;
 using Xunit;
 
-public class CheatTests : GameTest
+public class CheatTests : NightTest
 {
 	[Fact]
 	public void OnceARoomIsGeneratedF3AddsKeysAndTheCharactersCountersAndF4LoadsTheCheatInventory()
 	{
 		StartGame();
 		LoadSlot();
-		GameObject ch = EquipmentTests.CharacterRig();
-		MapTests.BuildHouse(ch);
-		ch.SetActive(true); // as the night's start shows it: its equipment starts
 		GameManager gm = GameManager.instance;
 		gm.keyCountUpParticle = new GameObject("KeyCountUp").AddComponent<ParticleSystem>();
 		new GameObject("CheatManager").AddComponent<CheatManager>().instructionGroup = new GameObject("Instructions");
-		StandIn.Frame();
-		int keys = gm.keyCount;
 		JsonData slot = ConfigManager.InventoryPlayerConfig;
 
-		RoomGen.generateComplete = false;
+		// While the next room is being generated the cheats wait.
+		MapTests.OpenTheBaseDoor();
+		for (int i = 0; i < 200 && RoomGen.generateComplete; i++) StandIn.Frame();
+		int keys = gm.keyCount;
 		Tap(KeyCode.F3);
 		Tap(KeyCode.F4);
+		Assert.False(RoomGen.generateComplete);
 		Assert.Equal(keys, gm.keyCount);
 		Assert.DoesNotContain("USING CHEAT INVENTORY", log);
 
-		// No room finishes generating here (job 6 stops before the end), so the test opens the gate as a finished room leaves it.
-		RoomGen.generateComplete = true;
+		StandIn.Run(1);
 		Tap(KeyCode.F3);
 		Assert.Equal(keys + 100, gm.keyCount);
 		LifeUnit life = Character.instance.lifeUnit;
@@ -45,6 +43,6 @@ public class CheatTests : GameTest
 		// The equipment refreshed from the cheat inventory, and the slot marked to be saved.
 		stats = Character.instance.characterEquiment.totalEquipmentStats;
 		Assert.True(life.healthMax == Character.instance.characterStats.health && stats["grapple"].ToInt() == 0 && ConfigManager.dataChanged);
-		MapTests.AssertStopsOnlyAt(log, MapTests.BaseRoomStops);
+		AssertNoException();
 	}
 }

@@ -20,8 +20,13 @@ public abstract class GameTest : IDisposable
 	{
 		StandIn.dataPath = dataPath;
 		StandIn.Reset();
-		// A new start: no room is being generated (static state that an earlier test's room leaves).
+		// A new start: no room is being generated or preloaded, no door opened, the intro not skipped
+		// (static state that an earlier test leaves; the clock starts again).
 		RoomGen.generating = RoomGen.generateComplete = false;
+		PreloadSprites.loading = false;
+		PreloadSprites.loadedRooms.Clear();
+		RoomPortal.lastOpenTime = 0;
+		CutSceneScreen.skipIntro = false;
 		Console.SetOut(logWriter);
 	}
 

@@ -3,87 +3,8 @@ using LitJson;
 using UnityEngine;
 using Xunit;
 
-public class MapTests : GameTest
+public class MapTests : NightTest
 {
-	static GameObject Prefab<T>(string name) where T : Component
-	{
-		GameObject g = StandIn.NewPrefab(name);
-		g.AddComponent<T>();
-		return g;
-	}
-
-	/// <summary>The gold counter as the scene carries it: UpdateGold reads its number, then animates it.</summary>
-	internal static void GoldCounter()
-	{
-		UIIngame ui = UIIngame.instance;
-		ui.goldLabel.text = "0";
-		ui.goldLabel.gameObject.AddComponent<TweenNumericText>();
-		ui.goldLabelPlus.gameObject.AddComponent<UpAndGone>().enabled = false;
-		ui.goldLabelPlusPrefab = ui.goldLabelPlus.gameObject;
-	}
-
-	/// <summary>
-	/// The scene objects the house map reads (minimap, map legend, camera, character) and
-	/// the prefabs' scripts (Rooms/Map, Rooms/Room), then the night's start: GameManager.StartGame.
-	/// </summary>
-	internal static void BuildHouse(GameObject ch = null)
-	{
-		GameManager gm = GameManager.instance;
-		GoldCounter();
-		UIIngame ui = UIIngame.instance;
-		ui.mapIconObj = Child(ui.gameObject, "MapIcon");
-		Child(ui.mapIconObj, "icon_sprite").AddComponent<UISprite>();
-		Child(ui.mapIconObj, "icon_label").AddComponent<UILabel>();
-		ui.mapIconContainer = ui.transform;
-
-		gm.keyGroup = new GameObject("KeyGroup").transform;
-		gm.bulletsGroup = new GameObject("Bullets").transform;
-		gm.mapIconPref = Prefab<UISprite>("MapIcon");
-		gm.minimapContainer = new GameObject("MinimapGroup");
-		gm.miniMap = Child(gm.minimapContainer, "MiniMap").AddComponent<MiniMap>();
-		gm.miniMap.miniRoomPref = new[] { Prefab<UISprite>("MiniRoom") };
-		gm.miniMap.gatePref = Prefab<UISprite>("Gate");
-		gm.miniMap.linePref = Prefab<UISprite>("Line");
-		gm.miniMap.baseIconPref = Prefab<UISprite>("Icon");
-		gm.miniMap.roomsGroup = Child(Child(gm.miniMap.gameObject, "Draggable"), "RoomGroup").transform;
-		Child(gm.miniMap.roomsGroup.gameObject, "IconGroup");
-
-		GameObject cam = new GameObject("CameraController");
-		cam.AddComponent<Camera>();
-		cam.AddComponent<CameraController>().depth = cam.AddComponent<DepthOfFieldScatter>();
-		Child(cam, "Foreground Camera").AddComponent<Camera>();
-
-		// The character (a bare one unless given), whose Start runs (and hides it) as at the scene's load.
-		gm.blopShadowPref = Prefab<SpriteRenderer>("BlopShadow");
-		if (ch == null) {
-			ch = new GameObject("Character");
-			ch.SetActive(false);
-			ch.AddComponent<Character>();
-			ch.AddComponent<LifeUnit>();
-			ch.AddComponent<CharacterEquipment>();
-			ch.AddComponent<Rigidbody2D>();
-			Child(ch, "Animation").AddComponent<SpriteRenderer>().material = new Material("");
-			ch.SetActive(true);
-		}
-		gm.character = ch.GetComponent<Character>();
-
-		Resources.Load<GameObject>("Rooms/Map").AddComponent<Map>();
-		Resources.Load<GameObject>("Rooms/Room").AddComponent<Room>();
-		gm.StartCoroutine(gm.StartGame());
-		StandIn.Frame();
-	}
-
-	/// <summary>Every exception logged was thrown in one of these methods (where the jobs stop here).</summary>
-	internal static void AssertStopsOnlyAt(string log, params string[] methods)
-	{
-		foreach (string line in log.Split('\n')) {
-			if (line.Contains("Exception:")) Assert.Contains(methods, m => line.Contains(" at " + m + "("));
-		}
-	}
-
-	// The base room's own build (job 8) stops at the Room prefab's bounds and the base's construction prefab.
-	internal static readonly string[] BaseRoomStops = { "Room.InitBoundColliders", "Room.InitBaseRoom" };
-
 	/// <summary>The house's rooms and ducts, walked from the base through the doors.</summary>
 	static List<RoomData> Walk(RoomData from)
 	{
@@ -118,7 +39,7 @@ public class MapTests : GameTest
 	{
 		StartGame();
 		LoadSlot();
-		BuildHouse();
+		ScenePrefabs.BuildHouse();
 
 		Map map = Map.instance;
 		RoomData b = map.baseRoom;
@@ -141,7 +62,7 @@ public class MapTests : GameTest
 		Assert.DoesNotContain(null, GameManager.instance.passRoomDatas);
 		Assert.DoesNotContain(null, GameManager.instance.safeRoomDatas);
 		Assert.False(map.gameObject.activeSelf);
-		AssertStopsOnlyAt(log, BaseRoomStops);
+		AssertNoException();
 	}
 
 	static bool Inside(RoomData r, int x, int y, int ring)
@@ -154,7 +75,7 @@ public class MapTests : GameTest
 	{
 		StartGame();
 		LoadSlot();
-		BuildHouse();
+		ScenePrefabs.BuildHouse();
 
 		for (int night = 0; night < 50; night++) {
 			Map.instance.Restart();
@@ -170,7 +91,7 @@ public class MapTests : GameTest
 				}
 			}
 		}
-		AssertStopsOnlyAt(log, BaseRoomStops);
+		AssertNoException();
 	}
 
 	[Fact]
@@ -181,7 +102,7 @@ public class MapTests : GameTest
 		JsonData main = ConfigManager.InventoryPlayerConfig["quest"]["main"];
 		main["huntedBosses"]["TheFortress"] = 1;
 		main["index"] = 19;
-		BuildHouse();
+		ScenePrefabs.BuildHouse();
 
 		List<string> bosses = new List<string>();
 		RoomData mother = null;
@@ -196,6 +117,47 @@ public class MapTests : GameTest
 		GameObject icon = GameManager.instance.miniMap.GetRoomObjectByData(mother);
 		Assert.True(icon.activeSelf);
 		Assert.NotNull(icon.transform.Find("Icon_MainQuest/white_cell"));
-		AssertStopsOnlyAt(log, BaseRoomStops);
+		AssertNoException();
+	}
+
+	/// <summary>
+	/// The first night's house, its start talk run to its end as the player does (two Jump taps a
+	/// line), the character through the base's first door (its trigger, then Interact) into the
+	/// loading of the next room, with what the room's generation reads. Rolls draw 0.99 from here on.
+	/// </summary>
+	internal static RoomPortal OpenTheBaseDoor()
+	{
+		ScenePrefabs.BuildHouse();
+		StandIn.Run(3);
+		for (int i = 0; i < 6; i++) Tap(KeyCode.Space);
+		ScenePrefabs.RoomContents();
+		RoomPortal door = Room.instance.portals[0];
+		door.gameObject.SendMessage("OnTriggerEnter2D", Character.instance.GetComponent<Collider2D>());
+		StandIn.Run(0.5f);
+		Random.source = new Fixed(0.99);
+		Tap(KeyCode.E);
+		return door;
+	}
+
+	[Fact]
+	public void ThroughABaseDoorTheNextRoomIsLoadedAndGeneratedWithItsDoorsEnemiesAndChest()
+	{
+		StartGame();
+		LoadSlot();
+		RoomPortal door = OpenTheBaseDoor();
+		StandIn.Run(3);
+
+		Room room = Room.instance;
+		Assert.Same(door.nextRoom, Map.instance.startRoom);
+		Assert.Same(door.nextRoom, room.roomData);
+		Assert.Contains(room.name, PreloadSprites.loadedRooms);
+		Assert.True(RoomGen.generateComplete && !CutSceneScreen.instance.loadingGroup.activeSelf && !GUIManager.hotLock);
+		Assert.Equal(room.roomData.doors.Count, room.portals.Count);
+		// A level 0 room of 6 or 8 by 3: rolls of 0.99 give two enemies (the room's two heaviest) and the big chest.
+		Assert.Equal(2, room.enemiesGroup.childCount);
+		Assert.Equal("BigChest", room.cofferObject.name);
+		// The base was saved on leaving, the new room on its first generation.
+		Assert.True(Map.instance.baseRoom.inited && room.roomData.startItems != null);
+		AssertNoException();
 	}
 }

@@ -37,20 +37,38 @@ public abstract class NightTest : GameTest, System.IDisposable
 public class NightTests : NightTest
 {
 	[Fact]
-	public void ANewNightAdvancesTheCounterAndResetsTheKeysAndTheActivityOdds()
+	public void ChoosingASlotLoadsTheBaseBehindTheLoadingScreenThenChecksTheNightsRaidAndStartsTheQuests()
 	{
-		StartNight();
+		StartGame();
+		SaveSlotTests.OpenSlotScreen();
+		ScenePrefabs.Night();
+		CutSceneScreen screen = GUIManager.instance.cutSceneScreen;
+		StandIn.Run(0.2f);
+
+		Tap(KeyCode.Space);
+		Assert.True(screen.loadingGroup.activeSelf && GUIManager.hotLock);
+		StandIn.Run(3);
 
 		GameManager gm = GameManager.instance;
+		Assert.Contains("Base", PreloadSprites.loadedRooms);
 		Assert.Equal(1, (int)ConfigManager.InventoryPlayerConfig["night"]);
 		Assert.Equal(1, gm.keyCount);
 		Assert.Equal(3, gm.actChanceCount["DiaryPage"]);
 		Assert.Equal(8, gm.actChanceCount["DarkRift"]);
 		Assert.Equal(1, gm.actChanceCount["RatHole"]);
 		Assert.Equal(3, gm.actDefaultChanceCount["RatHole"]);
-		Assert.NotNull(Map.instance);
 		Assert.Same(gm.GetComponent<AchievementManager>(), AchievementManager.instance);
 		Assert.Same(gm.GetComponent<TutorialManager>(), TutorialManager.instance);
+		// The base room built, its doors' portals placed, the loading screen gone and the keys free.
+		Assert.Same(Map.instance.baseRoom, Room.instance.roomData);
+		Assert.Equal(2, Room.instance.portals.Count);
+		Assert.True(RoomGen.generateComplete && !screen.loadingGroup.activeSelf && !GUIManager.hotLock);
+		// Night 1 has no raid; the quests start with the main quest's first giver talk.
+		Assert.True(gm.constructionManager.enabled && FormRaidResult.instance == null);
+		Assert.Equal(0, (int)ConfigManager.InventoryPlayerConfig["construction"]["NightPassedPoint"]);
+		Assert.Equal(0, (int)ConfigManager.instance.questData["main"]["index"]);
+		Assert.True(QuestManager.instance.enabled && screen.dialogsGroup.activeSelf && Character.instance.gameObject.activeSelf);
+		Assert.Same(ConfigManager.cutSceneConfig["talkingDialogues"]["Begin"]["talks"], screen.talkingDialogue.talkingsData);
 		AssertNoException();
 	}
 

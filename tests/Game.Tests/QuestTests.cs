@@ -26,12 +26,7 @@ public class QuestTests : GameTest
 		GameManager.instance.blopShadowPref.AddComponent<SpriteRenderer>();
 		TutorialManager.instance = GameManager.instance.gameObject.AddComponent<TutorialManager>();
 		CutSceneScreen.playedCutscene = true; // the intro played at boot
-		CutSceneScreen cutScenes = new GameObject("CutSceneScreen").AddComponent<CutSceneScreen>();
-		cutScenes.dialogsGroup = Child(cutScenes.gameObject, "Dialogs");
-		cutScenes.talkingDialogue = cutScenes.dialogsGroup.AddComponent<TalkingDialogue>();
-		cutScenes.talkingDialogue.contentText = Child(cutScenes.dialogsGroup, "Content").AddComponent<UILabel>();
-		cutScenes.talkingDialogue.npcAvatar = Child(cutScenes.dialogsGroup, "Avatar").AddComponent<UISprite>();
-		cutScenes.dialogsGroup.SetActive(false);
+		ScenePrefabs.Talks(new GameObject("CutSceneScreen").AddComponent<CutSceneScreen>());
 		GameManager.instance.keyGroup = new GameObject("KeyGroup").transform;
 		new GameObject("MiniMap").AddComponent<MiniMap>();
 		GameManager.instance.npc = new GameObject("npcGroup");
@@ -41,29 +36,7 @@ public class QuestTests : GameTest
 		npc.AddComponent<NPCBase>();
 		npc.AddComponent<BoxCollider2D>();
 
-		GameObject boardObject = new GameObject("QuestBoard");
-		boardObject.AddComponent<UIPanel>();
-		boardObject.AddComponent<TweenAlpha>();
-		QuestBoard board = boardObject.AddComponent<QuestBoard>();
-		QuestActionTree tree = board.questActionTree = ActionItem<QuestActionTree>(Child(boardObject, "Tree"));
-		tree.questBoard = board;
-		tree.questNameText = tree.text;
-		tree.questActionItemPref = ActionItem<QuestActionItem>(StandIn.NewPrefab("QuestActionItem")).gameObject;
-		board.sideQuestGroup = Child(boardObject, "SideQuests").AddComponent<SideQuestGroupController>();
-		board.sideQuestGroup.sideQuestGroup = board.sideQuestGroup.transform;
-		SideQuestBoard sideQuestBoard = StandIn.NewPrefab("SideQuestBoard").AddComponent<SideQuestBoard>();
-		sideQuestBoard.descText = Child(sideQuestBoard.gameObject, "Desc").AddComponent<UILabel>();
-		sideQuestBoard.particlePref = Child(sideQuestBoard.gameObject, "Particle");
-		sideQuestBoard.particlePref.AddComponent<ParticleSystem>();
-		sideQuestBoard.seqGroup = Child(sideQuestBoard.gameObject, "Seq").transform;
-		TargetLabel label = StandIn.NewPrefab("TargetLabel").AddComponent<TargetLabel>();
-		label.targetText = Child(label.gameObject, "Text").AddComponent<UILabel>();
-		label.exclamIcon = Child(label.gameObject, "Icon").AddComponent<UISprite>();
-		label.targetToggle = label.gameObject.AddComponent<UIToggle>();
-		label.checkSprite = Child(label.gameObject, "Check").AddComponent<UISprite>();
-		sideQuestBoard.seqObjPref = label.gameObject;
-		board.sideQuestGroup.sideQuestPref = sideQuestBoard.gameObject;
-		GameManager.instance.questBoard = board;
+		ScenePrefabs.QuestBoard();
 		ConstructionManager.instance.ConstructionData = ConfigManager.InventoryPlayerConfig["construction"]; // as the base room's Init does
 		EnterRoom("Base");
 		StandIn.Frame();
@@ -109,22 +82,6 @@ public class QuestTests : GameTest
 		Child(toggle, "Deselect");
 		rewards.itemPrefab = item.gameObject;
 		StandIn.Frame();
-	}
-
-	static T ActionItem<T>(GameObject g) where T : QuestActionItem
-	{
-		T item = g.AddComponent<T>();
-		item.text = Child(g, "Text").AddComponent<UILabel>();
-		item.icon = Child(g, "Icon").AddComponent<UISprite>();
-		item.displayGroup = Child(g, "Display").transform;
-		item.subActionsGroup = Child(g, "SubActions").transform;
-		item.particlePref = Child(g, "Particle");
-		item.particlePref.AddComponent<ParticleSystem>();
-		item.finishToogle = Child(g, "Toggle").AddComponent<UIToggle>();
-		GameObject check = Child(item.finishToogle.gameObject, "Check");
-		check.AddComponent<UISprite>();
-		check.AddComponent<TweenScale>();
-		return item;
 	}
 
 	/// <summary>The main quest runs as EnableQuestManager leaves it once the start cut-scene is over.</summary>

@@ -5,33 +5,16 @@ using Xunit;
 
 public class RoomGenTests : GameTest
 {
-	// Besides the base room's: TestManager's room stops at its bounds (so nothing subscribes OnGenerateComplete),
-	// and the generation, after the logic blocks, at placing the character (the scene's rat-hole group).
-	static readonly string[] Stops = { "Room.InitBoundColliders", "Room.InitBaseRoom", "RoomGen.UpdateCharPositionWhenMoveToRoom" };
-
 	/// <summary>
-	/// TestManager's scene in the night's house: its room (Room, RoomGen, TestManager) at the far
-	/// right of the map, level 0, with the given doors. The logic block prefabs carry their GameBlock,
-	/// the portal prefabs their Model sprite, the shade atlas its sprites.
+	/// TestManager's scene in the night's house: its room (the room's parts and TestManager) at the far
+	/// right of the map, level 0, with the given doors, and what the room's generation reads.
 	/// </summary>
 	RoomGen TestScene(int width, params int[] doors)
 	{
 		StartGame();
 		LoadSlot();
-		MapTests.BuildHouse();
-		JsonData blocks = ConfigManager.ObjectBlockConfigLogic;
-		foreach (string id in blocks.Keys) {
-			GameBlock block = Resources.Load<GameObject>("Environments/BlockLogic/" + id).AddComponent<GameBlock>();
-			block.ladder = ExtensionMethods.ContainsKey(blocks[id]["positionLevel"], "ladder");
-		}
-		foreach (string shade in ConfigManager.RoomGenConfig["extShade"].ToArrayString()) {
-			Resources.Load<Sprite>("Environments/Blocks/ExtShade/Surround_Shade_Atlas/" + shade);
-		}
-		foreach (string portal in ConfigManager.RoomGenConfig["portals"].ToArrayString()) {
-			GameObject model = new GameObject("Model");
-			model.transform.parent = Resources.Load<GameObject>("Environments/Blocks/Portal/" + portal).transform;
-			model.AddComponent<SpriteRenderer>();
-		}
+		ScenePrefabs.BuildHouse();
+		ScenePrefabs.RoomContents();
 
 		RoomData data = new RoomData("LivingRoom") { posX = 500, width = width, height = 3 };
 		data.InitHorizontalLayerY();
@@ -41,10 +24,8 @@ public class RoomGenTests : GameTest
 		}
 		GameObject go = new GameObject("LivingRoom");
 		go.SetActive(false);
-		go.AddComponent<Room>().roomData = data;
-		RoomGen gen = go.AddComponent<RoomGen>();
-		gen.fogSquarePref = StandIn.NewPrefab("FogSquare");
-		gen.fogSquarePref.AddComponent<SpriteRenderer>();
+		ScenePrefabs.RoomParts(go).roomData = data;
+		RoomGen gen = go.GetComponent<RoomGen>();
 		go.AddComponent<TestManager>().room = gen;
 		go.SetActive(true);
 		StandIn.Run(0.2f);
@@ -81,7 +62,7 @@ public class RoomGenTests : GameTest
 		AssertLayersFilled(gen);
 		Assert.Equal("Door", gen.cells[0, 7]);
 		Assert.DoesNotContain("Not enough", log);
-		MapTests.AssertStopsOnlyAt(log, Stops);
+		AssertNoException();
 	}
 
 	[Fact]
@@ -113,6 +94,6 @@ public class RoomGenTests : GameTest
 			Assert.True((bool)Config(gen.blocksMap[2, 0])["positionLevel"]["door"] && (bool)Config(gen.blocksMap[2, 1])["positionLevel"]["door"]);
 		}
 		Assert.DoesNotContain("Not enough", log);
-		MapTests.AssertStopsOnlyAt(log, Stops);
+		AssertNoException();
 	}
 }

@@ -9,7 +9,7 @@ public class SaveSlotTests : GameTest
 	string SlotFile(int slot) { return Path.Combine(dataPath, "inventoryPlayer_" + slot); }
 
 	/// <summary>The slot screen as its prefab holds it: the list of slots with its item, the delete key's prompt.</summary>
-	static ScreenGameSlot OpenSlotScreen()
+	internal static ScreenGameSlot OpenSlotScreen()
 	{
 		UIScene.Build();
 		GameObject item = StandIn.NewPrefab("ListItemGameSlot");

@@ -23,10 +23,16 @@ static class UIScene
 		form.btnCancel = Button(popup, "Technique");
 
 		// Their Start and Update follow the character and play music and effects: not on these jobs.
+		// The camera's dim effect (blur and tint, with their tweens) fades with the menu background.
 		GameObject camera = new GameObject("Main Camera");
 		camera.AddComponent<Camera>();
 		camera.AddComponent<NoiseEffect>();
-		camera.AddComponent<CameraController>().enabled = false;
+		CameraController cameraController = camera.AddComponent<CameraController>();
+		cameraController.enabled = false;
+		cameraController.depth = camera.AddComponent<DepthOfFieldScatter>();
+		cameraController.tintColor = camera.AddComponent<TintColorEffect>();
+		cameraController.tweenBlurCam = camera.AddComponent<TweenBlurCam>();
+		cameraController.tweenTintColor = camera.AddComponent<TweenTintColorEffect>();
 		SoundManager sound = new GameObject("SoundManager").AddComponent<SoundManager>();
 		sound.enabled = false;
 		sound.sfxGroup = Child(sound.gameObject, "SFX").transform;
@@ -35,7 +41,7 @@ static class UIScene
 		GameObject container = Child(background, "BackgroundContainer");
 		container.AddComponent<KeepPosition>();
 		Add<UISprite>(container, "FloorBG");
-		Add<UISprite>(container, "BackgroundDim");
+		Add<UISprite>(container, "BackgroundDim").gameObject.AddComponent<TweenAlpha>();
 
 		GameObject root = new GameObject("UI Root");
 		root.SetActive(false);

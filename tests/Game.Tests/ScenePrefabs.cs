@@ -1,0 +1,341 @@
+using LitJson;
+using UnityEngine;
+using static GameTest;
+
+/// <summary>
+/// The scene objects and prefabs (engine assets, not written here) that the night's rooms read: the
+/// house map's scene parts, the Rooms/Room prefab, the base room's parts, the loading screen and
+/// the PreloadAsset scene, the quest board, and the door and block prefabs of a generated room.
+/// Each holds only the components and fields its code reads.
+/// </summary>
+static class ScenePrefabs
+{
+	static GameObject Prefab<T>(string name) where T : Component
+	{
+		GameObject g = StandIn.NewPrefab(name);
+		g.AddComponent<T>();
+		return g;
+	}
+
+	/// <summary>The gold counter as the scene carries it: UpdateGold reads its number, then animates it.</summary>
+	static void GoldCounter()
+	{
+		UIIngame ui = UIIngame.instance;
+		ui.goldLabel.text = "0";
+		ui.goldLabel.gameObject.AddComponent<TweenNumericText>();
+		ui.goldLabelPlus.gameObject.AddComponent<UpAndGone>().enabled = false;
+		ui.goldLabelPlusPrefab = ui.goldLabelPlus.gameObject;
+	}
+
+	/// <summary>
+	/// The night's scene on the UI root (built before): the loading screen, the talks, the music, the
+	/// quest board, the tutorial's hint, and the house's objects and prefabs, with the character as
+	/// the scene holds it (EquipmentTests.CharacterRig with its CharController). The player has turned
+	/// Skip Intro on (applied as the settings screen does): the first night's start cut-scene is a job
+	/// of its own.
+	/// </summary>
+	internal static void Night()
+	{
+		GUIManager gui = GUIManager.instance;
+		ConfigManager.OptionsConfig["settings"]["Skip Intro"]["value"] = 1;
+		GUIManager.applySetting("Skip Intro");
+		Loading(gui);
+		Talks(gui.cutSceneScreen);
+		NightBoard(gui.cutSceneScreen);
+		Music();
+		QuestBoard();
+		TutorialHint();
+		GameObject ch = EquipmentTests.CharacterRig();
+		ch.AddComponent<CharController>();
+		House(ch);
+	}
+
+	/// <summary>The night's scene with its UI root, and the house built around the base by GameManager.StartGame (called by hand).</summary>
+	internal static void BuildHouse()
+	{
+		UIScene.Build();
+		Night();
+		GameManager.instance.StartCoroutine(GameManager.instance.StartGame());
+		StandIn.Frame();
+	}
+
+	/// <summary>
+	/// The scene objects the house map reads (minimap, map legend, character; the camera is the UI
+	/// scene's) and the prefabs Rooms/Map and Rooms/Room with the base room's parts.
+	/// </summary>
+	static void House(GameObject ch)
+	{
+		GameManager gm = GameManager.instance;
+		GoldCounter();
+		UIIngame ui = UIIngame.instance;
+		ui.mapIconObj = Child(ui.gameObject, "MapIcon");
+		Child(ui.mapIconObj, "icon_sprite").AddComponent<UISprite>();
+		Child(ui.mapIconObj, "icon_label").AddComponent<UILabel>();
+		ui.mapIconContainer = ui.transform;
+
+		gm.keyGroup = new GameObject("KeyGroup").transform;
+		gm.bulletsGroup = new GameObject("Bullets").transform;
+		gm.mapIconPref = Prefab<UISprite>("MapIcon");
+		gm.minimapContainer = new GameObject("MinimapGroup");
+		gm.miniMap = Child(gm.minimapContainer, "MiniMap").AddComponent<MiniMap>();
+		gm.miniMap.miniRoomPref = new[] { Prefab<UISprite>("MiniRoom") };
+		gm.miniMap.gatePref = Prefab<UISprite>("Gate");
+		gm.miniMap.linePref = Prefab<UISprite>("Line");
+		gm.miniMap.baseIconPref = Prefab<UISprite>("Icon");
+		gm.miniMap.roomsGroup = Child(Child(gm.miniMap.gameObject, "Draggable"), "RoomGroup").transform;
+		Child(gm.miniMap.roomsGroup.gameObject, "IconGroup");
+
+		gm.blopShadowPref = Prefab<SpriteRenderer>("BlopShadow");
+		gm.character = ch.GetComponent<Character>();
+		// The HUD's backpack, which a room shows: its prompts, its slots hidden until the Inventory key opens it.
+		CharBagUI bag = ui.charBag;
+		bag.btnDiscard = UIScene.Button(bag.gameObject, "Jump");
+		bag.btnBlueprint = UIScene.Button(bag.gameObject, "Dash");
+		bag.slotsGroup.SetActive(false);
+		// A door's prompt sits in the HUD's bottom-left corner, placed through the GUI camera, over its key image.
+		ui.bottomLeft = Child(ui.gameObject, "BottomLeft").transform;
+		ui.guiCamera = Add<Camera>(ui.gameObject, "GUICamera");
+		Resources.Load<GameObject>("GUI/ButtonImageTop").AddComponent<UISprite>();
+
+		Resources.Load<GameObject>("Rooms/Map").AddComponent<Map>();
+		RoomPrefab();
+		BaseRoom();
+	}
+
+	/// <summary>
+	/// Rooms/Room (its parts, and the shade atlas that the first RoomGen to start keeps for every room
+	/// after it).
+	/// </summary>
+	static void RoomPrefab()
+	{
+		RoomParts(Resources.Load<GameObject>("Rooms/Room"));
+		foreach (string shade in ConfigManager.RoomGenConfig["extShade"].ToArrayString()) {
+			Resources.Load<Sprite>("Environments/Blocks/ExtShade/Surround_Shade_Atlas/" + shade);
+		}
+	}
+
+	/// <summary>
+	/// A room: the Room with its groups and layers, the bounds (Left/Bottom/Right/Top boxes), the main
+	/// light, the door's prompt, and the RoomGen after it (its Start reads the name Room's Start gives)
+	/// with its fog.
+	/// </summary>
+	internal static Room RoomParts(GameObject go)
+	{
+		Room room = go.AddComponent<Room>();
+		room.enemiesGroup = Child(go, "Enemies").transform;
+		room.itemsGroup = Child(go, "Items").transform;
+		room.coinsGroup = Child(go, "Coins").transform;
+		room.npcsGroup = Child(go, "Npcs").transform;
+		room.bgsGroup = Child(go, "Bgs").transform;
+		room.lightsGroup = Child(go, "Lights").transform;
+		room.switchsGroup = Child(go, "Switchs").transform;
+		room.activitiesGroup = Child(go, "Activities").transform;
+		room.backgroundLayer = Child(go, "Background").transform;
+		room.foregroundLayer = Child(go, "Foreground").transform;
+		room.flatformGroup = Child(go, "Flatforms").transform;
+		room.bounds = Child(go, "Bounds").transform;
+		foreach (string side in new[] { "Left", "Bottom", "Right", "Top" }) Child(room.bounds.gameObject, side).AddComponent<BoxCollider2D>();
+		room.mainLightPref = Prefab<LightObject>("MainLight");
+		room.portalOpenGUIPref = Prompt();
+		go.AddComponent<RoomGen>().fogSquarePref = Prefab<SpriteRenderer>("FogSquare");
+		return room;
+	}
+
+	/// <summary>
+	/// What the base room's Start reads: the scene's rat-hole group and HUD groups, the base's
+	/// construction visuals (Prefabs/Construction: the production buildings' first places), the
+	/// enemies its first build preloads and the portals of its doors.
+	/// </summary>
+	static void BaseRoom()
+	{
+		GameManager gm = GameManager.instance;
+		gm.ratHoleGroup = new GameObject("RatHoleGroup").AddComponent<RatHoleGroup>().transform;
+		UIIngame ui = UIIngame.instance;
+		ui.roomNameText = Add<UILabel>(ui.gameObject, "RoomName");
+		ui.roomNameText.gameObject.AddComponent<TweenAlpha>();
+		ui.healthGroup = Child(ui.gameObject, "HealthGroup").transform;
+		ui.goldGroup = Child(ui.gameObject, "GoldGroup").transform;
+
+		GameObject construction = Resources.Load<GameObject>("Prefabs/Construction");
+		ConstructionVisual visual = construction.AddComponent<ConstructionVisual>();
+		visual.Workshop = new[] { Child(construction, "Workshop") };
+		visual.Garrison = new[] { Child(construction, "Garrison") };
+		visual.NutStorage = new[] { Child(construction, "NutStorage") };
+		visual.JunkStorage = new[] { Child(construction, "JunkStorage") };
+		foreach (JsonData enemy in ConfigManager.gameProgressConfig["enemies"]) Enemy((string)enemy);
+		Portals();
+	}
+
+	/// <summary>The door prefabs (Environments/Blocks/Portal/&lt;id&gt;): a (trigger) box and the "Model" sprite.</summary>
+	static void Portals()
+	{
+		foreach (string portal in ConfigManager.RoomGenConfig["portals"].ToArrayString()) {
+			GameObject go = Resources.Load<GameObject>("Environments/Blocks/Portal/" + portal);
+			go.AddComponent<BoxCollider2D>();
+			Add<SpriteRenderer>(go, "Model");
+		}
+	}
+
+	/// <summary>
+	/// The loading screen's parts (the black screen's Loading and Falled, its fade 0 to 1 that
+	/// calls back OnLoadingTweenFinish) on the UI scene's cut-scene screen, enabled after the boot's
+	/// intro; and the "PreloadAsset" scene, which holds the PreloadSprites object.
+	/// </summary>
+	static void Loading(GUIManager gui)
+	{
+		CutSceneScreen screen = gui.cutSceneScreen;
+		CutSceneScreen.playedCutscene = true;
+		foreach (string part in new[] { "Loading", "Falled" }) Child(screen.blackScreen.gameObject, part).SetActive(false);
+		TweenAlpha fade = screen.blackScreen.GetComponent<TweenAlpha>();
+		fade.from = 0;
+		fade.to = 1;
+		fade.enabled = false;
+		EventDelegate.Add(fade.onFinished, screen.OnLoadingTweenFinish);
+		screen.loadingGroup.SetActive(false);
+		screen.enabled = true;
+		StandIn.scenes["PreloadAsset"] = delegate { new GameObject("PreloadSprites").AddComponent<PreloadSprites>(); };
+	}
+
+	/// <summary>
+	/// The quest board (GameManager.questBoard) as the scene holds it, with its action tree, the tree's
+	/// item prefab and the side quests' group with its prefabs.
+	/// </summary>
+	internal static void QuestBoard()
+	{
+		GameObject boardObject = new GameObject("QuestBoard");
+		boardObject.AddComponent<UIPanel>();
+		boardObject.AddComponent<TweenAlpha>();
+		QuestBoard board = boardObject.AddComponent<QuestBoard>();
+		QuestActionTree tree = board.questActionTree = ActionItem<QuestActionTree>(Child(boardObject, "Tree"));
+		tree.questBoard = board;
+		tree.questNameText = tree.text;
+		tree.questActionItemPref = ActionItem<QuestActionItem>(StandIn.NewPrefab("QuestActionItem")).gameObject;
+		board.sideQuestGroup = Child(boardObject, "SideQuests").AddComponent<SideQuestGroupController>();
+		board.sideQuestGroup.sideQuestGroup = board.sideQuestGroup.transform;
+		SideQuestBoard sideQuestBoard = StandIn.NewPrefab("SideQuestBoard").AddComponent<SideQuestBoard>();
+		sideQuestBoard.descText = Child(sideQuestBoard.gameObject, "Desc").AddComponent<UILabel>();
+		sideQuestBoard.particlePref = Child(sideQuestBoard.gameObject, "Particle");
+		sideQuestBoard.particlePref.AddComponent<ParticleSystem>();
+		sideQuestBoard.seqGroup = Child(sideQuestBoard.gameObject, "Seq").transform;
+		TargetLabel label = StandIn.NewPrefab("TargetLabel").AddComponent<TargetLabel>();
+		label.targetText = Child(label.gameObject, "Text").AddComponent<UILabel>();
+		label.exclamIcon = Child(label.gameObject, "Icon").AddComponent<UISprite>();
+		label.targetToggle = label.gameObject.AddComponent<UIToggle>();
+		label.checkSprite = Child(label.gameObject, "Check").AddComponent<UISprite>();
+		sideQuestBoard.seqObjPref = label.gameObject;
+		board.sideQuestGroup.sideQuestPref = sideQuestBoard.gameObject;
+		GameManager.instance.questBoard = board;
+	}
+
+	static T ActionItem<T>(GameObject g) where T : QuestActionItem
+	{
+		T item = g.AddComponent<T>();
+		item.text = Child(g, "Text").AddComponent<UILabel>();
+		item.icon = Child(g, "Icon").AddComponent<UISprite>();
+		item.displayGroup = Child(g, "Display").transform;
+		item.subActionsGroup = Child(g, "SubActions").transform;
+		item.particlePref = Child(g, "Particle");
+		item.particlePref.AddComponent<ParticleSystem>();
+		item.finishToogle = Child(g, "Toggle").AddComponent<UIToggle>();
+		GameObject check = Child(item.finishToogle.gameObject, "Check");
+		check.AddComponent<UISprite>();
+		check.AddComponent<TweenScale>();
+		return item;
+	}
+
+	/// <summary>The cut-scene screen's talk: inactive "Dialogs" with its TalkingDialogue.</summary>
+	internal static void Talks(CutSceneScreen screen)
+	{
+		screen.dialogsGroup = Child(screen.gameObject, "Dialogs");
+		screen.talkingDialogue = screen.dialogsGroup.AddComponent<TalkingDialogue>();
+		screen.talkingDialogue.contentText = Add<UILabel>(screen.dialogsGroup, "Content");
+		screen.talkingDialogue.npcAvatar = Add<UISprite>(screen.dialogsGroup, "Avatar");
+		screen.dialogsGroup.SetActive(false);
+	}
+
+	/// <summary>The cut-scene screen's night board, with the night's number and tip.</summary>
+	static void NightBoard(CutSceneScreen screen)
+	{
+		screen.nightStoryBoard = Child(screen.gameObject, "NightStoryBoard");
+		screen.nightStoryBoard.SetActive(false);
+		screen.nightText = Add<UILabel>(screen.nightStoryBoard, "Night");
+		screen.nightStoryText = Add<UILabel>(screen.nightStoryBoard, "Story");
+	}
+
+	/// <summary>The sound manager's two theme and two ambience sources, which a room's music alternates, and the HUD's music name.</summary>
+	static void Music()
+	{
+		UIIngame.instance.musicNameLabel = Add<UILabel>(UIIngame.instance.gameObject, "MusicName");
+		SoundManager sound = SoundManager.instance;
+		sound.themeMusic = new[] { Add<AudioSource>(sound.gameObject, "Theme"), Add<AudioSource>(sound.gameObject, "Theme") };
+		sound.amMusics = new[] { Add<AudioSource>(sound.gameObject, "Ambience"), Add<AudioSource>(sound.gameObject, "Ambience") };
+	}
+
+	/// <summary>The tutorial's hint (GUI/Tutorial/TutPref): a bubble with its mark and frame, and the prefab of its label.</summary>
+	static void TutorialHint()
+	{
+		GameObject go = Resources.Load<GameObject>("GUI/Tutorial/TutPref");
+		TutorialItem hint = go.AddComponent<TutorialItem>();
+		hint.bubble = Add<UISprite>(go, "Bubble");
+		hint.mark = Add<UISprite>(go, "Mark");
+		hint.frame = Add<UISprite>(go, "Frame");
+		hint.tutLabelPref = Prefab<UILabel>("TutLabel");
+	}
+
+	/// <summary>A door's prompt: InputGUI on the Interact key, with the parts CustomButton reads, its scale tween on a child.</summary>
+	static GameObject Prompt()
+	{
+		GameObject go = StandIn.NewPrefab("PortalOpenGUI");
+		InputGUI prompt = go.AddComponent<InputGUI>();
+		prompt.buttonName = "Interact";
+		prompt.twScale = Add<TweenScale>(go, "Scale");
+		prompt.keyCodeLabel = Add<UILabel>(go, "Key");
+		prompt.actionLabel = Add<UILabel>(go, "Action");
+		prompt.targetLabel = Add<UILabel>(go, "Target");
+		prompt.circleSprite = Add<UISprite>(go, "Circle");
+		prompt.shadowSprite = Add<UISprite>(go, "Shadow");
+		return go;
+	}
+
+	/// <summary>
+	/// An enemy's prefab (Enemies/&lt;name&gt;): its box (a spawn needs it), LifeUnit and EnemyInstance
+	/// (a room saves them), movement and attack (a room places it by them), thinking and model.
+	/// </summary>
+	static void Enemy(string name)
+	{
+		GameObject go = Resources.Load<GameObject>("Enemies/" + name);
+		go.AddComponent<BoxCollider2D>();
+		go.AddComponent<Rigidbody2D>();
+		go.AddComponent<LifeUnit>();
+		go.AddComponent<EnemyMovement>();
+		go.AddComponent<EnemyAttacking>();
+		go.AddComponent<EnemyThinking>();
+		go.AddComponent<EnemyInstance>();
+		Add<Animator>(go, "Animation");
+	}
+
+	/// <summary>
+	/// What a room's generation reads: the logic blocks (Environments/BlockLogic/&lt;id&gt;, each with
+	/// its GameBlock), the chests (Prefabs/Coffers/&lt;name&gt;: a box the spawn stands on the floor),
+	/// each room's light switch (Activities/Switchs/Switch_&lt;room&gt;: its on and off sprites), a
+	/// floor dirt sprite, and the scene's effect prefabs ("Prefabs": an enemy's death particle).
+	/// </summary>
+	internal static void RoomContents()
+	{
+		JsonData blocks = ConfigManager.ObjectBlockConfigLogic;
+		foreach (string id in blocks.Keys) {
+			GameBlock block = Resources.Load<GameObject>("Environments/BlockLogic/" + id).AddComponent<GameBlock>();
+			block.ladder = ExtensionMethods.ContainsKey(blocks[id]["positionLevel"], "ladder");
+		}
+		foreach (string name in ConfigManager.coffersConfig["coffers"].Keys) Resources.Load<GameObject>("Prefabs/Coffers/" + name).AddComponent<BoxCollider2D>();
+		foreach (string name in ConfigManager.RoomGenConfig["rooms"].Keys) {
+			GameObject go = Resources.Load<GameObject>("Activities/Switchs/Switch_" + name);
+			SwitchController light = go.AddComponent<SwitchController>();
+			light.onSprite = Child(go, "On").transform;
+			light.offSprite = Child(go, "Off").transform;
+		}
+		Resources.Load<Sprite>("Environments/Common/DirtyBgAtlas/Dirt");
+		Prefabs effects = new GameObject("Prefabs").AddComponent<Prefabs>();
+		effects.particle_Enemy_Die = Prefab<ParticleSystem>("EnemyDie");
+	}
+}
