@@ -197,7 +197,7 @@ public class ConstructionTests : NightTest
 		box.npcAvatar = Add<UISprite>(talks.dialogsGroup, "Avatar");
 		talks.talkingDialogue = box;
 		talks.dialogsGroup.SetActive(false);
-		MapTests.GoldCounter();
+		ScenePrefabs.GoldCounter();
 		UnityEngine.Random.source = new Fixed(0);
 
 		// The base's night: 20 pooled points and the night's 10 give a raid chance of 60 %, won by the raiders

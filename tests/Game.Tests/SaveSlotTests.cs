@@ -9,7 +9,7 @@ public class SaveSlotTests : GameTest
 	string SlotFile(int slot) { return Path.Combine(dataPath, "inventoryPlayer_" + slot); }
 
 	/// <summary>The slot screen opened.</summary>
-	static ScreenGameSlot OpenSlotScreen()
+	internal static ScreenGameSlot OpenSlotScreen()
 	{
 		UIScene.Build();
 		UIScene.SlotScreen();

@@ -24,13 +24,16 @@ static class UIScene
 		form.btnCancel = Button(popup, "Technique");
 
 		// Their Start and Update follow the character and play music and effects: not on these jobs.
+		// The camera's dim effect (blur and tint, with their tweens) fades with the menu background.
 		GameObject camera = new GameObject("Main Camera");
 		camera.AddComponent<Camera>();
 		camera.AddComponent<NoiseEffect>();
 		CameraController cameraController = camera.AddComponent<CameraController>();
 		cameraController.enabled = false;
-		// The start screen sets the tint.
+		// The start screen sets the tint; the night's board dims through the others.
+		cameraController.depth = camera.AddComponent<DepthOfFieldScatter>();
 		cameraController.tintColor = camera.AddComponent<TintColorEffect>();
+		cameraController.tweenBlurCam = camera.AddComponent<TweenBlurCam>();
 		cameraController.tweenTintColor = camera.AddComponent<TweenTintColorEffect>();
 		SoundManager sound = new GameObject("SoundManager").AddComponent<SoundManager>();
 		sound.enabled = false;
