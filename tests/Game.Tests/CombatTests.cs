@@ -21,7 +21,7 @@ public class CombatTests : NightTest
 		LoadSlot();
 		JsonData slot = ConfigManager.InventoryPlayerConfig;
 		slot["guidedObjects"].Add("BasicMovement"); // the walking tutorial done
-		Character ch = CombatParts.Character();
+		Character ch = ScenePrefabs.Character();
 		Rigidbody2D body = ch.GetComponent<Rigidbody2D>();
 
 		StandIn.Press(KeyCode.RightArrow);
@@ -35,7 +35,7 @@ public class CombatTests : NightTest
 
 		// The starting kit gives one jump.
 		Assert.Equal(1, ch.JumpCountMax);
-		CombatParts.Land(ch);
+		ScenePrefabs.Land(ch);
 		TapAndStep(KeyCode.Space);
 		Assert.Equal(4, body.velocity.y);
 		Assert.Equal(1, (int)slot["ProgressStats"]["Jump"]);
@@ -61,13 +61,13 @@ public class CombatTests : NightTest
 		StartGame();
 		LoadSlot();
 		Random.source = new Fixed(0); // every roll hits: a critical, a drop, coins rather than a material
-		Room room = CombatParts.Room("BedRoom");
-		Character ch = CombatParts.Character();
+		Room room = ScenePrefabs.FightRoom("BedRoom");
+		Character ch = ScenePrefabs.Character();
 		EconomyTest.StartQuests();
 		JsonData goal = EconomyTest.Accept("PikeRats");
-		CombatParts.Slash("0_right"); // the sword's, facing right
-		CombatParts.Enemy("Rat").GetComponent<LifeUnit>().armor = 100;
-		CombatParts.Coin(1);
+		ScenePrefabs.Slash("0_right"); // the sword's, facing right
+		ScenePrefabs.Enemy("Rat").GetComponent<LifeUnit>().armor = 100;
+		ScenePrefabs.Coin(1);
 		GameObject rat = room.SpawnEnemy("Rat", ch.transform.position + Vector3.right);
 		StandIn.Frame();
 		// A level-0 rat before the fourth main quest is Early: 30 % off the config's health 20.
@@ -102,9 +102,9 @@ public class CombatTests : NightTest
 		StartGame();
 		LoadSlot();
 		Random.source = new Fixed(0.5); // level 1 draws its second type: Tough
-		Room room = CombatParts.Room("BedRoom");
-		Character ch = CombatParts.Character();
-		GameObject prefab = CombatParts.Enemy("Bat");
+		Room room = ScenePrefabs.FightRoom("BedRoom");
+		Character ch = ScenePrefabs.Character();
+		GameObject prefab = ScenePrefabs.Enemy("Bat");
 		EnemyMovement movement = prefab.GetComponent<EnemyMovement>();
 		movement.isFlyer = movement.isFollower = movement.isSpawner = true;
 		prefab.GetComponent<EnemyAttacking>().isCharger = true;
@@ -127,7 +127,7 @@ public class CombatTests : NightTest
 
 		// The character comes within reach, below the bat on its left diagonal.
 		ch.transform.position = bat.transform.position + new Vector3(-0.6f, -1);
-		CombatParts.Sees(thinking, ch);
+		ScenePrefabs.Sees(thinking, ch);
 		Assert.Equal(EnemyStatusEnum.FOLLOW_TARGET, thinking.status);
 		Assert.Equal(-1, movement.direction);
 		Assert.Contains(thinking, ch.followingEnemies);

@@ -47,7 +47,7 @@ public class ConstructionTests : NightTest
 	/// What the base reaches as its night goes on past the raid result: the HUD's backpack view (its gold count
 	/// animates from prefab parts not here), the base room (held) where the toys stand by their buildings, and
 	/// what closing the result starts (GameManager.EnableQuestManager): the character (its Start sets the
-	/// instance), the night's story board, the camera's dim effects, the quest board, the music sources (held).
+	/// instance), the night's story board, the quest board, the music sources.
 	/// </summary>
 	static void NightGoesOn()
 	{
@@ -57,18 +57,9 @@ public class ConstructionTests : NightTest
 		Room.instance.npcsGroup = Child(Room.instance.gameObject, "NPCs").transform;
 		foreach (string piece in new[] { "Queen", "Knight", "Rook", "Bishop" }) ConstructionManager.instance.listBuildingPos[piece] = Vector3.zero;
 		Character.instance = CharController.instance.GetComponent<Character>();
-		CutSceneScreen cutScenes = GUIManager.instance.cutSceneScreen;
-		cutScenes.nightStoryBoard = Child(cutScenes.gameObject, "NightStoryBoard");
-		cutScenes.nightText = Add<UILabel>(cutScenes.nightStoryBoard, "Night");
-		cutScenes.nightStoryText = Add<UILabel>(cutScenes.nightStoryBoard, "Story");
-		CameraController camera = CameraController.instance;
-		camera.depth = camera.gameObject.AddComponent<DepthOfFieldScatter>();
-		camera.tintColor = camera.gameObject.AddComponent<TintColorEffect>();
-		camera.tweenBlurCam = camera.gameObject.AddComponent<TweenBlurCam>();
-		camera.tweenTintColor = camera.gameObject.AddComponent<TweenTintColorEffect>();
-		EconomyTest.QuestBoard();
-		SoundManager.instance.themeMusic = new[] { EconomyTest.Held<AudioSource>("Theme") };
-		SoundManager.instance.amMusics = new[] { EconomyTest.Held<AudioSource>("Ambience") };
+		ScenePrefabs.NightBoard(GUIManager.instance.cutSceneScreen);
+		ScenePrefabs.QuestBoard();
+		ScenePrefabs.Music();
 	}
 
 	[Fact]
@@ -189,14 +180,8 @@ public class ConstructionTests : NightTest
 		// A slot past the tutorials and the first raid's guide, not yet past its tutorial talk, which the talk box types out.
 		Save["guidedObjects"].Add("BasicTut");
 		Save["guidedObjects"].Add("FirstRaided");
-		CutSceneScreen talks = GUIManager.instance.cutSceneScreen;
-		CutSceneScreen.instance = talks;
-		talks.dialogsGroup = Child(talks.gameObject, "Dialogs");
-		TalkingDialogue box = talks.dialogsGroup.AddComponent<TalkingDialogue>();
-		box.contentText = Add<UILabel>(talks.dialogsGroup, "Content");
-		box.npcAvatar = Add<UISprite>(talks.dialogsGroup, "Avatar");
-		talks.talkingDialogue = box;
-		talks.dialogsGroup.SetActive(false);
+		CutSceneScreen.instance = GUIManager.instance.cutSceneScreen;
+		ScenePrefabs.Talks(CutSceneScreen.instance);
 		ScenePrefabs.GoldCounter();
 		UnityEngine.Random.source = new Fixed(0);
 
@@ -217,7 +202,7 @@ public class ConstructionTests : NightTest
 		Assert.Equal(3, result.listItems.data.Count);
 		Assert.True(result.btn.gameObject.activeSelf);
 		StandIn.Run(3f);
-		Assert.Equal((string)ConfigManager.cutSceneConfig["talkingDialogues"]["RaidTutorial_0"]["talks"][0]["content"], box.contentText.text);
+		Assert.Equal((string)ConfigManager.cutSceneConfig["talkingDialogues"]["RaidTutorial_0"]["talks"][0]["content"], CutSceneScreen.instance.talkingDialogue.contentText.text);
 		AssertNoException();
 	}
 

@@ -38,32 +38,19 @@ public abstract class EconomyTest : GameTest
 
 	/// <summary>
 	/// Starts the QuestManager as the night's start does (EnableQuestManager), with the parts of the
-	/// scene its Start reads: a minimap, the quest board (an empty tree and side-quest group).
+	/// scene its Start reads: a minimap, the quest board.
 	/// </summary>
 	internal static void StartQuests()
 	{
 		GameManager.instance.keyGroup = Add<Transform>(GameManager.instance.uIIngame.gameObject, "KeyGroup");
 		Add<UIPanel>(GameManager.instance.uIIngame.gameObject, "MiniMap").gameObject.AddComponent<MiniMap>();
-		QuestBoard();
+		ScenePrefabs.QuestBoard();
 		GameManager.instance.npcGroup = new GameObject("npcGroup").transform;
 		StandIn.Frame();
 		GameManager.instance.questManager.enabled = true;
 		StandIn.Frame();
 	}
 
-	/// <summary>The quest board (GameManager.questBoard) with an empty tree and side-quest group.</summary>
-	internal static void QuestBoard()
-	{
-		GameObject board = new GameObject("QuestBoard");
-		board.AddComponent<UIPanel>();
-		board.AddComponent<TweenAlpha>();
-		QuestBoard questBoard = board.AddComponent<QuestBoard>();
-		questBoard.questActionTree = Add<QuestActionTree>(board, "Tree");
-		questBoard.questActionTree.subActionsGroup = questBoard.questActionTree.transform;
-		questBoard.sideQuestGroup = Add<SideQuestGroupController>(board, "SideQuests");
-		questBoard.sideQuestGroup.sideQuestGroup = questBoard.sideQuestGroup.transform;
-		GameManager.instance.questBoard = questBoard;
-	}
 
 	/// <summary>A side quest accepted: its goal copied into the slot's current quests, as AddSideQuest does.</summary>
 	internal static JsonData Accept(string quest)

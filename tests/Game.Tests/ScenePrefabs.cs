@@ -1,3 +1,4 @@
+using System.Reflection;
 using LitJson;
 using UnityEngine;
 using static GameTest;
@@ -5,7 +6,9 @@ using static GameTest;
 /// <summary>
 /// The scene objects and prefabs (engine assets, not written here) that the night's rooms read: the
 /// house map's scene parts, the Rooms/Room prefab, the base room's parts, the loading screen and
-/// the PreloadAsset scene, the quest board, and the door and block prefabs of a generated room.
+/// the PreloadAsset scene, the quest board, the door and block prefabs of a generated room; and what
+/// moving and fighting read: the character's controller and hit box, the room a fight happens in, the
+/// effect prefabs, the slash, enemy and coin prefabs.
 /// Each holds only the components and fields its code reads.
 /// </summary>
 static class ScenePrefabs
@@ -254,7 +257,7 @@ static class ScenePrefabs
 	}
 
 	/// <summary>The cut-scene screen's night board, with the night's number and tip.</summary>
-	static void NightBoard(CutSceneScreen screen)
+	internal static void NightBoard(CutSceneScreen screen)
 	{
 		screen.nightStoryBoard = Child(screen.gameObject, "NightStoryBoard");
 		screen.nightStoryBoard.SetActive(false);
@@ -263,7 +266,7 @@ static class ScenePrefabs
 	}
 
 	/// <summary>The sound manager's two theme and two ambience sources, which a room's music alternates, and the HUD's music name.</summary>
-	static void Music()
+	internal static void Music()
 	{
 		UIIngame.instance.musicNameLabel = Add<UILabel>(UIIngame.instance.gameObject, "MusicName");
 		SoundManager sound = SoundManager.instance;
@@ -298,20 +301,27 @@ static class ScenePrefabs
 	}
 
 	/// <summary>
-	/// An enemy's prefab (Enemies/&lt;name&gt;): its box (a spawn needs it), LifeUnit and EnemyInstance
-	/// (a room saves them), movement and attack (a room places it by them), thinking and model.
+	/// An enemy prefab Enemies/&lt;name&gt; (art: a blank placeholder) with the scripts it carries: its
+	/// body box, the model's animator, a flesh hit box and the main attack's trigger.
 	/// </summary>
-	static void Enemy(string name)
+	internal static GameObject Enemy(string name)
 	{
-		GameObject go = Resources.Load<GameObject>("Enemies/" + name);
-		go.AddComponent<BoxCollider2D>();
-		go.AddComponent<Rigidbody2D>();
-		go.AddComponent<LifeUnit>();
-		go.AddComponent<EnemyMovement>();
-		go.AddComponent<EnemyAttacking>();
-		go.AddComponent<EnemyThinking>();
-		go.AddComponent<EnemyInstance>();
-		Add<Animator>(go, "Animation");
+		GameObject g = Resources.Load<GameObject>("Enemies/" + name);
+		g.AddComponent<BoxCollider2D>();
+		g.AddComponent<Rigidbody2D>();
+		LifeUnit life = g.AddComponent<LifeUnit>();
+		life.teamId = 1;
+		life.materialType = MATERIAL_TYPE.flesh;
+		g.AddComponent<EnemyMovement>();
+		g.AddComponent<EnemyAttacking>();
+		g.AddComponent<EnemyThinking>();
+		g.AddComponent<EnemyInstance>();
+		Add<Animator>(g, "Animation");
+		Add<HitBox>(g, "HitBox").gameObject.AddComponent<BoxCollider2D>();
+		DamageTrigger attack = Add<DamageTrigger>(g, "AttackTrigger");
+		attack.teamId = 1;
+		attack.gameObject.AddComponent<BoxCollider2D>();
+		return g;
 	}
 
 	/// <summary>
@@ -337,5 +347,86 @@ static class ScenePrefabs
 		Resources.Load<Sprite>("Environments/Common/DirtyBgAtlas/Dirt");
 		Prefabs effects = new GameObject("Prefabs").AddComponent<Prefabs>();
 		effects.particle_Enemy_Die = Prefab<ParticleSystem>("EnemyDie");
+	}
+
+	/// <summary>
+	/// The player's character as the scene holds it (EquipmentTests.CharacterRig) with its controller
+	/// and hit box, under the UI scene, shown as the night's start shows it.
+	/// </summary>
+	internal static Character Character()
+	{
+		GameManager gm = GameManager.instance;
+		gm.uiRoot = UIScene.Build().GetComponentInParent<UIRoot>();
+		gm.blopShadowPref = StandIn.NewPrefab("BlopShadow");
+		gm.blopShadowPref.AddComponent<SpriteRenderer>();
+		TutorialManager.instance = gm.gameObject.AddComponent<TutorialManager>();
+		AchievementManager.instance = gm.gameObject.AddComponent<AchievementManager>();
+		GameObject go = EquipmentTests.CharacterRig();
+		go.AddComponent<CharController>();
+		go.GetComponent<LifeUnit>().materialType = MATERIAL_TYPE.flesh;
+		GameObject hitBox = Add<HitBox>(go, "HitBox").gameObject;
+		hitBox.AddComponent<BoxCollider2D>();
+		hitBox.AddComponent<TweenScale>(); // a crouch shrinks it
+		StandIn.Frame();
+		go.SetActive(true);
+		StandIn.Frame();
+		return go.GetComponent<Character>();
+	}
+
+	/// <summary>Physics finds no floor here: the landing that Character.CheckGrounded sees refills the jumps.</summary>
+	internal static void Land(Character ch)
+	{
+		typeof(Character).GetField("jumpCountCurrent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ch, ch.JumpCountMax);
+	}
+
+	/// <summary>Physics finds nothing here: the enemy's see-range query (EnemyThinking.FindTarget) finding the character.</summary>
+	internal static void Sees(EnemyThinking enemy, Character ch)
+	{
+		typeof(EnemyThinking).GetMethod("OnFoundTarget", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(enemy, new object[] { ch.gameObject });
+	}
+
+	/// <summary>
+	/// The room a fight happens in (its own Start, the room's build, is not on these jobs), the
+	/// effect prefabs a hit and a death instantiate, and the damage numbers' prefab.
+	/// </summary>
+	internal static Room FightRoom(string name)
+	{
+		GameObject go = new GameObject("Room");
+		Room room = go.AddComponent<Room>();
+		room.enabled = false;
+		room.roomData = new RoomData(name);
+		room.enemiesGroup = Child(go, "Enemies").transform;
+		room.coinsGroup = Child(go, "Coins").transform;
+		global::Room.instance = room;
+		GameObject prefabs = new GameObject("Prefabs");
+		Prefabs p = prefabs.AddComponent<Prefabs>();
+		p.particle_Enemy_Die = Prefab<ParticleSystem>("EnemyDie");
+		p.particle_Impact_Flesh = Prefab<ParticleSystem>("ImpactFlesh");
+		GameManager gm = GameManager.instance;
+		gm.damageUpPref = StandIn.NewPrefab("DamageUp");
+		gm.damageUpPref.AddComponent<TweenPosition>();
+		Add<UILabel>(gm.damageUpPref, "Label");
+		gm.roomGUI = new GameObject("RoomGUI").transform;
+		return room;
+	}
+
+
+
+	/// <summary>The slash prefab Prefabs/Slash/&lt;name&gt;: its particles and its damage trigger's box.</summary>
+	internal static void Slash(string name)
+	{
+		GameObject g = Resources.Load<GameObject>("Prefabs/Slash/" + name);
+		g.AddComponent<ParticleSystem>();
+		g.AddComponent<AttackSlash>();
+		Add<DamageTrigger>(g, "DamageTrigger").gameObject.AddComponent<BoxCollider2D>();
+	}
+
+	/// <summary>A coin prefab Prefabs/Misc/Coin&lt;value&gt;.</summary>
+	internal static void Coin(int value)
+	{
+		GameObject g = Resources.Load<GameObject>("Prefabs/Misc/Coin" + value);
+		g.AddComponent<Rigidbody2D>();
+		g.AddComponent<BoxCollider2D>();
+		g.AddComponent<Coin>().value = value;
 	}
 }
