@@ -357,8 +357,7 @@ static class ScenePrefabs
 	{
 		GameManager gm = GameManager.instance;
 		gm.uiRoot = UIScene.Build().GetComponentInParent<UIRoot>();
-		gm.blopShadowPref = StandIn.NewPrefab("BlopShadow");
-		gm.blopShadowPref.AddComponent<SpriteRenderer>();
+		gm.blopShadowPref = Prefab<SpriteRenderer>("BlopShadow");
 		TutorialManager.instance = gm.gameObject.AddComponent<TutorialManager>();
 		AchievementManager.instance = gm.gameObject.AddComponent<AchievementManager>();
 		GameObject go = EquipmentTests.CharacterRig();
