@@ -40,8 +40,9 @@ public class EquipmentTests : EconomyTest
 	/// <summary>The HUD's backpack view (held) with the labels and grid its UpdateData reads.</summary>
 	internal static void BackpackView()
 	{
-		CharBagUI bag = Add<CharBagUI>(GameManager.instance.uIIngame.gameObject, "CharBag");
-		bag.gameObject.SetActive(false);
+		GameObject go = Child(GameManager.instance.uIIngame.gameObject, "CharBag");
+		go.SetActive(false);
+		CharBagUI bag = go.AddComponent<CharBagUI>();
 		bag.goldText = Add<UILabel>(bag.gameObject);
 		bag.slotText = Add<UILabel>(bag.gameObject);
 		bag.slotsGrid = Add<UIGrid>(bag.gameObject);

@@ -428,4 +428,53 @@ static class ScenePrefabs
 		g.AddComponent<BoxCollider2D>();
 		g.AddComponent<Coin>().value = value;
 	}
+
+	// Backpack and full map
+
+	/// <summary>
+	/// The HUD backpack's content (CharBagUI, EquipmentTests.BackpackView): its slots in the slot grid
+	/// (ButtonBase with its Icon and Label), the selected slot's group with the material's name and the
+	/// discard question, the discard and blueprint prompts; the slots hidden, the bag shown as a room's
+	/// start shows it outside the base.
+	/// </summary>
+	internal static CharBagUI Backpack(int slots)
+	{
+		CharBagUI bag = UIIngame.instance.charBag;
+		bag.slots = new ButtonBase[slots];
+		for (int i = 0; i < slots; i++) {
+			bag.slots[i] = Add<ButtonBase>(bag.slotsGrid.gameObject, "Slot");
+			Add<UISprite>(bag.slots[i].gameObject, "Icon");
+			Add<UILabel>(bag.slots[i].gameObject, "Label");
+		}
+		bag.selectedGroup = Child(bag.gameObject, "Selected").transform;
+		bag.materialName = Add<UILabel>(bag.selectedGroup.gameObject, "MaterialName");
+		bag.discardText = Add<UILabel>(bag.selectedGroup.gameObject, "Discard");
+		bag.btnDiscard = UIScene.Button(bag.gameObject, "Jump");
+		bag.btnBlueprint = UIScene.Button(bag.gameObject, "Dash");
+		bag.slotsGroup.SetActive(false);
+		bag.gameObject.SetActive(true);
+		StandIn.Frame();
+		return bag;
+	}
+
+	/// <summary>
+	/// The HUD's minimap (GameManager.minimapContainer): its small and full groups, the minimap in the
+	/// small one with its dark backing, its draggable content and the position icon's pulse (alpha and
+	/// scale tweens).
+	/// </summary>
+	internal static MiniMap FullMap()
+	{
+		GameManager gm = GameManager.instance;
+		gm.minimapContainer = new GameObject("MinimapGroup");
+		gm.smallMiniMapGroup = Child(gm.minimapContainer, "Small").transform;
+		gm.fullMiniMapGroup = Child(gm.minimapContainer, "Full").transform;
+		gm.fullMiniMapGroup.gameObject.SetActive(false);
+		gm.miniMap = Add<UIPanel>(gm.smallMiniMapGroup.gameObject, "MiniMap").gameObject.AddComponent<MiniMap>();
+		Child(gm.miniMap.gameObject, "BlackSprite");
+		Child(gm.miniMap.gameObject, "Draggable");
+		gm.miniMap.positionIcon = Add<UISprite>(gm.miniMap.gameObject, "Position");
+		gm.miniMap.positionIcon.gameObject.AddComponent<TweenAlpha>();
+		gm.miniMap.positionIcon.gameObject.AddComponent<TweenScale>();
+		return gm.miniMap;
+	}
 }
