@@ -428,4 +428,51 @@ static class ScenePrefabs
 		g.AddComponent<BoxCollider2D>();
 		g.AddComponent<Coin>().value = value;
 	}
+
+	// Cut-scenes and tutorials
+
+	/// <summary>
+	/// The cut-scene screen's player (CutSceneGroup, inactive: its black screen with the fade, its
+	/// close button) and the start cut-scene's prefab GUI/CutScenes/StartCutScene: the video's texture
+	/// with its VideoCutScene, subtitle and movie (art: a blank movie of that name, whose duration the
+	/// config gives).
+	/// </summary>
+	internal static void StartCutScene(CutSceneScreen screen)
+	{
+		GameObject group = Child(screen.gameObject, "CutSceneGroup");
+		group.SetActive(false);
+		CutSceneGroup player = screen.cutSceenGroup = group.AddComponent<CutSceneGroup>();
+		player.blackScreen = Add<UISprite>(group, "BlackScreen");
+		player.tweenAlpha = player.blackScreen.gameObject.AddComponent<TweenAlpha>();
+		player.tweenAlpha.enabled = false;
+		player.closeButton = Child(group, "Close");
+		player.closeButton.SetActive(false);
+		GameObject go = Resources.Load<GameObject>("GUI/CutScenes/StartCutScene");
+		go.AddComponent<UITexture>();
+		go.AddComponent<AudioSource>();
+		VideoCutScene video = go.AddComponent<VideoCutScene>();
+		video.movie = Resources.Load<MovieTexture>("GUI/CutScenes/StartCutScene");
+		video.sub = Add<UILabel>(go, "Sub");
+	}
+
+	/// <summary>A one-way floor of the room (its flatforms' group), on the FlatformTrigger layer: a box the character can drop through.</summary>
+	internal static BoxCollider2D FlatformTrigger()
+	{
+		GameObject go = Child(global::Room.instance.flatformGroup.gameObject, "FlatformTrigger");
+		go.layer = LayerMask.NameToLayer("FlatformTrigger");
+		return go.AddComponent<BoxCollider2D>();
+	}
+
+	/// <summary>
+	/// Physics finds no floor here: the character standing for a frame on the box its ground check
+	/// (off for that frame) would find, which stays the box it last stood on.
+	/// </summary>
+	internal static void StandOn(Character ch, BoxCollider2D floor)
+	{
+		typeof(Character).GetField("flatformCollider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ch, floor);
+		ch.enabled = false;
+		ch.isGrounded = true;
+		StandIn.Frame();
+		ch.enabled = true;
+	}
 }
