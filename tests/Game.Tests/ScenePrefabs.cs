@@ -428,4 +428,115 @@ static class ScenePrefabs
 		g.AddComponent<BoxCollider2D>();
 		g.AddComponent<Coin>().value = value;
 	}
+
+	// Boss TheTree
+
+	/// <summary>
+	/// A boss's room as its portal opens it (BossRoomPortal.Start, then Room.Start, disabled here: its
+	/// build is not on this job): the room a fight happens in, the static &lt;boss&gt;Room, a boss room,
+	/// whose escape is the BedRoom its portal stood in, at the portal's place; Rooms/Room with its Room
+	/// disabled (the room the escape loads); the scene's boss health bar (its slider, icon and phase
+	/// flag, hidden), arrow indicators (their arrow prefab), bullets, the minimap group (hidden in a
+	/// boss room) and the map (disabled: the house it builds is not on this job); and the teleport and
+	/// wood impact effects.
+	/// </summary>
+	internal static Room BossRoom(string boss)
+	{
+		Room room = FightRoom(boss + "Room");
+		room.roomData.isStatic = true;
+		room.isBossRoom = true;
+		room.roomData.escapeRoom = new RoomData("BedRoom");
+		room.roomData.escapeRoom.boss = new JsonData();
+		room.roomData.escapeRoom.boss["position"] = "30,0";
+		room.roomData.escapePos = new Vector3(30, 0);
+		Resources.Load<GameObject>("Rooms/Room").AddComponent<Room>().enabled = false;
+
+		GameManager gm = GameManager.instance;
+		GameObject bar = new GameObject("BossHealthBar");
+		bar.SetActive(false);
+		gm.bossHealthBar = bar.AddComponent<BossHealthBar>();
+		Add<UISlider>(bar, "Slider");
+		gm.bossHealthBar.bossIcon = Add<UISprite>(bar, "Icon");
+		gm.bossHealthBar.flag = Child(bar, "Flag").transform;
+		ArrowIndicatorController arrows = new GameObject("ArrowIndicators").AddComponent<ArrowIndicatorController>();
+		ArrowIndicator arrow = Prefab<ArrowIndicator>("Arrow").GetComponent<ArrowIndicator>();
+		arrow.targetIcon = Add<UISprite>(arrow.gameObject, "Icon");
+		arrow.arrowTrans = Child(arrow.gameObject, "Pointer").transform;
+		arrow.twPos = arrow.arrowTrans.gameObject.AddComponent<TweenPosition>();
+		arrows.arrowPref = arrow.gameObject;
+		gm.bulletsGroup = new GameObject("Bullets").transform;
+		gm.minimapContainer = new GameObject("MinimapGroup");
+		gm.minimapContainer.SetActive(false);
+		Map map = new GameObject("Map").AddComponent<Map>();
+		map.enabled = false;
+		map.miniMap = Add<MiniMap>(gm.minimapContainer, "MiniMap");
+		Map.instance = map;
+		Prefabs effects = Prefabs.instance;
+		effects.particle_Enemy_Teleport = Prefab<ParticleSystem>("TeleportIn");
+		effects.particle_Enemy_Teleport_to = Prefab<ParticleSystem>("TeleportOut");
+		effects.particle_Impact_Wood = Prefab<ParticleSystem>("ImpactWood");
+		return room;
+	}
+
+	/// <summary>
+	/// The boss prefab Enemies/Bosses/TheTree: its life (team 1, 3000, wood) and damage scaler, the
+	/// face (its hit box, 0.3 s scale tween, animator and the explosion its death plays), the face's 5
+	/// places, the 10 spore and 20 seed places, the spores' group, the spawns' group of 3, the spore
+	/// prefab (TheSpore: its growth stages, flight tween, life and hit box; no death burst, which the
+	/// stand-in's CFX_AutoDestructShuriken would never remove from the spores' group), and its timers
+	/// as [min, max] pairs, long enough that no attack and no timed hiding comes within the fight.
+	/// </summary>
+	internal static void TheTree()
+	{
+		GameObject go = Resources.Load<GameObject>("Enemies/Bosses/TheTree");
+		LifeUnit life = go.AddComponent<LifeUnit>();
+		life.teamId = 1;
+		life.healthMax = life.health = 3000;
+		life.materialType = MATERIAL_TYPE.wood;
+		go.AddComponent<DamageScaler>();
+		TheTree tree = go.AddComponent<TheTree>();
+		tree.mainBossName = "TheTree";
+		tree.nameList = new[] { "TheTree" };
+		tree.treeLifeUnit = life;
+		tree.face = Child(go, "Face");
+		tree.face.AddComponent<HitBox>();
+		tree.face.AddComponent<BoxCollider2D>();
+		tree.face.AddComponent<TweenScale>().duration = 0.3f;
+		Add<Animator>(tree.face, "Animation");
+		PlayExplosionRenderer explosion = Add<PlayExplosionRenderer>(tree.face, "Explosion");
+		explosion.enabled = false;
+		explosion.gameObject.AddComponent<BoxCollider2D>();
+		explosion.explodePref = Prefab<ParticleSystem>("Explosion");
+		tree.facePositions = Places(go, "FacePositions", 5, new Vector3(-8, 4), Vector3.right * 4);
+		tree.sporePositions = Places(go, "SporePositions", 10, new Vector3(-9, 1), Vector3.right * 2);
+		tree.seedPositions = Places(go, "SeedPositions", 20, new Vector3(-10, 10), Vector3.right);
+		tree.sporesGroup = Child(go, "Spores").transform;
+		tree.spawnsGroup = Places(go, "Spawns", 3, new Vector3(-6, 0), Vector3.right * 6);
+		tree.missileTimer = tree.blowTimer = tree.flowerTimer = tree.dropSeedsTimer = tree.transformTimer = new float[] { 60, 60 };
+
+		GameObject spore = StandIn.NewPrefab("Spore");
+		TheSpore theSpore = spore.AddComponent<TheSpore>();
+		theSpore.Spores = new Transform[3];
+		for (int i = 0; i < 3; i++) {
+			theSpore.Spores[i] = Child(spore, "Spore" + i).transform;
+			Add<Animator>(theSpore.Spores[i].gameObject, "Animation");
+			theSpore.Spores[i].gameObject.SetActive(i == 0);
+		}
+		spore.AddComponent<TweenPosition>().enabled = false;
+		LifeUnit sporeLife = spore.AddComponent<LifeUnit>();
+		sporeLife.teamId = 1;
+		sporeLife.healthMax = 100;
+		sporeLife.materialType = MATERIAL_TYPE.wood;
+		sporeLife.createDiedParticle = false;
+		Add<HitBox>(spore, "HitBox").gameObject.AddComponent<BoxCollider2D>();
+		tree.sporePref = spore;
+	}
+
+	/// <summary>A group of count places, the first at start, each the step after the one before.</summary>
+	static Transform Places(GameObject parent, string name, int count, Vector3 start, Vector3 step)
+	{
+		GameObject group = Child(parent, name);
+		for (int i = 0; i < count; i++) Child(group, name + i).transform.localPosition = start + step * i;
+		return group.transform;
+	}
 }
