@@ -428,4 +428,174 @@ static class ScenePrefabs
 		g.AddComponent<BoxCollider2D>();
 		g.AddComponent<Coin>().value = value;
 	}
+
+	// Activities
+
+	/// <summary>
+	/// The room an activity stands in (FightRoom with its activities, items and lights groups, the
+	/// current room), drawn on the minimap as the map draws each room, with the prefab of its icons;
+	/// the HUD's bottom-left corner the prompts sit in, placed through the GUI camera over their key
+	/// image (GUI/ButtonImageTop); and the HUD's gold panel.
+	/// </summary>
+	internal static Room ActivityRoom(string name)
+	{
+		Room room = FightRoom(name);
+		room.activitiesGroup = Child(room.gameObject, "Activities").transform;
+		room.itemsGroup = Child(room.gameObject, "Items").transform;
+		room.lightsGroup = Child(room.gameObject, "Lights").transform;
+		GameManager gm = GameManager.instance;
+		gm.room = room.transform;
+		gm.mapIconPref = Prefab<UISprite>("MapIcon");
+		gm.keyGroup = new GameObject("KeyGroup").transform;
+		gm.miniMap = new GameObject("MiniMap").AddComponent<MiniMap>();
+		gm.miniMap.miniRoomPref = new[] { Prefab<UISprite>("MiniRoom") };
+		gm.miniMap.roomsGroup = Child(gm.miniMap.gameObject, "RoomGroup").transform;
+		GameObject map = new GameObject("Map");
+		map.SetActive(false);
+		gm.miniMap.map = map.AddComponent<Map>();
+		gm.miniMap.AddRoom(room.roomData, 0, 0);
+		UIIngame ui = UIIngame.instance;
+		ui.bottomLeft = Child(ui.gameObject, "BottomLeft").transform;
+		ui.guiCamera = Add<Camera>(ui.gameObject, "GUICamera");
+		ui.goldGroup = Add<UIPanel>(ui.gameObject, "GoldGroup").transform;
+		Resources.Load<GameObject>("GUI/ButtonImageTop").AddComponent<UISprite>();
+		return room;
+	}
+
+	/// <summary>Physics finds no floor here: the character standing still on one (its own ground check off).</summary>
+	internal static void Stand(Character ch)
+	{
+		ch.enabled = false;
+		ch.isGrounded = true;
+	}
+
+	/// <summary>A held activity's prefab Activities/&lt;name&gt;: its trigger box, the looks before and after, its prompt and the prompt's place.</summary>
+	static T Activity<T>(string name) where T : InteractObject
+	{
+		GameObject go = Resources.Load<GameObject>("Activities/" + name);
+		go.AddComponent<BoxCollider2D>().isTrigger = true;
+		T activity = go.AddComponent<T>();
+		activity.preInteractGroup = Child(go, "PreInteract").transform;
+		activity.aftInteractGroup = Child(go, "AftInteract").transform;
+		activity.openLabelPref = Prompt();
+		activity.openLabelPos = Child(go, "OpenLabelPos").transform;
+		return activity;
+	}
+
+	/// <summary>
+	/// The slot machine (Activities/SlotMachine) and its screen's prefab (SlotMachineUI): the pay
+	/// table, three columns of three symbols, the bet label, the rewards row with its item prefab,
+	/// the spin, close and rewards prompts; and the backpack's gold counter that a bet counts down.
+	/// </summary>
+	internal static void SlotMachine()
+	{
+		UILabel gold = UIIngame.instance.charBag.goldText;
+		gold.text = "0";
+		gold.gameObject.AddComponent<TweenNumericText>();
+		GameObject go = StandIn.NewPrefab("SlotMachineUI");
+		SlotMachineUI ui = go.AddComponent<SlotMachineUI>();
+		ui.slotsTable = Add<SlotTable>(go, "SlotTable");
+		ui.slotsTable.linesGroup = Child(ui.slotsTable.gameObject, "Lines").transform;
+		ui.slotsTable.twPosTable = ui.slotsTable.gameObject.AddComponent<TweenPosition>();
+		ui.slotsTable.twRotArrows = ui.slotsTable.gameObject.AddComponent<TweenRotation>();
+		ui.slotsColumnTrans = Child(go, "Columns").transform;
+		for (int i = 0; i < 3; i++) {
+			GameObject column = Child(ui.slotsColumnTrans.gameObject, "Column");
+			column.AddComponent<SlotsColumn>();
+			for (int j = 0; j < 3; j++) Add<UISprite>(column, "Item");
+		}
+		ui.lblCoinAmount = Add<UILabel>(go, "CoinAmount");
+		ui.lblCoinAmount.gameObject.AddComponent<TweenScale>();
+		ui.slotsRewards = Child(go, "Rewards").transform;
+		ui.startSpinBtn = UIScene.Button(go, "Jump").gameObject;
+		ui.startSpinBtn.AddComponent<UIWidget>();
+		UIScene.Button(Child(go, "BottomRightAnchor"), "Technique");
+		UIScene.Button(Child(go, "LeftAnchor"), "Interact");
+		ListItem reward = Prefab<ListItem>("RewardItem").GetComponent<ListItem>();
+		reward.gameObject.AddComponent<TweenAlpha>();
+		reward.label = Add<UILabel>(reward.gameObject, "Label");
+		reward.icon = Add<UISprite>(reward.gameObject, "Icon");
+		reward.topLabel = Add<UILabel>(reward.gameObject, "TopLabel");
+		ui.rewardItemPref = reward.gameObject;
+		Activity<SlotMachine>("SlotMachine").slotMachineUIPref = go;
+	}
+
+	/// <summary>A diary page Activities/DiaryPage&lt;n&gt; (DiaryPaper) and the prefab of the page it shows (DiaryPage: its text and signature).</summary>
+	internal static void DiaryPage(int n)
+	{
+		DiaryPage page = Prefab<DiaryPage>("DiaryPage").GetComponent<DiaryPage>();
+		page.lbContent = Add<UILabel>(page.gameObject, "Content");
+		page.lbSignature = Add<UILabel>(page.gameObject, "Signature");
+		Activity<DiaryPaper>("DiaryPage" + n).DiaryPagePref = page.gameObject;
+	}
+
+	/// <summary>
+	/// The chests Prefabs/Coffers/&lt;name&gt; (Coffer: box, prompt, closed, open and glow sprites),
+	/// the particle an item drop plays (GUIManager.cofferItemParticle) and the card it shows
+	/// (Prefabs/Coffers/ScrollDrop with its label and its InvCard prefab, placed through the UI camera).
+	/// </summary>
+	internal static void Coffers()
+	{
+		foreach (string name in ConfigManager.coffersConfig["coffers"].Keys) {
+			GameObject go = Resources.Load<GameObject>("Prefabs/Coffers/" + name);
+			go.AddComponent<BoxCollider2D>().isTrigger = true;
+			Coffer coffer = go.AddComponent<Coffer>();
+			coffer.openLabelPref = Prompt();
+			coffer.closeSprite = Add<SpriteRenderer>(go, "Close");
+			coffer.openSprite = Add<SpriteRenderer>(go, "Open");
+			coffer.glowSprite = Add<SpriteRenderer>(go, "Glow");
+		}
+		GUIManager gui = GUIManager.instance;
+		gui.cofferItemParticle = Prefab<ParticleSystem>("CofferItemParticle");
+		gui.tooltipContainer = Child(gui.gameObject, "Tooltips");
+		gui.uiCamera.gameObject.AddComponent<Camera>();
+		GameObject card = Resources.Load<GameObject>("Prefabs/Coffers/ScrollDrop");
+		ScrollDrop drop = card.AddComponent<ScrollDrop>();
+		drop.label = Add<UILabel>(card, "Label");
+		drop.label.gameObject.AddComponent<TweenAlpha>();
+		drop.invCardPrefab = InvCard();
+	}
+
+	/// <summary>An item card's prefab (InvCard): its labels, sprites, stats, skills list and stars, its panel and scale tween.</summary>
+	static GameObject InvCard()
+	{
+		GameObject go = StandIn.NewPrefab("InvCard");
+		go.AddComponent<UIPanel>();
+		go.AddComponent<TweenScale>();
+		InvCard card = go.AddComponent<InvCard>();
+		card.labelLabel = Add<UILabel>(go, "Label");
+		card.labelDesc = Add<UILabel>(go, "Desc");
+		card.background = Add<UISprite>(go, "Background");
+		card.spriteNew = Add<UISprite>(go, "New");
+		card.spriteIcon = Add<UISprite>(go, "Icon");
+		card.spriteStat1 = Add<UISprite>(go, "Stat1");
+		card.spriteStat2 = Add<UISprite>(go, "Stat2");
+		card.labelStat1 = Add<UILabel>(go, "LabelStat1");
+		card.labelStat2 = Add<UILabel>(go, "LabelStat2");
+		card.spriteTypeBG = Add<UISprite>(go, "TypeBG");
+		card.spriteTypeIcon = Add<UISprite>(go, "TypeIcon");
+		card.spriteBackface = Add<UISprite>(go, "Backface");
+		card.listStats = Add<ListBaseSimple>(go, "Stats");
+		card.starContainer = Child(go, "Stars");
+		for (int i = 0; i < 5; i++) Add<UISprite>(card.starContainer, "Star");
+		return go;
+	}
+
+	/// <summary>A breakable's prefab Prefabs/BrokenItems/&lt;name&gt; (BrokenItem): its sprite, box and body, and its tiles, hidden until it breaks.</summary>
+	internal static void BrokenItem(string name)
+	{
+		GameObject go = Resources.Load<GameObject>("Prefabs/BrokenItems/" + name);
+		go.AddComponent<SpriteRenderer>();
+		go.AddComponent<BoxCollider2D>();
+		go.AddComponent<Rigidbody2D>();
+		go.AddComponent<BrokenItem>();
+		for (int i = 0; i < 4; i++) Add<SpriteRenderer>(go, "Tile").gameObject.SetActive(false);
+	}
+
+	/// <summary>The room's generation placing its chest or a breakable (Room.SpawnCoffer/SpawnItem, private), as InitItems does.</summary>
+	internal static object Spawns(Room room, string method, params object[] args)
+	{
+		System.Type[] types = System.Array.ConvertAll(args, a => a.GetType());
+		return typeof(Room).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, types, null).Invoke(room, args);
+	}
 }
