@@ -20,9 +20,10 @@ public abstract class GameTest : IDisposable
 	{
 		StandIn.dataPath = dataPath;
 		StandIn.Reset();
-		// A new start: no room is being generated or preloaded, no door opened, the intro not skipped
-		// (static state that an earlier test leaves; the clock starts again).
+		// A new start: no room is being generated or preloaded, no loading locks the keys, no door opened,
+		// the intro not skipped (static state that an earlier test leaves; the clock starts again).
 		RoomGen.generating = RoomGen.generateComplete = false;
+		GUIManager.hotLock = false;
 		PreloadSprites.loading = false;
 		PreloadSprites.loadedRooms.Clear();
 		RoomPortal.lastOpenTime = 0;

@@ -12,10 +12,8 @@ static class UIScene
 {
 	public static GUIManager Build()
 	{
-		// Static across scenes: the start screen is a prefab built only where a test opens it, and a
-		// loading that an earlier test left unfinished would keep the keys locked.
+		// Static across scenes: the start screen is a prefab built only where a test opens it.
 		GUIManager.isMainMenuOpenOnStart = false;
-		GUIManager.hotLock = false;
 		Resources.Load<GameObject>("GUI/ButtonImage").AddComponent<UISprite>();
 		GameObject popup = Resources.Load<GameObject>("GUI/FormPopUp");
 		FormPopUp form = popup.AddComponent<FormPopUp>();
