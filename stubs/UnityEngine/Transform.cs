@@ -19,17 +19,17 @@ namespace UnityEngine
 
 		public Vector3 position
 		{
-			get { return p == null ? lp : p.TransformPoint(lp); }
-			set { lp = p == null ? value : p.InverseTransformPoint(value); }
+			get { return (object)p == null ? lp : p.TransformPoint(lp); }
+			set { lp = (object)p == null ? value : p.InverseTransformPoint(value); }
 		}
 
 		public Quaternion rotation
 		{
-			get { return p == null ? lr : p.rotation * lr; }
-			set { lr = p == null ? value : Quaternion.Inverse(p.rotation) * value; }
+			get { return (object)p == null ? lr : p.rotation * lr; }
+			set { lr = (object)p == null ? value : Quaternion.Inverse(p.rotation) * value; }
 		}
 
-		internal Vector3 lossyScale { get { return p == null ? ls : Scale(p.lossyScale, ls, false); } }
+		internal Vector3 lossyScale { get { return (object)p == null ? ls : Scale(p.lossyScale, ls, false); } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
@@ -48,10 +48,10 @@ namespace UnityEngine
 				Vector3 wp = position, wsc = lossyScale;
 				Quaternion wr = rotation;
 				bool was = go.Live;
-				if (p != null) p.kids.Remove(this);
+				if ((object)p != null) p.kids.Remove(this);
 				p = value;
-				if (p != null) p.kids.Add(this);
-				ls = p == null ? wsc : Scale(wsc, p.lossyScale, true);
+				if ((object)p != null) p.kids.Add(this);
+				ls = (object)p == null ? wsc : Scale(wsc, p.lossyScale, true);
 				rotation = wr;
 				position = wp;
 				StandIn.Changed(go, was);
@@ -88,7 +88,7 @@ namespace UnityEngine
 
 		public Vector3 InverseTransformPoint(Vector3 position)
 		{
-			if (p != null) position = p.InverseTransformPoint(position);
+			if ((object)p != null) position = p.InverseTransformPoint(position);
 			return Scale(Quaternion.Inverse(lr) * (position - lp), ls, true);
 		}
 

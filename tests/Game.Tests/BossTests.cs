@@ -54,8 +54,7 @@ public class BossTests : NightTest
 			if (tree.face.activeSelf) continue;
 			hidings.Add(life.health + ": " + tree.sporesGroup.childCount);
 			foreach (HitBox spore in tree.sporesGroup.GetComponentsInChildren<HitBox>()) spore.gameObject.SendMessage("OnTriggerEnter2D", weapon.GetComponent<Collider2D>());
-			StandIn.Frame();
-			StandIn.Frame();
+			StandIn.Run(0.1f); // the spores and their death bursts gone
 			Assert.True(tree.face.activeSelf);
 		}
 		Assert.Equal(new[] { "2200: 1", "1400: 1", "600: 2" }, hidings);

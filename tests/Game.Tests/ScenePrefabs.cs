@@ -400,6 +400,7 @@ static class ScenePrefabs
 		GameObject prefabs = new GameObject("Prefabs");
 		Prefabs p = prefabs.AddComponent<Prefabs>();
 		p.particle_Enemy_Die = Prefab<ParticleSystem>("EnemyDie");
+		p.particle_Enemy_Die.AddComponent<CFX_AutoDestructShuriken>().enabled = false; // a death enables it
 		p.particle_Impact_Flesh = Prefab<ParticleSystem>("ImpactFlesh");
 		GameManager gm = GameManager.instance;
 		gm.damageUpPref = StandIn.NewPrefab("DamageUp");
@@ -519,8 +520,7 @@ static class ScenePrefabs
 	internal static void StandOn(Character ch, BoxCollider2D floor)
 	{
 		typeof(Character).GetField("flatformCollider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ch, floor);
-		ch.enabled = false;
-		ch.isGrounded = true;
+		Stand(ch);
 		StandIn.Frame();
 		ch.enabled = true;
 	}
@@ -578,8 +578,7 @@ static class ScenePrefabs
 	/// The boss prefab Enemies/Bosses/TheTree: its life (team 1, 3000, wood) and damage scaler, the
 	/// face (its hit box, 0.3 s scale tween, animator and the explosion its death plays), the face's 5
 	/// places, the 10 spore and 20 seed places, the spores' group, the spawns' group of 3, the spore
-	/// prefab (TheSpore: its growth stages, flight tween, life and hit box; no death burst, which the
-	/// stand-in's CFX_AutoDestructShuriken would never remove from the spores' group), and its timers
+	/// prefab (TheSpore: its growth stages, flight tween, life and hit box), and its timers
 	/// as [min, max] pairs, long enough that no attack and no timed hiding comes within the fight.
 	/// </summary>
 	internal static void TheTree()
@@ -623,7 +622,6 @@ static class ScenePrefabs
 		sporeLife.teamId = 1;
 		sporeLife.healthMax = 100;
 		sporeLife.materialType = MATERIAL_TYPE.wood;
-		sporeLife.createDiedParticle = false;
 		Add<HitBox>(spore, "HitBox").gameObject.AddComponent<BoxCollider2D>();
 		tree.sporePref = spore;
 	}
