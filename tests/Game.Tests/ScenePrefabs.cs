@@ -95,10 +95,7 @@ static class ScenePrefabs
 		bag.btnDiscard = UIScene.Button(bag.gameObject, "Jump");
 		bag.btnBlueprint = UIScene.Button(bag.gameObject, "Dash");
 		bag.slotsGroup.SetActive(false);
-		// A door's prompt sits in the HUD's bottom-left corner, placed through the GUI camera, over its key image.
-		ui.bottomLeft = Child(ui.gameObject, "BottomLeft").transform;
-		ui.guiCamera = Add<Camera>(ui.gameObject, "GUICamera");
-		Resources.Load<GameObject>("GUI/ButtonImageTop").AddComponent<UISprite>();
+		PromptCorner();
 
 		Resources.Load<GameObject>("Rooms/Map").AddComponent<Map>();
 		RoomPrefab();
@@ -283,6 +280,15 @@ static class ScenePrefabs
 		hint.mark = Add<UISprite>(go, "Mark");
 		hint.frame = Add<UISprite>(go, "Frame");
 		hint.tutLabelPref = Prefab<UILabel>("TutLabel");
+	}
+
+	/// <summary>The HUD's bottom-left corner that a prompt sits in, placed through the GUI camera, over its key image (GUI/ButtonImageTop).</summary>
+	static void PromptCorner()
+	{
+		UIIngame ui = UIIngame.instance;
+		ui.bottomLeft = Child(ui.gameObject, "BottomLeft").transform;
+		ui.guiCamera = Add<Camera>(ui.gameObject, "GUICamera");
+		Resources.Load<GameObject>("GUI/ButtonImageTop").AddComponent<UISprite>();
 	}
 
 	/// <summary>A door's prompt: InputGUI on the Interact key, with the parts CustomButton reads, its scale tween on a child.</summary>
@@ -639,8 +645,7 @@ static class ScenePrefabs
 	/// <summary>
 	/// The room an activity stands in (FightRoom with its activities, items and lights groups, the
 	/// current room), drawn on the minimap as the map draws each room, with the prefab of its icons;
-	/// the HUD's bottom-left corner the prompts sit in, placed through the GUI camera over their key
-	/// image (GUI/ButtonImageTop); and the HUD's gold panel.
+	/// the HUD's corner the prompts sit in (PromptCorner); and the HUD's gold panel.
 	/// </summary>
 	internal static Room ActivityRoom(string name)
 	{
@@ -659,11 +664,8 @@ static class ScenePrefabs
 		map.SetActive(false);
 		gm.miniMap.map = map.AddComponent<Map>();
 		gm.miniMap.AddRoom(room.roomData, 0, 0);
-		UIIngame ui = UIIngame.instance;
-		ui.bottomLeft = Child(ui.gameObject, "BottomLeft").transform;
-		ui.guiCamera = Add<Camera>(ui.gameObject, "GUICamera");
-		ui.goldGroup = Add<UIPanel>(ui.gameObject, "GoldGroup").transform;
-		Resources.Load<GameObject>("GUI/ButtonImageTop").AddComponent<UISprite>();
+		PromptCorner();
+		UIIngame.instance.goldGroup = Add<UIPanel>(UIIngame.instance.gameObject, "GoldGroup").transform;
 		return room;
 	}
 
