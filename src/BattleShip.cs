@@ -50,7 +50,8 @@ public class BattleShip : BossBase
             if (bunkerGroup.transform.childCount == 4)
             {
                 died = true;
-                Destroy(walkingGroup.gameObject);
+                if (walkingGroup != null)
+                    Destroy(walkingGroup.gameObject);
                 Destroy(gameObject, 4f);
             }
         }
@@ -218,7 +219,7 @@ public class BattleShip : BossBase
             {
                 shooter.SetTarget(this.target);
             }
-            EnemySpawner[] spawners = walkingGroup.GetComponentsInChildren<EnemySpawner>();
+            EnemySpawner[] spawners = bunkerGroup.GetComponentsInChildren<EnemySpawner>();
             foreach (EnemySpawner spawner in spawners)
             {
                 spawner.enabled = true;
