@@ -58,7 +58,7 @@ public class Blink : ThrowWeapon
 		CharController.instance.IncreaseLockControllerCount();
 		transform.FindChild("Animation").gameObject.SetActive(false);
 		particle_Blink_in.SetActive (true);
-		var ps = particle_Blink_out.GetComponent<ParticleSystem> ();
+		var ps = particle_Blink_in.GetComponent<ParticleSystem> ();
 		ps.Play (true);
 	}
 	public override void Use(Transform target)
