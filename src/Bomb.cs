@@ -29,6 +29,9 @@ public class Bomb : MonoBehaviour {
 
 	void Explode()
 	{
+		if(exploded)
+			return;
+		exploded = true;
 		// The damage trigger lives only 0.1 s, long enough for one burst of hits.
 		GameObject damageTriggerObject = Instantiate(damageTriggerPref) as GameObject;
 		damageTriggerObject.transform.position = transform.position;
