@@ -89,6 +89,7 @@ public class BoxBase : MonoBehaviour {
 					return;
 				}
 				boxObj = SpawnBox();
+				isOut = false;
 				waitTime = waitTimer;
 			}
 		}
@@ -96,7 +97,7 @@ public class BoxBase : MonoBehaviour {
 			if (Vector3.Distance(boxObj.transform.position,spawnPos.position) > 2 && !isOut) {
 				isOut = true;
 			}
-			// isOut is never reset here; it stays true for every later box as well.
+			// isOut is not reset here; it is cleared when the next box is spawned.
 			if (isOut && boxLifeTime >= 0) {
 				boxLifeTime -= Time.deltaTime;
 				if (boxLifeTime < 0) {
