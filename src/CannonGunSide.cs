@@ -88,7 +88,7 @@ public class CannonGunSide : DamageScaler {
                 }
                 else if (pT < cT )
                 {
-                    y += sin * pT + 0.5f * _g * pT * pT ;
+                    y += vtDir.y * pT - 0.5f * _g * pT * pT ;
 
                 }
                 else
