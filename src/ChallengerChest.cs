@@ -196,7 +196,12 @@ public class ChallengerChest : Coffer
 	}
 
 	private void LitEmUp() {
-		if(!this.challengeStarted) {
+		// A room with no lights can't host this challenge, so the chest removes itself instead.
+		if(Room.instance.lightsGroup.childCount == 0) {
+			GameObject.Destroy(this.gameObject);
+			this.removeChallenge();
+			return;
+		} if(!this.challengeStarted) {
 			InitChallengeUI();
 			Debug.Log("Challenge : " + this.ChallengesName[this.index]);
 			this.maxTime = Room.instance.lightsGroup.childCount*ConfigManager.challengeConfig[this.ChallengesName[this.index]]["timeRate"].ToFloat();
