@@ -57,6 +57,6 @@ public class ChangeLayer : MonoBehaviour {
 		}
 		void ChangeLayerUpTay1 ()
 		{
-			chan2.sortingOrder -= 10;
+			chan2.sortingOrder += 10;
 		}
 }
