@@ -1074,9 +1074,11 @@ public class Character : MonoBehaviour
 			jumpFlag = false;
 			return;
 		}
+		bool wasWalling = isWalling;
 		if (isWalling)
 		{
 			SetWalling(walling: false);
+			jumpCountCurrent++;
 		}
 		jumpFlag = false;
 		// Coyote time: a jump within 0.15 s of walking off an edge refunds the jump lost in
@@ -1103,7 +1105,7 @@ public class Character : MonoBehaviour
 		{
 			SetLookUp(lookUp: false);
 		}
-		if (flatformCollider != null && vAxis == -1 && flatformCollider.gameObject.layer == LayerMask.NameToLayer("FlatformTrigger"))
+		if (isGrounded && flatformCollider != null && vAxis == -1 && flatformCollider.gameObject.layer == LayerMask.NameToLayer("FlatformTrigger"))
 		{
 			if (TutorialManager.instance.crStep == "0c")
 			{
@@ -1124,7 +1126,7 @@ public class Character : MonoBehaviour
 		}
 		else
 		{
-			if (isWalling)
+			if (wasWalling)
 			{
 				// The wall jump goes opposite to held input at 3/4 run speed and 2.7/4 jump speed.
 				// Steering is locked for WallingJumpTime so the push-off is not overridden.

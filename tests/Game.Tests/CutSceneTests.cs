@@ -57,9 +57,12 @@ public class CutSceneTests : NightTest
 		Tap(KeyCode.Space);
 		Assert.Equal("0c", tutorial.crStep);
 		ScenePrefabs.Land(ch);
+		ScenePrefabs.Stand(ch); // on the floor it landed on
 		StandIn.Press(KeyCode.DownArrow);
 		Tap(KeyCode.Space);
+		ch.Jump(); // the buffered jump, as the next physics step (its ground check off) does it
 		StandIn.Release(KeyCode.DownArrow);
+		ch.enabled = true;
 		StandIn.Frame();
 		Assert.Equal("0d", tutorial.crStep);
 		ScenePrefabs.Slash("0_right");
