@@ -124,8 +124,8 @@ public class CharacterClone : Character
         // effect.
         restartDelay = goParticleDie.GetComponent<ParticleSystem>().startLifetime;
         Destroy(goParticleDie, restartDelay);
-        goParticleDie.transform.parent = transform;
-        goParticleDie.transform.localPosition = Vector3.zero;
+        goParticleDie.transform.parent = GameManager.instance.bulletsGroup;
+        goParticleDie.transform.position = transform.position;
 
         
     }
