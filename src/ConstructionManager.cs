@@ -577,9 +577,9 @@ public class ConstructionManager : MonoBehaviour {
             return baseTime;
         }
         // Each workshop unit removes BuilderSpeedBonusPercent percent of the base time. Example:
-        // base 10, bonus 5, 3 units gives 10 - 10 * 0.15 = 8.5. Enough units can make the result
-        // zero or negative.
-        return baseTime - baseTime * (ConfigManager.ConstructionConfig["Settings"]["General"]["BuilderSpeedBonusPercent"].ToFloat() * ConfigManager.InventoryPlayerConfig["construction"]["Production"]["Workshop"]["Toys"].ToFloat() / 100f);
+        // base 10, bonus 5, 3 units gives 10 - 10 * 0.15 = 8.5. The result never goes below
+        // zero.
+        return Mathf.Max(0f, baseTime - baseTime * (ConfigManager.ConstructionConfig["Settings"]["General"]["BuilderSpeedBonusPercent"].ToFloat() * ConfigManager.InventoryPlayerConfig["construction"]["Production"]["Workshop"]["Toys"].ToFloat() / 100f));
     }
 
     void Awake() {
@@ -652,6 +652,7 @@ public class ConstructionManager : MonoBehaviour {
 
             inited = true;
         }
+        _TotalRaidPoint = ConstructionData["RaidPool"].ToFloat();
         onNightPassed();
     }
 
@@ -859,6 +860,7 @@ public class ConstructionManager : MonoBehaviour {
             ConstructionData["RaidPool"] = raidPoint;
             FormRaidResult.instance.Show(FormRaidResult.ResultStatus.Quiet, raidPoint, 0);
         }
+        _TotalRaidPoint = ConstructionData["RaidPool"].ToFloat();
         ConfigManager.InventoryPlayerConfig["construction"]["NightPassedPoint"] = 0;
 
         ConfigManager.savePlayerInventory();
@@ -981,7 +983,7 @@ public class ConstructionManager : MonoBehaviour {
     {
         // Scavenger & Hunter
         int scavengerLost = 0;
-        JsonData _scav = ConfigManager.InventoryNPCConfig["construction"]["Production"]["NutStorage"];
+        JsonData _scav = ConfigManager.InventoryPlayerConfig["construction"]["Production"]["NutStorage"];
         if (_scav["Toys"].ToInt() > 0 && UnityEngine.Random.value < Settings_General["ScavengerLostChance"].ToFloat() / 100f)
         {
             // Unity's integer Random.Range excludes the maximum, so +1 makes the upper count
@@ -996,7 +998,7 @@ public class ConstructionManager : MonoBehaviour {
         }
 
         int hunterLost = 0;
-        JsonData _hunt = ConfigManager.InventoryNPCConfig["construction"]["Production"]["JunkStorage"];
+        JsonData _hunt = ConfigManager.InventoryPlayerConfig["construction"]["Production"]["JunkStorage"];
         if (_hunt["Toys"].ToInt() > 0 && UnityEngine.Random.value < Settings_General["HunterLostChance"].ToFloat() / 100f)
         {
             hunterLost = UnityEngine.Random.Range(Settings_General["HunterLostCount"][0].ToInt(), Settings_General["HunterLostCount"][1].ToInt() + 1);
