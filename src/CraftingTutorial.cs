@@ -86,6 +86,7 @@ public class CraftingTutorial : TutorialBase
 		}
 		else if (step == 11)
 		{
+			step = 12;
 			GUIManager.instance.isEscCloseScreenBlocked =false; 
 			QuestManager.instance.SetActiveNextMainQuest();
 			ConfigManager.savePlayerInventory ();
