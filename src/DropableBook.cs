@@ -12,6 +12,7 @@ public class DropableBook : MonoBehaviour {
     public Collider2D damageTrigger;
 
     private float destroyTime = 4;
+    private bool dropStarted;
 
     // Use this for initialization
     void Start () {
@@ -22,9 +23,8 @@ public class DropableBook : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 	    prepareTime-= Time.deltaTime;
-        // Once the timer has run out, StartDrop is called again on every frame; each call sets the
-        // same values again.
-        if (prepareTime <= 0)
+        // Once the timer has run out, StartDrop is called a single time.
+        if (!dropStarted && prepareTime <= 0)
         {
             StartDrop();
         }
@@ -39,6 +39,7 @@ public class DropableBook : MonoBehaviour {
 
     void StartDrop()
     {
+        dropStarted = true;
         damageTrigger.enabled = true;
         GetComponent<Rigidbody2D>().gravityScale = 1;
 
