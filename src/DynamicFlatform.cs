@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using LitJson;
 
@@ -38,6 +39,7 @@ public class DynamicFlatform : MonoBehaviour
     private float dropChildY = 0;
 
     public float recoverDelay = 1;
+    private float recoverTimer;
     private bool recoverDrop;
     public float recoverSpeed = 3;
 
@@ -159,8 +161,7 @@ public class DynamicFlatform : MonoBehaviour
                 trigger.localScale = scale;
             }
             else {
-                // startPos is stored as "x,y" text; float.Parse uses the current culture, so a
-                // comma decimal separator would split wrongly.
+                // startPos is stored as "x,y" text and parsed with the invariant culture.
                 startPos = ParsePosition((string)data["startPos"]);
                 transform.position = startPos;
                 var trigger = wallTrail.FindChild ("trigger");
@@ -462,16 +463,15 @@ public class DynamicFlatform : MonoBehaviour
             {
                 activeDrop = false;
                 recoverDrop = true;
-                // recoverDelay is reset to 1 s here, so a loaded recoverDelay only counts for the
-                // first recovery.
-                recoverDelay = 1.0f;
+                // The recovery wait restarts from recoverDelay on each landing.
+                recoverTimer = recoverDelay;
             }
         }
 
         //Recover position
         if (recoverDrop) {
-            if (recoverDelay > 0) {
-                recoverDelay -= Time.deltaTime;
+            if (recoverTimer > 0) {
+                recoverTimer -= Time.deltaTime;
             }
             else {
                 // Rises at recoverSpeed until back at or above startPos.y; it may overshoot by one
@@ -667,7 +667,7 @@ public class DynamicFlatform : MonoBehaviour
         string st1 = str;
 
         string[] ss2 = st1.Split(',');
-        return new Vector3(float.Parse(ss2[0]),float.Parse(ss2[1]),0);
+        return new Vector3(float.Parse(ss2[0], CultureInfo.InvariantCulture),float.Parse(ss2[1], CultureInfo.InvariantCulture),0);
     }
 
     private float GetBottomY(BoxCollider2D box2D)
