@@ -89,10 +89,10 @@ public class EnemyInstance : MonoBehaviour {
             }
         }
 
-        if (renderers.Length > 0)
+        if (renderers.Length > 0 && renderers[0] != null)
         {
-            // This reads index 0 even if that entry was just nulled, so it assumes the first
-            // renderer is a sprite that is not on the Lighting layer.
+            // This reads index 0 only if that entry was not nulled. Otherwise the default color
+            // is kept until the config sets it.
             defaultColor = renderers[0].material.color;
         }
 
@@ -735,8 +735,8 @@ public class EnemyInstance : MonoBehaviour {
     {
         if (status)
         {
-            // A repeated freeze is ignored. Unfreezing always re-enables every component, even
-            // ones that were disabled before the freeze.
+            // A repeated freeze is ignored. Unfreezing re-enables every component unless the enemy
+            // has died, even ones that were disabled before the freeze.
             if (!freezing)
             {
                 freezing = true;
@@ -754,6 +754,7 @@ public class EnemyInstance : MonoBehaviour {
             freezing = false;
             animator.speed = 1;
             DefaultEnemyColor();
+            if (died) return;
             if (enemyAttacking != null) enemyAttacking.enabled = true;
             if (enemyMovement != null) enemyMovement.enabled = true;
             if (enemyThinking != null) enemyThinking.enabled = true;
