@@ -76,6 +76,7 @@ public class EnemySpecialAttacking : DamageScaler {
 			// counting down.
 			if(!string.IsNullOrEmpty(applyAttackAnimName)) {
 				if(!animator.GetCurrentAnimatorStateInfo(0).IsName(applyAttackAnimName)) {
+					time -= Time.deltaTime;
 					return;
 				}
 			}
