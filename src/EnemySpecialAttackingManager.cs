@@ -53,8 +53,8 @@ public class EnemySpecialAttackingManager : MonoBehaviour {
 		// The upper bound is exclusive for ints, so every ready attack has an equal chance.
 		int random = UnityEngine.Random.Range(0, currentAttackingList.Count);
 		currentAttackingList[random].StartAttack(target);
-		// Returns false even after starting an attack; callers cannot tell from the result.
-		return false;
+		// Returns true once an attack has started.
+		return true;
 	}
 
 	public void ResetSpecialAttacking()

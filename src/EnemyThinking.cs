@@ -161,9 +161,8 @@ public partial class EnemyThinking : MonoBehaviour {
                                     return;
                                 }
                                 else {
-                                    // A special attack that started without reporting success
-                                    // still owns this thought, so close attack and movement are
-                                    // skipped.
+                                    // A special attack that is still running owns this
+                                    // thought, so close attack and movement are skipped.
                                     if (enemySpecialAttacking.attacking) {
                                         return;
                                     }
