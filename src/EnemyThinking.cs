@@ -291,7 +291,7 @@ public partial class EnemyThinking : MonoBehaviour {
                             if (canTeleport) {
                                 // Refuses a goal whose point half a unit up lies inside a
                                 // flatform, so the enemy does not land inside one.
-                                Collider2D collider = Physics2D.OverlapPoint(moveTo + Vector3.up * 0.5f, flatformLayer);
+                                Collider2D collider = Physics2D.OverlapPoint(moveTo + Vector3.up * 0.5f, 1 << flatformLayer);
                                 if (collider != null) {
                                     canTeleport = false;
                                 }
