@@ -152,7 +152,7 @@ public class FormUpgrade : FormBase
 		}
 
 		ConfigManager.savePlayerInventory();
-		selectedButtonIndex = 0;
+		selectedButtonIndex = -1;
 		refresh();
 
 		return true;
