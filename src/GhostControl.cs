@@ -5,6 +5,7 @@ using System.Collections.Generic;
 /// </summary>
 public class GhostControl : MonoBehaviour {
 	public List<LightObject> listLights = new List<LightObject>();
+	private Dictionary<LightObject,int> colliderCounts = new Dictionary<LightObject,int>();
 	// Use this for initialization
 	void Start () {
 
@@ -19,6 +20,9 @@ public class GhostControl : MonoBehaviour {
 			{
 				// The Contains check stops one light from being added twice when several of its
 				// colliders enter.
+				int count;
+				colliderCounts.TryGetValue(lo, out count);
+				colliderCounts[lo]=count+1;
 				if(!listLights.Contains(lo))
 				{
 					listLights.Add(lo);
@@ -37,8 +41,12 @@ public class GhostControl : MonoBehaviour {
 			{
 
 
-				if(listLights.Contains(lo))
+				int count;
+				colliderCounts.TryGetValue(lo, out count);
+				colliderCounts[lo]=count-1;
+				if(count<=1)
 				{
+					colliderCounts.Remove(lo);
 					listLights.Remove(lo);
 				}
 			}
