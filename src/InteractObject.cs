@@ -295,11 +295,12 @@ public class InteractObject : MonoBehaviour
 
     /// <summary>
     /// Completes the object: hides the prompt, turns off the trigger, swaps the visual groups and
-    /// drops one controller lock.
+    /// drops the hold's controller lock if it is still held.
     /// </summary>
     public virtual void OnInteractedObjerct(bool interact)
     {
         tw.PlayReverse();
+        bool wasPressing = isPressing;
         isPressing = false;
         GetComponent<Collider2D>().enabled = false;
         if (this.gameObject.name.Contains("DiaryPage"))
@@ -313,7 +314,8 @@ public class InteractObject : MonoBehaviour
         isInteracted = true;
         aftInteractGroup.gameObject.SetActive(true);
         preInteractGroup.gameObject.SetActive(false);
-        CharController.instance.DecreaseLockControllerCount();
+        if (wasPressing)
+            CharController.instance.DecreaseLockControllerCount();
     }
 
     public virtual void OnStartInteract()
@@ -325,12 +327,13 @@ public class InteractObject : MonoBehaviour
     }
 
     /// <summary>
-    /// Destroying the object drops one controller lock whether or not a hold was under way.
+    /// Destroying the object drops one controller lock if a hold was under way.
     /// </summary>
     void OnDestroy()
     {
         if (Character.instance == null) return;
-        CharController.instance.DecreaseLockControllerCount();
+        if (isPressing)
+            CharController.instance.DecreaseLockControllerCount();
         if (this.gameObject.name.Contains("DiaryPage"))
         {
             Character.instance.animator.SetBool("active2", false);
