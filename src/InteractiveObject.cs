@@ -27,9 +27,17 @@ public class InteractiveObject : MonoBehaviour {
     protected virtual void OnDisable()
     {
         // The shared open-label slot is cleared so it never points at an inactive object's label.
+        if (openLabel != null)
+        {
+            GUIManager.instance.openLabelQueue.Remove(openLabel);
+        }
         if (GUIManager.instance.currentOpenLabel == openLabel)
         {
             GUIManager.instance.currentOpenLabel = null;
+            if (openLabel != null)
+            {
+                openLabel.SetActive(false);
+            }
         }
     }
 
@@ -161,7 +169,7 @@ public class InteractiveObject : MonoBehaviour {
             {
                 GUIManager.instance.openLabelQueue.Remove(openLabel);
             }
-            else if (GUIManager.instance.currentOpenLabel == openLabel)
+            else if (openLabel != null && GUIManager.instance.currentOpenLabel == openLabel)
             {
                 GUIManager.instance.currentOpenLabel = null;
                 if (openLabel.activeSelf)
