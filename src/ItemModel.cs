@@ -44,13 +44,14 @@ public class ItemModel : MonoBehaviour {
         // Skips restoring if no focus has been set yet, since currentShaders would be empty.
         if (charAnimator == null || focusType == null)
             return ;
-        var renderer = charAnimator.gameObject.GetComponent<Renderer>();
+        foreach (var renderer in charAnimator.GetComponentsInChildren<SkinnedMeshRenderer>()) {
 		foreach (var mat in renderer.materials) {
 			var matName = mat.name;
 			// Materials are looked up by name, so two materials with the same name share one saved
 			// shader.
 			mat.shader = currentShaders[matName];
 		}
+        }
         
         charAnimator.SetBool("previewItem", false);
     }
@@ -122,10 +123,11 @@ public class ItemModel : MonoBehaviour {
         foreach (var renderer in animRenderers) {
             foreach (var mat in renderer.materials) {
                 var matName = mat.name;
-                // Saves each material's shader before replacing it. Every material gets the
+                // Saves each material's shader once, before replacing it. Every material gets the
                 // preview shader; only the material named for this type in elementsNames keeps its
                 // colour, and all others are greyed.
-                currentShaders[matName] = mat.shader;
+                if (!currentShaders.ContainsKey(matName))
+                    currentShaders[matName] = mat.shader;
                 mat.shader = unpreviewingShader;
                 if (!ConfigManager.elementsNames.ContainsKey(type) || ConfigManager.elementsNames[type] != matName) {
                     mat.color = new Color(0.3f, 0.3f, 0.3f, 0.3f);
