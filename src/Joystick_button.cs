@@ -60,11 +60,11 @@ public class Joystick_button : MonoBehaviour {
 			else
 				character1.EndJump();
 		}
-		if(gameObject.name == "Joystick_attack")
+		if(gameObject.name == "Joystick_attack" && isPressed)
 		{
 			StartCoroutine(character1.StartAttack());
 		}
-		if(gameObject.name == "Joystick_skill")
+		if(gameObject.name == "Joystick_skill" && isPressed)
 		{
 			StartCoroutine(character1.offhandEquipment.StartOffhandAttack());
 		}
