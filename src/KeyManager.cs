@@ -96,6 +96,9 @@ public class KeyManager : MonoBehaviour {
 		// Names that are not KeyCode values fall back to the joystick name table, which is looked
 		// up only when the mode's list contains the name.
 		try{
+			if(controlType == 1 && ExtensionMethods.ContainsKey(ConfigManager.OptionsConfig[ConfigManager.controllerMode == 0 ? "joystickKeyNames" : "joystickKeyNamesMode"], keyValue)){
+				throw new ArgumentException(keyValue);
+			}
 			keyEnum = (KeyCode)Enum.Parse(typeof(KeyCode), keyValue, true);
 		}
 		catch(Exception){
@@ -107,9 +110,8 @@ public class KeyManager : MonoBehaviour {
 				nameLists = "joystickKeyNamesMode";
 			}
 			if(ExtensionMethods.ContainsKey(ConfigManager.OptionsConfig[nameLists],keyValue)){
-				// The value is always read from "joystickKeyNames", even when
-				// "joystickKeyNamesMode" was checked.
-				keyEnum = (KeyCode)Enum.Parse(typeof(KeyCode), ConfigManager.OptionsConfig["joystickKeyNames"][keyValue].ToString(), true);
+				// The value is read from the same list that was checked.
+				keyEnum = (KeyCode)Enum.Parse(typeof(KeyCode), ConfigManager.OptionsConfig[nameLists][keyValue].ToString(), true);
 			}
 		}
 		
