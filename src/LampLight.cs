@@ -72,7 +72,7 @@ public class LampLight : MonoBehaviour {
 	}
 	void RotateToAngle(float angle)
 	{
-		twRot.from=new Vector3(0,0,jntRotate.localRotation.eulerAngles.z);
+		twRot.from=new Vector3(0,0,angle+Mathf.DeltaAngle(angle,jntRotate.localRotation.eulerAngles.z));
 		twRot.to=new Vector3(0,0,angle);
 		twRot.enabled=true;
 		twRot.ResetToBeginning();
