@@ -41,7 +41,7 @@ public class LightBlinking: MonoBehaviour {
         {
             currentBlinkTime -= Time.deltaTime;
         }
-        else if (currentBlinkTime > 0 && currentBlinkTime < maxBlinkTime)
+        else if (currentBlinkTime > 0 && currentBlinkTime <= maxBlinkTime)
         {
             currentBlinkTime -= Time.deltaTime;
             blink();
