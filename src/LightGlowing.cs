@@ -56,7 +56,7 @@ public class LightGlowing : MonoBehaviour {
         {
             currentBlinkTime -= Time.deltaTime;
         }
-        else if (currentBlinkTime > 0 && currentBlinkTime < maxBlinkTime)
+        else if (currentBlinkTime > 0 && currentBlinkTime <= maxBlinkTime)
         {
             currentBlinkTime -= Time.deltaTime;
 			// timeGlow climbs for about 2 s, then falls. Lerp clamps t to 0..1, so the light
