@@ -72,7 +72,7 @@ public class LightObject : MonoBehaviour {
 					box.size-=Vector2.up*scaleSpeed*Time.deltaTime;
 					// Turns off the collider once less than one unit is left, which also stops
 					// further shrinking.
-					if(Mathf.FloorToInt(box.size.y)==0)
+					if(Mathf.FloorToInt(box.size.y)<=0)
 					{
 						GetComponent<Collider2D>().enabled=false;
 					}
