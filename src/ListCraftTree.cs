@@ -294,7 +294,7 @@ public class ListCraftTree : ListBase
 				if (_id == "Nuts") continue;
 				JsonData iconData = ConfigManager.GetInvCardDataById(_id);
 				if (iconData["type"].ToString() == "misc") continue;
-				isRoot = false;
+				if (GetListItemById(_id) != null) isRoot = false;
 			}
 			if (isRoot)
 			{
@@ -348,9 +348,9 @@ public class ListCraftTree : ListBase
 				}
 			}
 		}
-		else
+		else if (rootItemList.Count == 1)
 		{
-			// This line expects at least one root; a list with none would fail here.
+			// A single root sits at the centre; with no root nothing is placed here.
 			rootItemList[0].transform.localPosition = Vector3.zero;
 		}
 
