@@ -67,6 +67,9 @@ public class ListCraftingMap : GUIObject
 		items = null;
 		itemsWithName = null;
 		visualCraftLinks = null;
+		_selectedIndex = -1;
+		_toggledIndex = -1;
+		toggledItem = null;
 		if (goSelect != null) goSelect.SetActive(false);
 
 	}
