@@ -34,6 +34,10 @@ public class MagicCrystal : DamageScaler
     void Update()
     {
         // Always searches and counts down; there is no active switch here.
+        if (target != null && !(range[0] < Vector3.Distance(transform.position, target.position) && Vector3.Distance(transform.position, target.position) < range[1]))
+        {
+            target = null;
+        }
         if (target == null)
         {
             FindTarget();
@@ -97,7 +101,10 @@ public class MagicCrystal : DamageScaler
 
         foreach (Collider2D c in colliders)
         {
-            target = c.gameObject.transform;
+            if (range[0] < Vector3.Distance(transform.position, c.transform.position))
+            {
+                target = c.gameObject.transform;
+            }
         }
     }
 }
