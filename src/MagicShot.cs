@@ -45,6 +45,14 @@ public class MagicShot : MonoBehaviour
     {
         if (isActive)
         {
+            if (target != null)
+            {
+                float targetDistance = Vector3.Distance(gunPos.position, target.position);
+                if (targetDistance <= range[0] || targetDistance >= range[1])
+                {
+                    target = null;
+                }
+            }
             if (target == null)
             {
                 FindTarget();
@@ -112,7 +120,11 @@ public class MagicShot : MonoBehaviour
         // Only the last collider found is kept.
         foreach (Collider2D c in colliders)
         {
-            target = c.gameObject.transform;
+            float colliderDistance = Vector3.Distance(gunPos.position, c.transform.position);
+            if (range[0] < colliderDistance && colliderDistance < range[1])
+            {
+                target = c.gameObject.transform;
+            }
         }
     }
     public void setTarget(GameObject targetObj)
