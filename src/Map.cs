@@ -2052,8 +2052,8 @@ public class Map : MonoBehaviour {
             }
         }
 
-        // If no matching type is found, a random room is taken from distance 0 up to Count-1.
-        RoomData randomRoom = GetRandomRoomFromBase(0, roomDistances.Count);
+        // If no matching type is found, a random room is taken from distance 1 up to Count.
+        RoomData randomRoom = GetRandomRoomFromBase(1, roomDistances.Count + 1);
         Debug.Log("CAN'T GET ROOM BY TYPE. GET RAMDOMLY");
         Debug.Log(randomRoom.name);
         Debug.Log(randomRoom.level);
@@ -2082,7 +2082,7 @@ public class Map : MonoBehaviour {
             }
         }
 
-        RoomData randomRoom = GetRandomRoomFromBase(0, roomDistances.Count);
+        RoomData randomRoom = GetRandomRoomFromBase(1, roomDistances.Count + 1);
         Debug.Log("CAN'T GET ROOM BY TYPE. GET RAMDOMLY");
         Debug.Log(randomRoom.name);
         Debug.Log(randomRoom.distanceFromBase);
@@ -2107,6 +2107,9 @@ public class Map : MonoBehaviour {
                 }
             }
 
+            if (currentIndex >= uninitedRooms.Count) {
+                break;
+            }
             currentRoom = uninitedRooms[currentIndex];
             currentIndex++;
         }
@@ -2267,6 +2270,9 @@ public class Map : MonoBehaviour {
             roomData = availableRooms[Random.Range(0, availableRooms.Count)];
             currentList.Add(roomData);
         } else {
+            if (!roomLevels.Keys.Any(k => k > max)) {
+                return null;
+            }
             return AddRamdomRoomToList(max + 1, max + 3, currentList);
         }
 
