@@ -119,7 +119,7 @@ public class MissibleShooter : DamageScaler
 
     public void SetTarget(GameObject target)
     {
-        Debug.Log(this.target.name);
+        if (this.target != null) Debug.Log(this.target.name);
         this.target = target;
     }
 
