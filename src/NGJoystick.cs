@@ -45,13 +45,21 @@ public class NGJoystick : MonoBehaviour
 		// change, not every frame.
 		if(position.x < -Axisborder && hAxis > -1)
 		{
+			if(hAxis == 1)
+			{
+				character1.SetMoveRight(false);
+			}
 			character1.SetMoveLeft(true);
-			hAxis--;
+			hAxis = -1;
 		} 
 		if(position.x > Axisborder && hAxis < 1)
 		{
+			if(hAxis == -1)
+			{
+				character1.SetMoveLeft(false);
+			}
 			character1.SetMoveRight(true);
-			hAxis++;
+			hAxis = 1;
 		}
 		// Back inside the dead zone, only the direction that was active is released.
 		if( position.x > -Axisborder && position.x < Axisborder)
@@ -73,13 +81,21 @@ public class NGJoystick : MonoBehaviour
 		
 		if(position.y < -Axisborder && vAxis > -1)
 		{
+			if(vAxis == 1)
+			{
+				character1.SetMoveUp(false);
+			}
 			character1.SetMoveDown(true);
-			vAxis--;
+			vAxis = -1;
 		} 
 		if(position.y > Axisborder && vAxis < 1)
 		{
+			if(vAxis == -1)
+			{
+				character1.SetMoveDown(false);
+			}
 			character1.SetMoveUp(true);
-			vAxis++;
+			vAxis = 1;
 		}
 		// Same dead-zone release as the horizontal axis.
 		if( position.y > -Axisborder && position.y < Axisborder)
