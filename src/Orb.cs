@@ -10,6 +10,7 @@ public class Orb : ThrowWeapon {
         type = OffhandEnum.Orb;
         base.Start();
         nonAct = true;
+        activeMana = ConfigManager.equipmentsConfig["offhand"]["items"]["Orb"]["useMana"].ToFloat();
     }
 
     public GameObject InitOrb()
