@@ -90,8 +90,10 @@ public class PowerStabilizer : InteractObject
                 }
             }
 
-            // Moves on to the next found room; reveNeighbors[j] fails if fewer than ROOM_NUMBER
+            // Moves on to the next found room; stops early if fewer than ROOM_NUMBER
             // rooms can be reached.
+            if (j >= reveNeighbors.Count)
+                break;
             cur = reveNeighbors[j];
             j++;
         }
