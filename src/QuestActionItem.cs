@@ -82,7 +82,7 @@ public class QuestActionItem : MonoBehaviour
                                 // that child's size; the first child goes below this item's own
                                 // row.
                                 if (subActionsGroup.childCount > 1) {
-                                    var ad = subActionsGroup.GetChild(i - 1).GetComponent<QuestActionItem>();
+                                    var ad = subActionsGroup.GetChild(subActionsGroup.childCount - 2).GetComponent<QuestActionItem>();
                                     pos = ad.transform.localPosition;
                                     sizeM = ad.size;
                                 } else {
@@ -265,7 +265,7 @@ public class QuestActionItem : MonoBehaviour
         string questDisplay = ConfigManager.instance.GetQuestString(data["display"].ToString());
         bool isOpen = data["isOpen"].ToBool();
 
-        isFinished = data["isFinished"].ToBool();
+        isFinished = data.ContainsKey("isFinished") && data["isFinished"].ToBool();
         finishToogle.value = isFinished;
         if (!isFinished && data.ContainsKey("remaining") && (int)data["remaining"] > 0) {
             Debug.Log(data.ToJson());
