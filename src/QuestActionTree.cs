@@ -123,8 +123,8 @@ public class QuestActionTree : QuestActionItem
 							QuestActionItem questActionItem = questTree.InitSubActionItem (questTree.subActionsGroup, i);
 							Vector3 pos = Vector3.zero;
 
-							if (subActionsGroup.childCount > 1){
-								QuestActionItem qai = subActionsGroup.GetChild (i-1).GetComponent <QuestActionItem>();
+							if (questTree.subActionsGroup.childCount > 1){
+								QuestActionItem qai = questTree.subActionsGroup.GetChild (questTree.subActionsGroup.childCount-2).GetComponent <QuestActionItem>();
 								pos = qai.transform.localPosition;
 								
 							}
@@ -145,9 +145,11 @@ public class QuestActionTree : QuestActionItem
 						if (!questSequences[i]["isFinished"].ToBool ()){
 							finished = false;
 						}
-						// Processes the queue again for each existing step. This is recursive, so
-						// a long sequence nests that many calls.
-						ApplyUpdateQuestData(questTree.data);
+						// Processes the queue again once, at the first existing step, while this
+						// tree's data is still queued.
+						if (updatingQuestsData.Contains(questTree.data)){
+							ApplyUpdateQuestData(questTree.data);
+						}
 					}
 				}
 				// Every step is finished: the sub-items are removed, "Done" is appended and the
