@@ -320,7 +320,7 @@ public class QuestRewardGroup : ListBase {
 
 	/// <summary>
 	/// In select mode, the cards that were not picked fade out first. The receive animation starts
-	/// from the fade callbacks of the first and last cards, or straight away when only one card is
+	/// from the fade callback of the last card not picked, or straight away when only one card is
 	/// shown.
 	/// </summary>
 	void ApplyReward (){
@@ -337,7 +337,7 @@ public class QuestRewardGroup : ListBase {
 				for (int i = 0; i < items.Count; i++) {
 					if (i != selectedRewardIndex) {//don't destroy the selected item
 	                    TweenAlpha twen = TweenAlpha.Begin (items[i].gameObject, 0.2f, 0);
-						if (i == 0 || i == items.Count -1){
+						if (i == (selectedRewardIndex == items.Count - 1 ? items.Count - 2 : items.Count - 1)){
 							EventDelegate.Add (twen.onFinished, new EventDelegate.Callback( PlayAnimReceive));
 						}
 					}
@@ -381,6 +381,7 @@ public class QuestRewardGroup : ListBase {
 			string itemType = (string) equipmentItemJd ["type"];
 			if (itemType == "misc") {
 				ConfigManager.addToInventory (ConfigManager.InventoryPlayerConfig["inventory"], itemId, itemType, (int) rewardItemData["Quantity"]);
+				rewardItemData["isExist"] = false;
 				return;
 			}
 			
@@ -487,9 +488,9 @@ public class QuestRewardGroup : ListBase {
 	public override bool OnKeyPressed ()
 	{
 		if (KeyManager.GetButtonDown ("Technique") || Input.GetKeyDown(KeyCode.Escape)) {
-			// Cancel closes the popup without granting anything, but only when it is cancelable
-			// and ready.
-			if (cancelable && isReady) {
+			// Cancel closes the popup without granting anything, but only when it is cancelable,
+			// ready and not yet accepted.
+			if (cancelable && isReady && btnAccept.gameObject.activeSelf) {
 				if (onCancel != null){
 					onCancel();
 				}
