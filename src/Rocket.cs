@@ -11,6 +11,7 @@ public class Rocket : MonoBehaviour {
 	public Transform target;
 	Vector3 targetPos;
 	bool lockTarget = false;
+	bool exploded = false;
 	public float lockTargetDistance = 4;
 	public int teamId = 0;
 
@@ -98,6 +99,10 @@ public class Rocket : MonoBehaviour {
 	}
 
 	void Explode(){
+		if (exploded) {
+			return;
+		}
+		exploded = true;
 		
 		// Destroy takes effect at the end of the frame, so transform.position below is still
 		// valid.
