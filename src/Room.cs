@@ -2,6 +2,7 @@ using LitJson;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class Room : MonoBehaviour {
@@ -425,7 +426,7 @@ public class Room : MonoBehaviour {
 
                     GameObject npcObj = SpawnNPC(npcName, pos);
                     int index = QuestManager.instance.rescueRooms.IndexOf(roomData);
-                    JsonData rescueData = QuestManager.instance.rescuesData[index];
+                    JsonData rescueData = index >= 0 ? QuestManager.instance.rescuesData[index] : null;
                     UpdateNpcStatus(npcObj, rescueData);
                     if (roomData.reseted && QuestManager.instance.rescueRooms != null && QuestManager.instance.rescueRooms.Contains(roomData)) {
                         //forcus
@@ -675,8 +676,8 @@ public class Room : MonoBehaviour {
         var status = GameManager.instance.LightedRooms.Contains(roomData);
         if (status == true) {
             for (int i = 0; i < lightsGroup.childCount; i++) {
-                // This returns the first LightObject found under the group on every pass.
-                var light = lightsGroup.GetComponentInChildren<LightObject>();
+                // This returns the LightObject under the i-th child of the group.
+                var light = lightsGroup.GetChild(i).GetComponentInChildren<LightObject>();
                 light.startStatus = true;
                 Debug.Log(light.name);
             }
@@ -1879,9 +1880,9 @@ public class Room : MonoBehaviour {
         string original = str;
         string[] arr = original.Split(',');
 
-        // Expects "x,y", for example "12.5,3". z is always 0, and float.Parse uses the current
+        // Expects "x,y", for example "12.5,3". z is always 0, and float.Parse uses the invariant
         // culture.
-        return new Vector3(float.Parse(arr[0]), float.Parse(arr[1]), 0);
+        return new Vector3(float.Parse(arr[0], CultureInfo.InvariantCulture), float.Parse(arr[1], CultureInfo.InvariantCulture), 0);
     }
 
     void Update() {
