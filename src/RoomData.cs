@@ -726,13 +726,17 @@ public class RoomData
 		if(Room.instance.cofferObject != null)
 		{
 			Coffer cofferControl = Room.instance.cofferObject.GetComponent<Coffer>();
+			JsonData oldCoffer = coffer;
 			coffer = new JsonData();
 			coffer["name"] = cofferControl.name;
 			coffer["position"] = cofferControl.transform.position.x + "," + cofferControl.transform.position.y;
 			coffer["openned"] = cofferControl.openned;
 			// An opened coffer gets a reopening night 3 to 5 nights ahead, because Random.Range
 			// with ints excludes 6.
-			if(cofferControl.openned && !coffer.ContainsKey("nightOpen")){
+			if(cofferControl.openned && oldCoffer != null && oldCoffer.IsObject && oldCoffer.ContainsKey("nightOpen")){
+				coffer["nightOpen"] = oldCoffer["nightOpen"];
+			}
+			else if(cofferControl.openned){
 				coffer["nightOpen"] = (int)ConfigManager.InventoryPlayerConfig["night"] + UnityEngine.Random.Range(3, 6);
 			}
 		}
@@ -768,8 +772,22 @@ public class RoomData
         coins = null;
     }
 
+	static JsonData FindNightOpen(JsonData list, string name, string position)
+	{
+		if(list == null || !list.IsArray)
+			return null;
+		for (int i = 0; i < list.Count; i++)
+		{
+			JsonData data = list[i];
+			if(data.ContainsKey("nightOpen") && (string)data["name"] == name && (string)data["position"] == position)
+				return data["nightOpen"];
+		}
+		return null;
+	}
+
 	void SaveActivities()
 	{
+		JsonData oldActivities = activities;
 		activities = new JsonData();
 		Room room = Room.instance;
 		for (int i = 0; i < room.activitiesGroup.childCount; i++) 
@@ -810,9 +828,13 @@ public class RoomData
 						activityData["pageData"] = activity.GetComponent<DiaryPaper>().pageData;
 					}
 					// Same 3 to 5 night delay as the coffer.
-					if(interactObj.isInteracted && !activityData.ContainsKey("nightOpen"))
+					if(interactObj.isInteracted)
 					{
-						activityData["nightOpen"] = (int)ConfigManager.InventoryPlayerConfig["night"] + UnityEngine.Random.Range(3, 6);
+						JsonData oldNightOpen = FindNightOpen(oldActivities, (string)activityData["name"], (string)activityData["position"]);
+						if(oldNightOpen != null)
+							activityData["nightOpen"] = oldNightOpen;
+						else
+							activityData["nightOpen"] = (int)ConfigManager.InventoryPlayerConfig["night"] + UnityEngine.Random.Range(3, 6);
 					}
 				}
 				activities.Add(activityData);
