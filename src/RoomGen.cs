@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -334,7 +335,7 @@ public class RoomGen : MonoBehaviour {
     /// </summary>
     Vector3 ParsePosition(string str) {
 		string[] arr = str.Split (','); 
-		Vector3 v = new Vector3 (float.Parse (arr [0]), float.Parse (arr [1]), 0);
+		Vector3 v = new Vector3 (float.Parse (arr [0], CultureInfo.InvariantCulture), float.Parse (arr [1], CultureInfo.InvariantCulture), 0);
 		return v;
 	}
 
@@ -1798,7 +1799,7 @@ public class RoomGen : MonoBehaviour {
                     }
                 }
 				// Enemy positions are stored as "x,y", the same form ParsePosition reads.
-				espData["position"] = esp.transform.position.x + "," + esp.transform.position.y;
+				espData["position"] = esp.transform.position.x.ToString(CultureInfo.InvariantCulture) + "," + esp.transform.position.y.ToString(CultureInfo.InvariantCulture);
                 room.roomData.enemyPositions.Add(espData);
 				Destroy(t.gameObject);
 			}
@@ -3095,13 +3096,14 @@ public class RoomGen : MonoBehaviour {
                     }
                     // Every fitting variant is registered under its key. PutBlockInListToPosition
                     // then removes the whole group after one of them is placed.
-                    if (!twenBlocksDic.ContainsKey(matchKey))
+                    string groupKey = id.Split(new char[] { '(' })[0].Trim();
+                    if (!twenBlocksDic.ContainsKey(groupKey))
                     {
-                        twenBlocksDic.Add(matchKey, new List<JsonData>());
+                        twenBlocksDic.Add(groupKey, new List<JsonData>());
                     }
-                    if (!twenBlocksDic[matchKey].Contains(blockData))
+                    if (!twenBlocksDic[groupKey].Contains(blockData))
                     {
-                        twenBlocksDic[matchKey].Add(blockData);
+                        twenBlocksDic[groupKey].Add(blockData);
                     }
                 }
                 else
@@ -3129,6 +3131,12 @@ public class RoomGen : MonoBehaviour {
                     }
                     isEqualBlockCount = 0;
                     matchKey = null;
+                    if (id.Contains("("))
+                    {
+                        matchKey = id.Split(new char[] { '(' })[0].Trim();
+                        isEqualBlockStartIndex = canPutBlocks.Count;
+                    }
+                    canPutBlocks.Add(blockData);
                 }
                 else
                 {
