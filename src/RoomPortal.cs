@@ -231,7 +231,7 @@ public class RoomPortal : MonoBehaviour {
 			if(GUIManager.instance.openLabelQueue.Contains(openLabel))
 			{
 				GUIManager.instance.openLabelQueue.Remove(openLabel);
-			} else if(GUIManager.instance.currentOpenLabel == openLabel)
+			} else if(openLabel != null && GUIManager.instance.currentOpenLabel == openLabel)
 			{
 				GUIManager.instance.currentOpenLabel = null;
 				if(openLabel.activeSelf)
