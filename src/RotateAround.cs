@@ -12,7 +12,7 @@ public class RotateAround : MonoBehaviour
     void Update()
     {
         // The rotation turns at rotateSpeed degrees per second around the local z axis.
-        transform.RotateAroundLocal(Vector3.forward, rotateSpeed * Time.deltaTime);
+        transform.RotateAroundLocal(Vector3.forward, rotateSpeed * Mathf.Deg2Rad * Time.deltaTime);
     }
 
     public void ResetAngle(float angle)
