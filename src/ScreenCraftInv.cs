@@ -462,13 +462,13 @@ public class ScreenCraftInv : ScreenBase
         {
             if (listSub.gameObject.activeSelf)
             {
-                // Rebuilds the open item list; without subcategories listInv.selectedIndex is
-                // passed instead.
+                // Rebuilds the open item list; without subcategories the current category's
+                // items are rendered again.
                 onToggleItem_listSub(listSub.selectedIndex, 0);
             }
             else
             {
-                onToggleItem_listSub(listInv.selectedIndex, 0);
+                renderListSub(currentItemType);
             }
         }
     }
