@@ -385,6 +385,8 @@ public class ScreenCraftingBlueprint : ScreenBase
 	{
 		this.targetItemId = targetItemId;
 		isCraftReady = true;
+		isUsing = false;
+		usingItem = null;
 		JsonData invCardDataById = ConfigManager.GetInvCardDataById(targetItemId);
 		invCardDataById["isCraftInv"] = true;
 		// The isCraftInv flag is set on the card data before the tooltip is built, and
