@@ -254,7 +254,7 @@ public class ScreenCraftingEditor : ScreenBase {
 			}
 			// mapGrid offsets are relative to the rendered source, so an existing different item
 			// in that neighbouring cell blocks the link.
-			if (listCraftingMap.mapGrid.ContainsKey(gridOffset) && listCraftingMap.mapGrid[gridOffset]!=null && listCraftingMap.mapGrid[gridOffset].data["itemId"].ToString()!=targetId){
+			if (sourceId==sourceItemId && listCraftingMap.mapGrid.ContainsKey(gridOffset) && listCraftingMap.mapGrid[gridOffset]!=null && listCraftingMap.mapGrid[gridOffset].data["itemId"].ToString()!=targetId){
 				return null;
 			}
 			
@@ -316,10 +316,10 @@ public class ScreenCraftingEditor : ScreenBase {
 		GUIManager.instance.selectedGUIObject = listInv;
 		editorState = CraftEditorState.Start;
 		
-		// The map opens on the first type key in the crafting config; an empty config leaves the
-		// map unrendered.
+		// The map opens on the first item of the first type in the crafting config; an empty config
+		// leaves the map unrendered.
 		if (ConfigManager.craftingConfig.Count>0){
-			listCraftingMap.RenderMap(ConfigManager.craftingConfig.GetKeyByIndex(0));
+			listCraftingMap.RenderMap(ConfigManager.craftingConfig[0].Count>0 ? ConfigManager.craftingConfig[0].GetKeyByIndex(0) : null);
 			isEmptyCraftingData = false;
 		}else{
 			isEmptyCraftingData = true;
@@ -395,11 +395,10 @@ public class ScreenCraftingEditor : ScreenBase {
 				}
 			}
 			if (Input.GetKeyDown(KeyCode.End)){
-				// Runs before the state check, so End with no source item selected reaches
-				// GetEquipmentConfig with null.
-				string itemType = ConfigManager.GetEquipmentConfig(sourceItemId)["type"].ToString();
-
+				// Runs after the state check, so GetEquipmentConfig is only reached with a source
+				// item selected.
 				if (editorState != CraftEditorState.Start){
+					string itemType = ConfigManager.GetEquipmentConfig(sourceItemId)["type"].ToString();
 					//stop edit crafting mat list, remove source item if no link created
 					if (editorState == CraftEditorState.CreateLink && ConfigManager.craftingConfig[itemType][sourceItemId].Count == 0){
 						ConfigManager.craftingConfig[itemType].Remove(sourceItemId);
