@@ -118,6 +118,7 @@ public class ScreenMaterials : ScreenBase
 			if (selectedIndex == -1)
 			{
 				GUIManager.instance.selectedGUIObject = slots[0];
+				selectedIndex = 0;
 			}
 			else
 			{
