@@ -65,8 +65,8 @@ public class ShardSpike : MonoBehaviour {
 		SpawnImpact();
 		transform.localScale = defScale;
 
-		// Rises to 10 above the room height over 2 s. The z passed is thePos.x.
-		TweenPosition tween = TweenPosition.Begin(gameObject, 2f, new Vector3(thePos.x, Room.instance.roomData.height * Map.blockSize + 10, thePos.x));
+		// Rises to 10 above the room height over 2 s. The z passed is thePos.z.
+		TweenPosition tween = TweenPosition.Begin(gameObject, 2f, new Vector3(thePos.x, Room.instance.roomData.height * Map.blockSize + 10, thePos.z));
 		EventDelegate.Add(tween.onFinished, ()=>{Destroy(gameObject);});
 		// Plays the sound 0.1 s later, after the rise has begun.
 		GameManager.instance.StartDelay(0.1f, ()=>{
