@@ -188,10 +188,6 @@ public class SlotMachineUI : GUIObject
 				{
 					AchievementManager.instance.ResetAchievement("WinAtTheSlotMachine3TimesInARound");
 				}
-				if(ConfigManager.achievementsData["currentAchievements"].ContainsKey("WinAtTheSlotMachine10Times"))
-				{
-					AchievementManager.instance.UpdateAchievement("WinAtTheSlotMachine10Times", 1, 0);
-				}
 			}
             return;
         }
