@@ -423,7 +423,6 @@ public class TheDarkness : BossBase {
 		if (!playTalk && RoomGen.generateComplete)
 		{
 			playTalk = true;
-			CharController.instance.DecreaseLockControllerCount();
 			PlayAppearTalk();
 		}
 
@@ -483,7 +482,7 @@ public class TheDarkness : BossBase {
 							Destroy(healSound.gameObject);
 						} 
 						if(tdLifeUnit.health > 0 )
-							if(tdRoom.GetNumberOfFixedLights() == 3)
+							if(tdRoom.GetNumberOfFixedLights() > 0)
 						{
 							if(!tdAnim.GetBool("takingDmg"))
 							{
