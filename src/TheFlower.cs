@@ -97,9 +97,11 @@ public class TheFlower : DamageScaler
         catchedChar = false;
         parentTree.flowerHoldingCharacter = false;
         flowerAnim.SetTrigger("release");
-        // Called even when nothing was caught, so the lock count drops without a matching
-        // increase.
-        CharController.instance.DecreaseLockControllerCount();
+        // Only a caught character had its controller locked.
+        if (count > 0)
+        {
+            CharController.instance.DecreaseLockControllerCount();
+        }
 
         flowerDamageOverTimeTrigger.SetActive(false);
         flowerDamageTrigger.SetActive(false);
