@@ -3,6 +3,7 @@ using UnityEngine;
 public class TheFortressAppear : BossAppear
 {
     public float flyDownSpeed = 3;
+    private bool appearTalkStarted;
     void Start()
     {
         // Player input stays locked during the intro; the lock count is handled outside this
@@ -23,7 +24,11 @@ public class TheFortressAppear : BossAppear
             if (transform.position.y < breakPos)
             {
                 transform.position = new Vector3(transform.position.x, breakPos, transform.position.z);
-                PlayAppearTalk();
+                if (!appearTalkStarted)
+                {
+                    appearTalkStarted = true;
+                    PlayAppearTalk();
+                }
             }
         }
         else
