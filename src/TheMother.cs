@@ -318,7 +318,7 @@ public class TheMother : BossBase
 
 		// A short upward ray finds a platform just above the point, and the creep is lifted onto
 		// its top edge; the cast assumes the hit collider is a BoxCollider2D.
-		RaycastHit2D hit = Physics2D.Raycast(pos, Vector3.up, 1, 1 | LayerMask.NameToLayer("Flatform"));
+		RaycastHit2D hit = Physics2D.Raycast(pos, Vector3.up, 1, 1 | (1 << LayerMask.NameToLayer("Flatform")));
 		if (hit.collider != null)
 		{
 			var col = (BoxCollider2D)hit.collider;
