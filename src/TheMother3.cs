@@ -638,7 +638,9 @@ public class TheMother3 : BossBase {
 			GameObject creep = spawnedCreeps[0];
 			if (creep != null) {
 				creep.GetComponent<EnemyInstance>().SetDie();
-				Room.instance.SpawnEnemy("Doppelganger", creep.transform.position);
+				Room.instance.SpawnEnemy("Doppelganger", creep.transform.position, delegate(GameObject doppelgangerObj) {
+					currentDoppelgangerCount--;
+				});
 				currentDoppelgangerCount++;
 			}
 			spawnedCreeps.RemoveAt(0);
