@@ -71,6 +71,10 @@ public class TheTowerController : MonoBehaviour {
         
         // Destroyed blocks leave null entries, which must be removed before any indexing below.
         clearList(listBlockControllers);
+        if (listBlockControllers.Count == 0) {
+            died = true;
+            return;
+        }
         checkBlockDestroy();
         checkBlockHP();
 
@@ -138,6 +142,7 @@ public class TheTowerController : MonoBehaviour {
         var lifeUnits = GetComponentsInChildren<LifeUnit>();
         foreach (var lifeUnit in lifeUnits)
         {
+            if (isProcessing) break;
             // Each block re-stacks the tower twice: once below 80% health and once below 40%, with
             // transCount tracking which thresholds have passed.
             if (lifeUnit.health < 0.8f * lifeUnit.healthMax && lifeUnit.GetComponent<BlockController>().transCount == 0)
@@ -266,6 +271,7 @@ public class TheTowerController : MonoBehaviour {
         }
     }
     IEnumerator skillRepair(int n) {
+        List<LifeUnit> repaired = new List<LifeUnit>();
         for (int i = 0; i < listBlockControllers.Count; i++ )
         {
             // Affects the cast block and its immediate neighbours, up to three blocks.
@@ -274,6 +280,7 @@ public class TheTowerController : MonoBehaviour {
                 // Regen lasts 15 seconds and is then set to 0, which overwrites any other regen
                 // value.
                 listBlockControllers[i].GetComponent<LifeUnit>().hpRegenRate = 15;
+                repaired.Add(listBlockControllers[i].GetComponent<LifeUnit>());
 
                 Object heal = Instantiate(healFX, listBlockControllers[i].transform.position, Quaternion.identity);
                 Destroy(heal, 15);
@@ -282,21 +289,23 @@ public class TheTowerController : MonoBehaviour {
             }
         }
         yield return new WaitForSeconds(15);
-        for (int i = 0; i < listBlockControllers.Count; i++)
+        foreach (LifeUnit unit in repaired)
         {
-            if (Mathf.Abs(i - n) <= 1)
+            if (unit != null)
             {
-                listBlockControllers[i].GetComponent<LifeUnit>().hpRegenRate = 0;
+                unit.hpRegenRate = 0;
             }
         }
     }
     IEnumerator skillDefenseWard(int n) {
+        List<BlockController> warded = new List<BlockController>();
         for (int i = 0; i < listBlockControllers.Count; i++)
         {
             if (Mathf.Abs(i - n) <= 1)
             {
            
                 listBlockControllers[i].OnInvulnerable();
+                warded.Add(listBlockControllers[i]);
 
                 Object heal = Instantiate(defenseFX, listBlockControllers[i].transform.position, Quaternion.identity);
                 Destroy(heal, 15);
@@ -304,11 +313,11 @@ public class TheTowerController : MonoBehaviour {
         }
         yield return new WaitForSeconds(15);
 
-        for (int i = 0; i < listBlockControllers.Count; i++)
+        foreach (BlockController block in warded)
         {
-            if (Mathf.Abs(i - n) <= 1)
+            if (block != null)
             {
-                listBlockControllers[i].OnVulnerable();
+                block.OnVulnerable();
             }
         }
     }
