@@ -131,12 +131,16 @@ public class ThrowWeapon : MonoBehaviour
 		character.isOnTurningLock = true;
 		if (character.animator.GetCurrentAnimatorClipInfo (0).Length >0)
 		{
-			// This waits, with no limit, for a clip containing "_start", so the ratio comes from
-			// the real start clip.
-			while (!character.animator.GetCurrentAnimatorClipInfo (0) [0].clip.name.Contains ("_start"))
+			// This waits, for at most one attack time, for a clip containing "_start", so the ratio
+			// comes from the real start clip; an attack ended meanwhile (a dash) throws nothing.
+			float clipWaitStartTime = Time.time;
+			while (character.offhandAttacking && !character.animator.GetCurrentAnimatorClipInfo (0) [0].clip.name.Contains ("_start") &&
+				Time.time - clipWaitStartTime < attackTime)
 			{
 				yield return null;
 			}
+			if (!character.offhandAttacking)
+				yield break;
 			string clipName = character.animator.GetCurrentAnimatorClipInfo (0) [0].clip.name;
 			UpdateTimeScaleDelayStart (clipName);
 		}
