@@ -56,7 +56,7 @@ public class TowerComponent : DamageScaler
         // A gravity scale above zero marks a piece that is falling toward toPosY.
         if (GetComponent<Rigidbody2D>().gravityScale > 0)
         {
-            if (transform.position.y <= toPosY)
+            if (transform.localPosition.y <= toPosY)
             {
                 EndFallDown();
             }
