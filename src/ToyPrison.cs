@@ -147,7 +147,7 @@ public class ToyPrison : MonoBehaviour
             }
 
             // Releasing early resets progress, so the full maxDuration must be held in one press.
-            if (KeyManager.GetButtonUp("Interact"))
+            if (KeyManager.GetButtonUp("Interact") && isPressing)
             {
                 isPressing = false;
                 CharController.instance.DecreaseLockControllerCount();
@@ -168,10 +168,10 @@ public class ToyPrison : MonoBehaviour
             progressBar.fillAmount = currentDuration / maxDuration;
 
             // Completion disables the collider so the Update input block no longer runs.
-            // isPressing stays true, so this branch repeats every frame and keeps lowering the
-            // lock count.
+            // Pressing ends here, so this branch runs once and lowers the lock count once.
             if (progressBar.fillAmount >= 1)
             {
+                isPressing = false;
                 GetComponent<Collider2D>().enabled = false;
                 tw.PlayReverse();
                 doorSprite.gameObject.SetActive(false);
