@@ -140,7 +140,7 @@ public class TutorialManager : MonoBehaviour
 					// Shifts the 1c marker by the player and room offsets so it lines up with the
 					// rescue room in block units, then scales by Map.blockSize.
 					float diffX = -Character.instance.transform.position.x / Map.blockSize - Room.instance.roomData.posX;
-					float diffY = Character.instance.transform.position.x / Map.blockSize + room.height * 0.5f + 1 - Room.instance.roomData.posY;
+					float diffY = Character.instance.transform.position.y / Map.blockSize + room.height * 0.5f + 1 - Room.instance.roomData.posY;
 					 
 					Vector3 pos = new Vector3(
 						room.posX + room.width * 0.5f + diffX,
