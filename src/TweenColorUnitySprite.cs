@@ -26,8 +26,8 @@ public class TweenColorUnitySprite : UITweener {
 		mWidget = GetComponent<SpriteRenderer>();
 
 		Renderer ren = GetComponent<Renderer>();
-		if (ren != null) mMat = ren.material;
-		// Sprite, material and light can all be present; the setter writes to each found.
+		if (ren != null && ren != mWidget) mMat = ren.material;
+		// A sprite or a material, and a light, can be present; the setter writes to each found.
 		mLight = GetComponent<Light>();
 
 		// If there is nothing to tween, look for a sprite in the children
