@@ -197,6 +197,9 @@ public class ConstructionTests : NightTest
 		Assert.Equal(2, Save["construction"]["FreeToys"].ToInt());
 		Assert.Equal("Buck", (string)Save["construction"]["LostNPC"]);
 		Assert.Equal(0, Save["construction"]["RaidPool"].ToInt());
+		// The next raid event, a death (5 points), adds to the emptied pool.
+		EventManager.instance.onPlayerDies();
+		Assert.Equal(5, Save["construction"]["RaidPool"].ToInt());
 		FormRaidResult result = FormRaidResult.instance;
 		Assert.Equal((string)ConfigManager.DescConfig["raid"]["resultLoseTitle"], result.title.text);
 		Assert.Equal(3, result.listItems.data.Count);
