@@ -57,8 +57,12 @@ public class CutSceneTests : NightTest
 		Tap(KeyCode.Space);
 		Assert.Equal("0c", tutorial.crStep);
 		ScenePrefabs.Land(ch);
-		ScenePrefabs.Stand(ch); // on the floor it landed on
+		// In the air, down and jump is an air jump: the floor left behind is not dropped through.
 		StandIn.Press(KeyCode.DownArrow);
+		Tap(KeyCode.Space);
+		Assert.Equal("0c", tutorial.crStep);
+		ScenePrefabs.Land(ch);
+		ScenePrefabs.Stand(ch); // on the floor it landed on
 		Tap(KeyCode.Space);
 		ch.Jump(); // the buffered jump, as the next physics step (its ground check off) does it
 		StandIn.Release(KeyCode.DownArrow);
