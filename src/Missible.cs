@@ -15,6 +15,7 @@ public class Missible : MonoBehaviour
     public string[] fireSounds;
     private float speed = 20f;
     private float prepareTime = 4f;
+    private bool exploded;
 
 	// Use this for initialization
 	void Start ()
@@ -76,6 +77,11 @@ public class Missible : MonoBehaviour
 
     private void Explode()
     {
+        if (exploded)
+        {
+            return;
+        }
+        exploded = true;
         // Destroy is deferred, so transform.position is still valid below.
         Destroy(gameObject);
 
