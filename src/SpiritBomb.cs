@@ -13,6 +13,7 @@ public class SpiritBomb : MonoBehaviour {
     private bool isGrounded;
     public float disableTime = 2f;
     public GameObject radiusTrigger;
+    private bool exploded;
 
     void Start() {
     }
@@ -54,6 +55,10 @@ public class SpiritBomb : MonoBehaviour {
     }
 
     void Explode() {
+        if (exploded) {
+            return;
+        }
+        exploded = true;
         GameObject obj = Instantiate(damageTriggerPref) as GameObject;
         obj.transform.position = transform.position;
         DamageTrigger dTrigger = obj.GetComponent<DamageTrigger>();
