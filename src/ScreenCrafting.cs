@@ -486,9 +486,10 @@ public class ScreenCrafting : ScreenBase {
     }
     protected override void OnEnable(){
         base.OnEnable();
-        // The map is built from the first crafting type key, and only when crafting data exists.
+        // The map is built from the first item of the first crafting type, and only when crafting
+        // data exists.
         if(ConfigManager.craftingConfig.Count > 0)
-			listCraftingMap.RenderMap(ConfigManager.craftingConfig.GetKeyByIndex(0));
+			listCraftingMap.RenderMap(ConfigManager.craftingConfig[0].GetKeyByIndex(0));
         editorState = CraftState.Start;
     }
 
