@@ -259,10 +259,10 @@ public class ListCraftingMap : GUIObject
 
 		data = new JsonData();
 
-		// With no id given, the first crafting config entry becomes the root.
+		// With no id given, the first item of the first crafting type becomes the root.
 		if (rootItemId == null && ConfigManager.craftingConfig.Count > 0)
 		{
-			rootItemId = ConfigManager.craftingConfig.GetKeyByIndex(0);
+			rootItemId = ConfigManager.craftingConfig[0].GetKeyByIndex(0);
 		}
 
 		ListItemCraftingMap rootItem = RenderItem(rootItemId, Vector3.zero);
