@@ -139,6 +139,22 @@ public class CraftingTests : EconomyTest
 	}
 
 	[Fact]
+	public void CraftingFromMaterialsOnlyLeavesTheEquipmentOfAnEarlierViewedBlueprintAlone()
+	{
+		StartSlot("Craft");
+		ConfigManager.addToInventory(inventory, "Dart");
+		save["equipped"][5] = "Dart";
+		ScreenCraftingBlueprint screen = OpenBlueprint("Bolt");
+		Reopen(screen, "KitchenKnife");
+
+		Press(KeyCode.J, screen.OnKeyPressed);
+
+		Assert.True(inventory["weapon"].ContainsKey("KitchenKnife"));
+		Assert.Equal("Dart", (string)save["equipped"][5]);
+		AssertNoException();
+	}
+
+	[Fact]
 	public void SellingMaterialsPaysPriceTimesCountAndTakesThemFromTheInventory()
 	{
 		StartSlot("sellMaterial");
