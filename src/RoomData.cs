@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using LitJson;
 
 public class RoomData
@@ -218,7 +219,7 @@ public class RoomData
 			if(!portal.destroyed)
 			{
 				boss = new JsonData();
-				boss["position"] = portalObj.localPosition.x + "," + portalObj.localPosition.y;
+				boss["position"] = portalObj.localPosition.x.ToString(CultureInfo.InvariantCulture) + "," + portalObj.localPosition.y.ToString(CultureInfo.InvariantCulture);
 			}
 			else
 				boss = null;
@@ -253,7 +254,7 @@ public class RoomData
 				Transform child = room.switchsGroup.GetChild(i);
 				JsonData switchData = new JsonData();
 				switchData["name"] = child.name;
-				switchData["position"] = child.localPosition.x + "," + child.localPosition.y;
+				switchData["position"] = child.localPosition.x.ToString(CultureInfo.InvariantCulture) + "," + child.localPosition.y.ToString(CultureInfo.InvariantCulture);
 				switchData["status"] = child.GetComponent<SwitchController>().status;
 				switchs.Add(switchData);
 			}
@@ -282,7 +283,7 @@ public class RoomData
 				Transform child = room.bgsGroup.GetChild(i);
 				JsonData bgData = new JsonData();
 				bgData["name"] = child.name;
-				bgData["position"] = child.localPosition.x + "," + child.localPosition.y;
+				bgData["position"] = child.localPosition.x.ToString(CultureInfo.InvariantCulture) + "," + child.localPosition.y.ToString(CultureInfo.InvariantCulture);
 				bgs.Add(bgData);
 			}
 		}
@@ -299,7 +300,7 @@ public class RoomData
 				Transform child = room.npcsGroup.GetChild(i);
 				JsonData npcData = new JsonData();
 				npcData["name"] = child.name;
-				npcData["position"] = child.localPosition.x + "," + child.localPosition.y;
+				npcData["position"] = child.localPosition.x.ToString(CultureInfo.InvariantCulture) + "," + child.localPosition.y.ToString(CultureInfo.InvariantCulture);
 				npcs.Add(npcData);
 			}
 		}
@@ -319,7 +320,7 @@ public class RoomData
             JsonData foregroundData = new JsonData();
             Transform child = room.foregroundLayer.GetChild(i);
             foregroundData["id"] = child.name;
-            foregroundData["position"] = child.localPosition.x + "," + child.localPosition.y;
+            foregroundData["position"] = child.localPosition.x.ToString(CultureInfo.InvariantCulture) + "," + child.localPosition.y.ToString(CultureInfo.InvariantCulture);
             foregrounds.Add(foregroundData);
         }
     }
@@ -337,7 +338,7 @@ public class RoomData
 			Transform child = room.flatformGroup.GetChild(i);
 			JsonData flatformWrap = new JsonData();
 			flatformWrap["id"] = child.name;
-			flatformWrap["position"] = child.localPosition.x + "," + child.localPosition.y;
+			flatformWrap["position"] = child.localPosition.x.ToString(CultureInfo.InvariantCulture) + "," + child.localPosition.y.ToString(CultureInfo.InvariantCulture);
 			flatformWrap["flatforms"] = JsonMapper.ToObject("[]");
 			for (int j = 0; j < child.childCount; j++) 
 			{
@@ -346,7 +347,7 @@ public class RoomData
 					continue;
 				JsonData flatformData = new JsonData();
 				flatformData["id"] = flatform.name;
-				flatformData["position"] = flatform.localPosition.x + "," + flatform.localPosition.y;
+				flatformData["position"] = flatform.localPosition.x.ToString(CultureInfo.InvariantCulture) + "," + flatform.localPosition.y.ToString(CultureInfo.InvariantCulture);
 				if(flatform.GetComponent<DynamicFlatform>() != null)
 				{
 					DynamicFlatform dynamicFlatform = flatform.GetComponent<DynamicFlatform>();
@@ -374,7 +375,7 @@ public class RoomData
 					{
 						// DropSpike stores startPos as an "x,y" string, while the other types
 						// store a single number.
-						flatformDynamicData["startPos"] = dynamicFlatform.startPos.x + "," + dynamicFlatform.startPos.y;
+						flatformDynamicData["startPos"] = dynamicFlatform.startPos.x.ToString(CultureInfo.InvariantCulture) + "," + dynamicFlatform.startPos.y.ToString(CultureInfo.InvariantCulture);
 						flatformDynamicData["dropTime"] = dynamicFlatform.dropTime;
 						flatformDynamicData["recoverDelay"] = dynamicFlatform.recoverDelay;
 						flatformDynamicData["recoverSpeed"] = dynamicFlatform.recoverSpeed;
@@ -411,10 +412,10 @@ public class RoomData
 					if(dynamicObject.type == MoveType.Around)
 					{
 						flatformDynamicData["moveSpeed"] = dynamicObject.moveSpeed;
-						flatformDynamicData["corner0"] = dynamicObject.boxCorner[0].x + "," + dynamicObject.boxCorner[0].y;
-						flatformDynamicData["corner1"] = dynamicObject.boxCorner[1].x + "," + dynamicObject.boxCorner[1].y;
-						flatformDynamicData["corner2"] = dynamicObject.boxCorner[2].x + "," + dynamicObject.boxCorner[2].y;
-						flatformDynamicData["corner3"] = dynamicObject.boxCorner[3].x + "," + dynamicObject.boxCorner[3].y;
+						flatformDynamicData["corner0"] = dynamicObject.boxCorner[0].x.ToString(CultureInfo.InvariantCulture) + "," + dynamicObject.boxCorner[0].y.ToString(CultureInfo.InvariantCulture);
+						flatformDynamicData["corner1"] = dynamicObject.boxCorner[1].x.ToString(CultureInfo.InvariantCulture) + "," + dynamicObject.boxCorner[1].y.ToString(CultureInfo.InvariantCulture);
+						flatformDynamicData["corner2"] = dynamicObject.boxCorner[2].x.ToString(CultureInfo.InvariantCulture) + "," + dynamicObject.boxCorner[2].y.ToString(CultureInfo.InvariantCulture);
+						flatformDynamicData["corner3"] = dynamicObject.boxCorner[3].x.ToString(CultureInfo.InvariantCulture) + "," + dynamicObject.boxCorner[3].y.ToString(CultureInfo.InvariantCulture);
 					}
 					flatformData["dynamicObject"] = flatformDynamicData;
 				}
@@ -579,7 +580,7 @@ public class RoomData
 		JsonData enemyData = new JsonData();
 		enemyData["name"] = enemyTrans.gameObject.name;
 		enemyData["health"] = enemyTrans.GetComponent<LifeUnit>().health;
-		enemyData["position"] = enemyTrans.position.x + "," + enemyTrans.position.y;
+		enemyData["position"] = enemyTrans.position.x.ToString(CultureInfo.InvariantCulture) + "," + enemyTrans.position.y.ToString(CultureInfo.InvariantCulture);
 		CoinCollector coinCollector= enemyTrans.GetComponentInChildren<CoinCollector>();
 		EnemyInstance instance = enemyTrans.GetComponent<EnemyInstance>();
 		enemyData["levelTypeName"] = instance.levelTypeName;
@@ -668,7 +669,7 @@ public class RoomData
 		itemData["name"] = itemTrans.gameObject.name;
 		itemData["type"] = (int)(byte)itemTrans.gameObject.GetComponent<BrokenItem>().itemType;
 		var collider = itemTrans.GetComponentInChildren<BoxCollider2D>();
-		itemData["position"] = itemTrans.position.x + "," + (itemTrans.position.y - collider.size.y/2f + collider.offset.y);
+		itemData["position"] = itemTrans.position.x.ToString(CultureInfo.InvariantCulture) + "," + (itemTrans.position.y - collider.size.y/2f + collider.offset.y).ToString(CultureInfo.InvariantCulture);
 		return itemData;
 	}
 	
@@ -729,7 +730,7 @@ public class RoomData
 			JsonData oldCoffer = coffer;
 			coffer = new JsonData();
 			coffer["name"] = cofferControl.name;
-			coffer["position"] = cofferControl.transform.position.x + "," + cofferControl.transform.position.y;
+			coffer["position"] = cofferControl.transform.position.x.ToString(CultureInfo.InvariantCulture) + "," + cofferControl.transform.position.y.ToString(CultureInfo.InvariantCulture);
 			coffer["openned"] = cofferControl.openned;
 			// An opened coffer gets a reopening night 3 to 5 nights ahead, because Random.Range
 			// with ints excludes 6.
@@ -753,7 +754,7 @@ public class RoomData
 			{
 				JsonData itemData = new JsonData();
 				itemData["name"] = item.gameObject.name;
-				itemData["position"] = item.position.x + "," + item.position.y;
+				itemData["position"] = item.position.x.ToString(CultureInfo.InvariantCulture) + "," + item.position.y.ToString(CultureInfo.InvariantCulture);
 				coins.Add(itemData);
 
                 // The coin entry is already in the list, so adding itemId afterwards still reaches
@@ -797,7 +798,7 @@ public class RoomData
 			{
 				JsonData activityData = new JsonData();
 				activityData["name"] = activity.gameObject.name;
-				activityData["position"] = activity.position.x + "," + activity.position.y;
+				activityData["position"] = activity.position.x.ToString(CultureInfo.InvariantCulture) + "," + activity.position.y.ToString(CultureInfo.InvariantCulture);
 				// DarkRift objects are saved with only their name and position.
 				if(activity.gameObject.name.Contains("DarkRift"))
 				{
