@@ -1,5 +1,6 @@
 using UnityEngine;
 using LitJson;
+using System.Globalization;
 /// <summary>
 /// Moves a hazard or platform each physics step in one of four patterns chosen by type: back and
 /// forth, around a box, or in a circle.
@@ -263,13 +264,13 @@ public class DynamicObject : MonoBehaviour {
 		}
 	}
     /// <summary>
-    /// Expects an "x,y" string; float.Parse follows the current culture and throws if either part
+    /// Expects an "x,y" string; float.Parse uses the invariant culture and throws if either part
     /// is missing.
     /// </summary>
     Vector3 ParsePosition(string str) {
         var posNumStr = str;
         var arrNumsStr = posNumStr.Split(new char[] {','});
-        return new Vector3(float.Parse(arrNumsStr[0]), float.Parse(arrNumsStr[1]), 0f);
+        return new Vector3(float.Parse(arrNumsStr[0], CultureInfo.InvariantCulture), float.Parse(arrNumsStr[1], CultureInfo.InvariantCulture), 0f);
     }
 // Update is called once per frame
 	void Update () {
