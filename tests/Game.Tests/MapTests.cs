@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using LitJson;
 using UnityEngine;
 using Xunit;
@@ -159,5 +160,35 @@ public class MapTests : NightTest
 		// The base was saved on leaving, the new room on its first generation.
 		Assert.True(Map.instance.baseRoom.inited && room.roomData.startItems != null);
 		AssertNoException();
+	}
+
+	[Fact]
+	public void OnASystemWithCommaDecimalsAVisitedRoomPutsItsChestBackWhereItStood()
+	{
+		CultureInfo culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		culture.NumberFormat.NumberDecimalSeparator = ",";
+		culture.NumberFormat.NumberGroupSeparator = ".";
+		CultureInfo before = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = culture;
+		try {
+			StartGame();
+			LoadSlot();
+			ScenePrefabs.CofferScripts(); // RoomContents gives them their box
+			OpenTheBaseDoor();
+			StandIn.Run(3);
+			Vector3 chest = Room.instance.cofferObject.transform.position;
+			Assert.Equal(0.5f, chest.y);
+
+			// Left and entered again: the room is saved and built from what was saved.
+			Map.instance.SetStartRoom(Room.instance.roomData);
+			Map.instance.LoadNextRoom();
+			StandIn.Run(3);
+
+			Assert.True(Room.instance.roomData.inited);
+			Assert.Equal(chest, Room.instance.cofferObject.transform.position);
+			AssertNoException();
+		} finally {
+			CultureInfo.CurrentCulture = before;
+		}
 	}
 }

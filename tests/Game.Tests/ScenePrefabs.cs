@@ -743,15 +743,8 @@ static class ScenePrefabs
 	/// </summary>
 	internal static void Coffers()
 	{
-		foreach (string name in ConfigManager.coffersConfig["coffers"].Keys) {
-			GameObject go = Resources.Load<GameObject>("Prefabs/Coffers/" + name);
-			go.AddComponent<BoxCollider2D>().isTrigger = true;
-			Coffer coffer = go.AddComponent<Coffer>();
-			coffer.openLabelPref = Prompt();
-			coffer.closeSprite = Add<SpriteRenderer>(go, "Close");
-			coffer.openSprite = Add<SpriteRenderer>(go, "Open");
-			coffer.glowSprite = Add<SpriteRenderer>(go, "Glow");
-		}
+		foreach (string name in ConfigManager.coffersConfig["coffers"].Keys) Resources.Load<GameObject>("Prefabs/Coffers/" + name).AddComponent<BoxCollider2D>().isTrigger = true;
+		CofferScripts();
 		GUIManager gui = GUIManager.instance;
 		gui.cofferItemParticle = Prefab<ParticleSystem>("CofferItemParticle");
 		gui.tooltipContainer = Child(gui.gameObject, "Tooltips");
@@ -761,6 +754,19 @@ static class ScenePrefabs
 		drop.label = Add<UILabel>(card, "Label");
 		drop.label.gameObject.AddComponent<TweenAlpha>();
 		drop.invCardPrefab = InvCard();
+	}
+
+	/// <summary>The chests' Coffer on Prefabs/Coffers/&lt;name&gt; (prompt, closed, open and glow sprites), their box given apart.</summary>
+	internal static void CofferScripts()
+	{
+		foreach (string name in ConfigManager.coffersConfig["coffers"].Keys) {
+			GameObject go = Resources.Load<GameObject>("Prefabs/Coffers/" + name);
+			Coffer coffer = go.AddComponent<Coffer>();
+			coffer.openLabelPref = Prompt();
+			coffer.closeSprite = Add<SpriteRenderer>(go, "Close");
+			coffer.openSprite = Add<SpriteRenderer>(go, "Open");
+			coffer.glowSprite = Add<SpriteRenderer>(go, "Glow");
+		}
 	}
 
 	/// <summary>An item card's prefab (InvCard): its labels, sprites, stats, skills list and stars, its panel and scale tween.</summary>
