@@ -191,4 +191,17 @@ public class MapTests : NightTest
 			CultureInfo.CurrentCulture = before;
 		}
 	}
+
+	[Fact]
+	public void ARoomTypeTheHouseLacksGivesARandomRoomAwayFromTheBase()
+	{
+		StartGame();
+		LoadSlot();
+		ScenePrefabs.BuildHouse();
+		Random.source = new Fixed(0); // the nearest distance rolled
+
+		Assert.Equal(1, Map.instance.GetRoomByTypeFromBase("Garden", 3).distanceFromBase);
+		Assert.Equal(1, Map.instance.GetRoomByTypeWithLevel("Garden", 0).distanceFromBase);
+		AssertNoException();
+	}
 }
