@@ -97,6 +97,29 @@ public class CombatTests : NightTest
 	}
 
 	[Fact]
+	public void ARatKilledWhileFrozenStaysStillWhenTheFreezeEnds()
+	{
+		StartGame();
+		LoadSlot();
+		Random.source = new Fixed(0.99); // no roll hits: the rat drops nothing
+		Room room = ScenePrefabs.FightRoom("BedRoom");
+		Character ch = ScenePrefabs.Character();
+		ScenePrefabs.Enemy("Rat");
+		GameObject rat = room.SpawnEnemy("Rat", ch.transform.position + Vector3.right);
+		StandIn.Frame();
+		EnemyInstance enemy = rat.GetComponent<EnemyInstance>();
+
+		enemy.SetFreeze(true);
+		rat.GetComponent<LifeUnit>().OnAttacked(100);
+		Assert.True(enemy.died);
+		enemy.SetFreeze(false);
+		Assert.False(rat.GetComponent<EnemyMovement>().enabled);
+		Assert.False(rat.GetComponent<EnemyThinking>().enabled);
+		Assert.False(rat.GetComponent<EnemyAttacking>().enabled);
+		AssertNoException();
+	}
+
+	[Fact]
 	public void ASpawnedBatEndsItsSpawnTurnsToTheCharacterItSeesAndItsChargeGoesThroughItsStatesAndHurtsIt()
 	{
 		StartGame();
