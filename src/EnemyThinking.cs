@@ -871,7 +871,7 @@ public partial class EnemyThinking : MonoBehaviour {
 
         int randValue = Random.Range(0, raycastHits.Length);
         Vector2 hitPoint = raycastHits[randValue].point;
-        Collider2D collider = Physics2D.OverlapPoint(new Vector3(hitPoint.x, hitPoint.y) + Vector3.up * 0.5f, flatformLayer);
+        Collider2D collider = Physics2D.OverlapPoint(new Vector3(hitPoint.x, hitPoint.y) + Vector3.up * 0.5f, 1 << flatformLayer);
         if (collider != null) {
             return Vector3.zero;
         }
