@@ -35,4 +35,35 @@ public class SpawnDoorTests : GameTest
 		GameObject spawned = Assert.Single(archerTop.followFlatform.followObjects);
 		Assert.Equal("Archer", spawned.name);
 	}
+
+	[Fact]
+	public void TheArcherTopOfATowerAboveTheOriginEndsItsFallOneBlockLower()
+	{
+		StartGame();
+		GameObject tower = new GameObject("TheTower");
+		tower.transform.position = new Vector3(0, 10);
+		GameObject top = new GameObject("ArcherTop");
+		top.SetActive(false);
+		top.transform.parent = tower.transform;
+		top.transform.localPosition = new Vector3(0, 3.2f);
+		top.AddComponent<Rigidbody2D>().gravityScale = 0;
+		ArcherTop archerTop = top.AddComponent<ArcherTop>();
+		archerTop.followFlatform = top.AddComponent<FollowFlatform>();
+		archerTop.followFlatform.enabled = false;
+		archerTop.archerSpawner = Add<SpawnDoor>(top, "SpawnDoor");
+		top.SetActive(true);
+		StandIn.Frame();
+
+		// One block is 3.2 in the tower's space; gravity takes the top a little past its slot.
+		archerTop.FallDown();
+		StandIn.Frame();
+		Assert.True(archerTop.falling);
+		Assert.True(archerTop.followFlatform.enabled);
+		top.transform.localPosition = new Vector3(0, -0.1f);
+		StandIn.Frame();
+		Assert.False(archerTop.falling);
+		Assert.Equal(0, top.transform.localPosition.y);
+		Assert.False(archerTop.followFlatform.enabled);
+		AssertNoException();
+	}
 }
