@@ -242,11 +242,10 @@ public class TheMother : BossBase
 	public virtual void Update()
 	{
 		// Runs once, only after room generation finishes, and only for the object named exactly
-		// "TheMother"; it balances the lock taken in Start.
+		// "TheMother"; the talk's end releases the lock taken in Start.
 		if (playTalk == false && RoomGen.generateComplete == true && name == "TheMother")
 		{
 			playTalk = true;
-			CharController.instance.DecreaseLockControllerCount();
 			PlayAppearTalk();
 		}
 		// SetDie destroys lifeUnit, so a null here means defeated; from then on only the fly-out
