@@ -94,12 +94,11 @@ public class TheAlbum : BossBase
 
     void Update()
     {
-        // Runs once, after the room has finished generating. It removes one controller lock here,
-        // and PlayAppearTalk removes the one taken in Start when the talk ends.
+        // Runs once, after the room has finished generating. PlayAppearTalk removes the
+        // controller lock taken in Start when the talk ends.
         if (!playTalk && RoomGen.generateComplete)
         {
             playTalk = true;
-            CharController.instance.DecreaseLockControllerCount();
             PlayAppearTalk();
             SetStatus(AlbumStatus.OPEN);
         }
