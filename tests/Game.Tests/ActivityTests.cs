@@ -88,6 +88,33 @@ public class ActivityTests : NightTest
 	}
 
 	[Fact]
+	public void AHeldActivityGivesBackOnlyItsOwnControllerLock()
+	{
+		StartGame();
+		Room room = StartRoom();
+		Random.source = new Fixed(0);
+		ScenePrefabs.DiaryPage(1);
+		DiaryPaper paper = room.SpawnActivity("DiaryPage1", Vector3.right).GetComponent<DiaryPaper>();
+		StandIn.Frame();
+
+		// A lock taken by another part (a talk) during the hold outlasts the hold's end and the page's removal.
+		Enter(paper.gameObject);
+		StandIn.Press(KeyCode.E);
+		StandIn.Frame();
+		CharController.instance.IncreaseLockControllerCount();
+		StandIn.Run(1.1f);
+		StandIn.Release(KeyCode.E);
+		StandIn.Frame();
+		Assert.True(paper.isInteracted);
+		Assert.True(CharController.lockController);
+		Object.Destroy(paper.gameObject);
+		StandIn.Frame(); // removed at the frame's end, the lock read again the next
+		StandIn.Frame();
+		Assert.True(CharController.lockController);
+		AssertNoException();
+	}
+
+	[Fact]
 	public void EOpensTheRoomsChestWhichDropsItsCoinsAndABigChestWithEveryRollHittingUnlocksABlueprintNotYetHad()
 	{
 		StartGame();
