@@ -446,10 +446,10 @@ public class Character : MonoBehaviour
 	private bool CheckGrounded(Vector2 bottomPos)
 	{
 		int layerMask = (1 << LayerMask.NameToLayer("Flatform")) | (1 << LayerMask.NameToLayer("RoomBounder")) | (1 << LayerMask.NameToLayer("FlatformTrigger"));
-		RaycastHit2D[] array = Physics2D.BoxCastAll(bottomPos + Vector2.up * 1.5f, new Vector2(boxCollider2D.size.x, 1f), 0f, -Vector2.up, 5.1f, layerMask);
-		for (int i = 0; i < array.Length; i++)
+		RaycastHit2D[] hits = Physics2D.BoxCastAll(bottomPos + Vector2.up * 1.5f, new Vector2(boxCollider2D.size.x, 1f), 0f, -Vector2.up, 5.1f, layerMask);
+		for (int i = 0; i < hits.Length; i++)
 		{
-			Collider2D collider = array[i].collider;
+			Collider2D collider = hits[i].collider;
 			if (!(collider is BoxCollider2D))
 			{
 				continue;
@@ -462,10 +462,10 @@ public class Character : MonoBehaviour
 			if (base.GetComponent<Rigidbody2D>().velocity.y <= 0f && characterBottomY + 0.1f >= topY && characterBottomY <= topY + 0.2f)
 			{
 				flatformCollider = boxCollider2D;
-				FlatformBase component = collider.gameObject.GetComponent<FlatformBase>();
-				if (component != null)
+				FlatformBase flatformBase = collider.gameObject.GetComponent<FlatformBase>();
+				if (flatformBase != null)
 				{
-					currentGroundMat = component.fMat;
+					currentGroundMat = flatformBase.fMat;
 				}
 				prepareGroundBox = null;
 				return true;
@@ -478,10 +478,10 @@ public class Character : MonoBehaviour
 				if (prepareGroundBox == boxCollider2D && characterBottomY < topY && characterBottomY > topY - 1f)
 				{
 					flatformCollider = boxCollider2D;
-					FlatformBase component2 = collider.gameObject.GetComponent<FlatformBase>();
-					if (component2 != null)
+					FlatformBase flatformBase = collider.gameObject.GetComponent<FlatformBase>();
+					if (flatformBase != null)
 					{
-						currentGroundMat = component2.fMat;
+						currentGroundMat = flatformBase.fMat;
 					}
 					prepareGroundBox = null;
 					return true;
