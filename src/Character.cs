@@ -515,19 +515,19 @@ public class Character : MonoBehaviour
 	private BoxCollider2D[] CheckFront(Vector3 pos)
 	{
 		int layerMask = (1 << LayerMask.NameToLayer("Flatform")) | (1 << LayerMask.NameToLayer("RoomBounder"));
-		RaycastHit2D[] array = Physics2D.RaycastAll(pos, Vector3.up, boxCollider2D.size.y - 0.1f, layerMask);
-		if (array.Length > 0)
+		RaycastHit2D[] hits = Physics2D.RaycastAll(pos, Vector3.up, boxCollider2D.size.y - 0.1f, layerMask);
+		if (hits.Length > 0)
 		{
-			BoxCollider2D[] array2 = new BoxCollider2D[array.Length];
-			int num = 0;
-			RaycastHit2D[] array3 = array;
+			BoxCollider2D[] boxes = new BoxCollider2D[hits.Length];
+			int index = 0;
+			RaycastHit2D[] array3 = hits;
 			foreach (RaycastHit2D raycastHit2D in array3)
 			{
 				BoxCollider2D boxCollider2D = raycastHit2D.collider as BoxCollider2D;
-				array2[num] = boxCollider2D;
-				num++;
+				boxes[index] = boxCollider2D;
+				index++;
 			}
-			return array2;
+			return boxes;
 		}
 		return null;
 	}
