@@ -554,7 +554,7 @@ public class Character : MonoBehaviour
 		Vector2 bottomPos = new Vector2(base.transform.position.x, base.transform.position.y);
 		// The previous grounded state is kept so landing (false to true) and leaving ground (true
 		// to false) can be detected this step.
-		bool flag = isGrounded;
+		bool wasGrounded = isGrounded;
 		isGrounded = false;
 		isGrounded = CheckGrounded(bottomPos);
 		// After dropping through a one-way platform, ground detection is suppressed until
@@ -602,7 +602,7 @@ public class Character : MonoBehaviour
 					AchievementManager.instance.UpdateAchievement("Drop100DropPlatforms");
 				}
 			}
-			if (!flag)
+			if (!wasGrounded)
 			{
 				// velocityY still holds the previous step's fall speed, because it is read after
 				// this check in FixedUpdate. Only falls faster than 31 per second do damage.
@@ -615,25 +615,25 @@ public class Character : MonoBehaviour
 				}
 				// The impact effect scales with fall speed over the damage threshold, clamped to
 				// 0.1..1. For example, a fall at -15.5 gives 0.5, so the effect is half size.
-				float num = Mathf.Clamp(velocityY / -31f, 0.1f, 1f);
-				GameObject obj = UnityEngine.Object.Instantiate(jumpImpart);
-				obj.transform.position = new Vector3(base.transform.position.x, GetTopY(flatformCollider), 0f);
-				obj.transform.localScale = Vector3.one * num;
-				for (int i = 0; i < obj.transform.childCount; i++)
+				float impactScale = Mathf.Clamp(velocityY / -31f, 0.1f, 1f);
+				GameObject impact = UnityEngine.Object.Instantiate(jumpImpart);
+				impact.transform.position = new Vector3(base.transform.position.x, GetTopY(flatformCollider), 0f);
+				impact.transform.localScale = Vector3.one * impactScale;
+				for (int i = 0; i < impact.transform.childCount; i++)
 				{
-					ParticleSystem component = obj.transform.GetChild(i).GetComponent<ParticleSystem>();
-					component.startSize *= num;
+					ParticleSystem particles = impact.transform.GetChild(i).GetComponent<ParticleSystem>();
+					particles.startSize *= impactScale;
 				}
 				// The effect is parented to the landed platform so it moves with it.
-				obj.transform.parent = flatformCollider.transform;
+				impact.transform.parent = flatformCollider.transform;
 				if (this == instance)
 				{
 					// Landing volume is the speed ratio minus 0.2, so landings slower than 6.2 per
 					// second play no sound. For example, -31 gives 0.8.
-					float num2 = velocityY / -31f - 0.2f;
-					if (num2 > 0f)
+					float landVolume = velocityY / -31f - 0.2f;
+					if (landVolume > 0f)
 					{
-						SoundManager.Play3dSound(base.gameObject, landSounds, false, true, num2 * 1f, false, true, 50f);
+						SoundManager.Play3dSound(base.gameObject, landSounds, false, true, landVolume * 1f, false, true, 50f);
 					}
 				}
 			}
@@ -648,7 +648,7 @@ public class Character : MonoBehaviour
 			// Walking off an edge costs one jump, so a single-jump character cannot jump in mid
 			// air. hotingJumpTime opens a 0.15 s grace window; Jump refunds the jump if pressed
 			// within it.
-			if (flag)
+			if (wasGrounded)
 			{
 				jumpCountCurrent--;
 				hotingJumpTime = 0.15f;
