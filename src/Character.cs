@@ -681,32 +681,32 @@ public class Character : MonoBehaviour
 		if (isFronted)
 		{
 			Vector3 size = boxCollider2D.size;
-			int num = ((!(base.GetComponent<Rigidbody2D>().velocity.x > 0f)) ? (-1) : 1);
+			int moveDirection = ((!(base.GetComponent<Rigidbody2D>().velocity.x > 0f)) ? (-1) : 1);
 			// The probe starts 0.15 beyond the body's side, 0.01 above the feet, so the floor
 			// being stood on is not reported.
-			Vector3 pos = new Vector3(base.transform.position.x + (size.x / 2f + 0.15f) * (float)num, GetCharacterBottomY() + 0.01f);
+			Vector3 pos = new Vector3(base.transform.position.x + (size.x / 2f + 0.15f) * (float)moveDirection, GetCharacterBottomY() + 0.01f);
 			frontBox = CheckFront(pos);
 			isFronted = frontBox != null;
 		}
 		if (hAxis != 0f && !isGrounded && isFronted)
 		{
 			// Only the highest box is treated as the ledge top and the lowest as the wall's base.
-			float topY2 = GetTopY(frontBox[frontBox.Length - 1]);
+			float ledgeTopY = GetTopY(frontBox[frontBox.Length - 1]);
 			float bottomY = GetBottomY(frontBox[0]);
-			if (base.transform.position.y < topY2)
+			if (base.transform.position.y < ledgeTopY)
 			{
-				float num2 = topY2 - base.transform.position.y;
+				float ledgeHeight = ledgeTopY - base.transform.position.y;
 				// A ledge climb needs the ledge top 0.8 to 1.2 above the pivot, input toward the
 				// ledge and falling. The upward ray from 0.5 inside the edge checks for 2.8 of
 				// headroom, so no climb starts into a low ceiling.
-				if (num2 <= 1.2f && hAxis * (float)direction > 0f && base.GetComponent<Rigidbody2D>().velocity.y < 0f)
+				if (ledgeHeight <= 1.2f && hAxis * (float)direction > 0f && base.GetComponent<Rigidbody2D>().velocity.y < 0f)
 				{
-					if (num2 >= 0.8f)
+					if (ledgeHeight >= 0.8f)
 					{
 						int layerMask = (1 << LayerMask.NameToLayer("Flatform")) | (1 << LayerMask.NameToLayer("RoomBounder"));
 						float x = 0f;
 						x = ((direction != 1) ? (GetRightX(frontBox[0]) - 0.5f) : (GetLeftX(frontBox[0]) + 0.5f));
-						RaycastHit2D raycastHit2D = Physics2D.Raycast(new Vector2(x, topY2 + 0.1f), Vector2.up, 2.8f, layerMask);
+						RaycastHit2D raycastHit2D = Physics2D.Raycast(new Vector2(x, ledgeTopY + 0.1f), Vector2.up, 2.8f, layerMask);
 						if (raycastHit2D.collider == null)
 						{
 							SetClimbing(frontBox[frontBox.Length - 1]);
