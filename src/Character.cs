@@ -888,43 +888,43 @@ public class Character : MonoBehaviour
 		{
 			return;
 		}
-		float num = 1f;
-		float num2 = GetTopY(bottomCollider);
-		float num3 = Mathf.Abs(base.transform.position.y - num2);
-		num = (5f - num3) / 5f;
-		float num4 = GetLeftX(bottomCollider);
-		float num5 = GetRightX(bottomCollider);
-		float x = blopShadow.bounds.size.x;
-		float num6 = 0f;
+		float shadowScale = 1f;
+		float floorY = GetTopY(bottomCollider);
+		float height = Mathf.Abs(base.transform.position.y - floorY);
+		shadowScale = (5f - height) / 5f;
+		float boxLeftX = GetLeftX(bottomCollider);
+		float boxRightX = GetRightX(bottomCollider);
+		float shadowWidth = blopShadow.bounds.size.x;
+		float edgeFade = 0f;
 		// Within 0.75 of either box end, the fade grows with the shadow centre's distance from a
 		// half-shadow inset, capped at 1.
-		if (blopShadow.transform.position.x >= num5 - 0.75f)
+		if (blopShadow.transform.position.x >= boxRightX - 0.75f)
 		{
-			float num7 = Mathf.Abs(blopShadow.transform.position.x - (num5 - x / 2f));
-			num6 = num7 / (x / 2f);
-			if (num6 > 1f)
+			float edgeDistance = Mathf.Abs(blopShadow.transform.position.x - (boxRightX - shadowWidth / 2f));
+			edgeFade = edgeDistance / (shadowWidth / 2f);
+			if (edgeFade > 1f)
 			{
-				num6 = 1f;
+				edgeFade = 1f;
 			}
 		}
-		else if (blopShadow.transform.position.x <= num4 + 0.75f)
+		else if (blopShadow.transform.position.x <= boxLeftX + 0.75f)
 		{
-			float num8 = Mathf.Abs(num4 + x / 2f - blopShadow.transform.position.x);
-			num6 = num8 / (x / 2f);
-			if (num6 > 1f)
+			float edgeDistance = Mathf.Abs(boxLeftX + shadowWidth / 2f - blopShadow.transform.position.x);
+			edgeFade = edgeDistance / (shadowWidth / 2f);
+			if (edgeFade > 1f)
 			{
-				num6 = 1f;
+				edgeFade = 1f;
 			}
 		}
-		blopShadow.color = new Color(1f, 1f, 1f, CheckOutOfCollider() ? (num * (1f - num6)) : 1f);
+		blopShadow.color = new Color(1f, 1f, 1f, CheckOutOfCollider() ? (shadowScale * (1f - edgeFade)) : 1f);
 		// 1.69 is the shadow width at scale 1 used here. Narrow boxes shrink the shadow to fit.
-		if (bottomCollider.size.x < 1.69f * num)
+		if (bottomCollider.size.x < 1.69f * shadowScale)
 		{
-			num = bottomCollider.size.x / 1.69f;
+			shadowScale = bottomCollider.size.x / 1.69f;
 		}
 		blopShadow.gameObject.SetActive(value: true);
-		blopShadow.transform.localScale = new Vector3(num, num, 1f);
-		blopShadow.transform.position = new Vector3(base.transform.position.x, num2, 10f);
+		blopShadow.transform.localScale = new Vector3(shadowScale, shadowScale, 1f);
+		blopShadow.transform.position = new Vector3(base.transform.position.x, floorY, 10f);
 	}
 
 	/// <summary>
