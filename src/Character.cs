@@ -934,23 +934,23 @@ public class Character : MonoBehaviour
 	/// </summary>
 	private void FixedUpdate()
 	{
-		Vector3 vector = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+		Vector3 mouseWorldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 		if (base.GetComponent<Rigidbody2D>() == null)
 		{
 			return;
 		}
-		bool flag = CheckIgnoreController();
-		float num = 0f;
+		bool ignoreController = CheckIgnoreController();
+		float runFactor = 0f;
 		if (Mathf.Abs(hAxis) == 1f)
 		{
-			num = 1f;
+			runFactor = 1f;
 		}
-		if (!flag)
+		if (!ignoreController)
 		{
-			// Run speed is all or nothing: num is 1 only when |hAxis| reaches 1. A partial hAxis
+			// Run speed is all or nothing: runFactor is 1 only when |hAxis| reaches 1. A partial hAxis
 			// after a turn gives no movement until it ramps up.
-			float num2 = (float)direction * lifeUnit.speed * num;
-			SetVelocityX(num2);
+			float runVelocityX = (float)direction * lifeUnit.speed * runFactor;
+			SetVelocityX(runVelocityX);
 		}
 		// A turn from standstill sets hAxis to ±0.5. Adding 0.5 per
 		// delayMoveTimeWhenChangeDirection ramps it to ±1 in 0.1 s, which delays movement after a
@@ -972,7 +972,7 @@ public class Character : MonoBehaviour
 			Jump();
 		}
 		CheckFront();
-		bool flag2 = false;
+		bool isGliding = false;
 		// While the jump key is held after a jump, gravity is fully cancelled for up to
 		// HoldJumpTimeMax, giving a variable jump height. EndJump cuts it short.
 		if (holdJumpTime > 0f)
@@ -1016,7 +1016,7 @@ public class Character : MonoBehaviour
 				// least 3 per second forward drift.
 				if (base.GetComponent<Rigidbody2D>().velocity.y < 0f && !offhandAttacking && !attacking && holdingJump && glideTime > 0f && hotingJumpTime <= 0f)
 				{
-					flag2 = true;
+					isGliding = true;
 					glideTime -= Time.fixedDeltaTime;
 					SetVelocityY(-0.8f);
 					base.GetComponent<Rigidbody2D>().gravityScale = 0f;
@@ -1044,8 +1044,8 @@ public class Character : MonoBehaviour
 		}
 		if (model.gameObject.activeSelf)
 		{
-			animator.SetBool("glide", flag2);
-			animator.SetFloat("speed", num);
+			animator.SetBool("glide", isGliding);
+			animator.SetFloat("speed", runFactor);
 			animator.SetFloat("velocityY", GetComponent<Rigidbody2D>().velocity.y);
 		}
 		if (base.GetComponent<Rigidbody2D>().velocity == Vector2.zero)
