@@ -1114,8 +1114,8 @@ public class Character : MonoBehaviour
 			// Moving 0.15 down puts the feet below the platform top. jumpDownTime then blocks
 			// re-grounding, longer (0.3 s) on vertically moving platforms.
 			base.transform.position += Vector3.down * 0.15f;
-			DynamicFlatform component = flatformCollider.gameObject.GetComponent<DynamicFlatform>();
-			if (component != null && component.type == FlatformType.Vertical)
+			DynamicFlatform platform = flatformCollider.gameObject.GetComponent<DynamicFlatform>();
+			if (platform != null && platform.type == FlatformType.Vertical)
 			{
 				jumpDownTime = 0.3f;
 			}
