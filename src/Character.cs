@@ -378,12 +378,12 @@ public class Character : MonoBehaviour
 	private void PreloadAttackSlash(int slashDirection, bool crouhing)
 	{
 		int attackId = ConfigManager.weaponIdToAttackId(characterEquiment.currentEquipIds[0]);
-		string text = string.Empty + attackId / 20 + "_" + ((slashDirection == 1) ? "right" : "left");
+		string slashName = string.Empty + attackId / 20 + "_" + ((slashDirection == 1) ? "right" : "left");
 		if (crouhing)
 		{
-			text += "_crouch";
+			slashName += "_crouch";
 		}
-		GameObject slashObject = GameManager.instance.GetSlashObject(text);
+		GameObject slashObject = GameManager.instance.GetSlashObject(slashName);
 	}
 
 	public void loadEquipmentVisual(string weapon, string offhand, string helmet, string armor, string cloak, string gloves, string boots)
@@ -1347,39 +1347,39 @@ public class Character : MonoBehaviour
 		if (attacking)
 		{
 			isOnSlash = true;
-			string text = null;
+			string slashSoundName = null;
 			switch (weaponType)
 			{
 			case "sword":
-				text = "sword";
+				slashSoundName = "sword";
 				break;
 			case "dagger":
-				text = "dagger";
+				slashSoundName = "dagger";
 				break;
 			case "polearm":
-				text = "spear";
+				slashSoundName = "spear";
 				break;
 			case "chain":
-				text = "chain";
+				slashSoundName = "chain";
 				break;
 			case "heavy":
-				text = "heavy";
+				slashSoundName = "heavy";
 				break;
 			}
 			SoundManager.Play3dSound(base.gameObject, new string[3]
 			{
-				"Sounds/SFX/player_slash_" + text + "_1",
-				"Sounds/SFX/player_slash_" + text + "_2",
-				"Sounds/SFX/player_slash_" + text + "_3"
+				"Sounds/SFX/player_slash_" + slashSoundName + "_1",
+				"Sounds/SFX/player_slash_" + slashSoundName + "_2",
+				"Sounds/SFX/player_slash_" + slashSoundName + "_3"
 			}, false, true, 1f, false, true, -1f);
 			// The slash prefab key is attackId/20 plus facing (and crouch). It must match the
 			// names preloaded in PreloadAttackSlash.
-			string text2 = string.Empty + attackId / 20 + "_" + ((slashDirection == 1) ? "right" : "left");
+			string slashName = string.Empty + attackId / 20 + "_" + ((slashDirection == 1) ? "right" : "left");
 			if (croughing)
 			{
-				text2 += "_crouch";
+				slashName += "_crouch";
 			}
-			GameObject slashPref = GameManager.instance.GetSlashObject(text2);
+			GameObject slashPref = GameManager.instance.GetSlashObject(slashName);
 			GameObject goAttackSlash = UnityEngine.Object.Instantiate(slashPref);
 			attackSlash = goAttackSlash.GetComponent<AttackSlash>();
 			// The prefab's own position is an offset from the character, so it is added before
