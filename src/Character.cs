@@ -1511,21 +1511,21 @@ public class Character : MonoBehaviour
 		boxCollider2D.enabled = false;
 		isFronted = false;
 		climbingCollider = box;
-		float num = 0f;
+		float cornerX = 0f;
 		float topY = GetTopY(box);
 		if (hAxis == 1f)
 		{
-			num = GetLeftX(box) + boxCollider2D.size.x / 2f;
+			cornerX = GetLeftX(box) + boxCollider2D.size.x / 2f;
 		}
 		else
 		{
-			num = GetRightX(box) - boxCollider2D.size.x / 2f;
+			cornerX = GetRightX(box) - boxCollider2D.size.x / 2f;
 		}
-		float num2 = Vector3.Distance(new Vector3(num, topY, 0f), base.transform.position);
-		climbingVelocity = (new Vector3(num, topY, 0f) - base.transform.position).normalized * 10f;
+		float climbDistance = Vector3.Distance(new Vector3(cornerX, topY, 0f), base.transform.position);
+		climbingVelocity = (new Vector3(cornerX, topY, 0f) - base.transform.position).normalized * 10f;
 		SetVelocityX(0f);
 		SetVelocityY(0f);
-		climbingTime = num2 / 10f;
+		climbingTime = climbDistance / 10f;
 		prepareClimbTime = 0.1f;
 		animator.SetTrigger("climbing");
 	}
