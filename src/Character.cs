@@ -1679,9 +1679,9 @@ public class Character : MonoBehaviour
 		{
 			blinkTime -= Time.deltaTime;
 			// The colour alternates every 0.2 s between red and default for the 1 s blink.
-			Color color2 = ((Mathf.FloorToInt(blinkTime / 0.2f) % 2 == 1) ? defaultColor : Color.red);
+			Color blinkColor = ((Mathf.FloorToInt(blinkTime / 0.2f) % 2 == 1) ? defaultColor : Color.red);
 			JsonData inventoryItemConfigById = ConfigManager.GetEquippedItemOfType("offhand");
-			SetColor(color2);
+			SetColor(blinkColor);
 			if (blinkTime <= 0f)
 			{
 				ResetColorToDefault();
@@ -1697,19 +1697,19 @@ public class Character : MonoBehaviour
 			if (currentAnimatorClipInfo.Length > 0)
 			{
 				string name = currentAnimatorClipInfo[0].clip.name;
-				bool flag = name.Contains("_run");
+				bool isRunClip = name.Contains("_run");
 				// The first footstep plays as soon as a run clip starts; after that one plays
 				// every footstepInterval.
-				if (!isRunning && flag)
+				if (!isRunning && isRunClip)
 				{
 					currentRunningTime = 0f;
 					PlayFootstepSound();
 				}
-				if (isRunning && !flag)
+				if (isRunning && !isRunClip)
 				{
 					currentRunningTime = 0f;
 				}
-				isRunning = flag;
+				isRunning = isRunClip;
 			}
 		}
 		if (isRunning)
