@@ -1774,11 +1774,11 @@ public class Character : MonoBehaviour
 	public void PlayFallToGroundSound()
 	{
 		string stepMaterial = GetStepMaterial();
-		float num = Mathf.Abs(velocityY / groundFallSoundStartVelocityY);
-		SoundManager.Play3dSound(base.gameObject, "Sounds/SFX/step_" + stepMaterial + "_fall", false, true, num * 0.8f, false, true, 50f);
-		if (num > 1.5f)
+		float fallImpact = Mathf.Abs(velocityY / groundFallSoundStartVelocityY);
+		SoundManager.Play3dSound(base.gameObject, "Sounds/SFX/step_" + stepMaterial + "_fall", false, true, fallImpact * 0.8f, false, true, 50f);
+		if (fallImpact > 1.5f)
 		{
-			CameraController.instance.Shake(num * 0.08f, num * 0.15f);
+			CameraController.instance.Shake(fallImpact * 0.08f, fallImpact * 0.15f);
 		}
 	}
 
