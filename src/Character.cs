@@ -1924,22 +1924,22 @@ public class Character : MonoBehaviour
 			}
 			animator.SetTrigger("hit");
 			animator.SetBool("knockback", value: true);
-			int num = ((!(base.transform.position.x > position.x)) ? (-1) : 1);
-			float num2 = 3f;
+			int pushDirection = ((!(base.transform.position.x > position.x)) ? (-1) : 1);
+			float launchSpeedY = 3f;
 			blinkTime = 1f;
 			// Knockback lasts the flight time of an upward launch at 3 with scaled gravity:
 			// 2*3/(9.81*1.5) ≈ 0.41 s under default gravity. position.z carries the push distance,
 			// so horizontal speed is distance/time.
-			knockBackTime = 2f * num2 / (Physics2D.gravity.y * (0f - DefaultGravityScale));
-			float num3 = position.z / knockBackTime;
-			Vector2 velocity = new Vector2(num3 * (float)num, num2);
+			knockBackTime = 2f * launchSpeedY / (Physics2D.gravity.y * (0f - DefaultGravityScale));
+			float pushSpeedX = position.z / knockBackTime;
+			Vector2 velocity = new Vector2(pushSpeedX * (float)pushDirection, launchSpeedY);
 			base.GetComponent<Rigidbody2D>().velocity = velocity;
 			if (ChallengerChest.instance != null)
 			{
 				ChallengerChest.instance.takeDmg = true;
 			}
-			int num4 = UnityEngine.Random.Range(1, 4);
-			SoundManager.Play3dSound(base.gameObject, "Sounds/SFX/grunt" + num4);
+			int gruntIndex = UnityEngine.Random.Range(1, 4);
+			SoundManager.Play3dSound(base.gameObject, "Sounds/SFX/grunt" + gruntIndex);
 		}
 	}
 
@@ -1962,8 +1962,8 @@ public class Character : MonoBehaviour
 		{
 			ChallengerChest.instance.takeDmg = true;
 		}
-		int num3 = UnityEngine.Random.Range(1, 4);
-		SoundManager.Play3dSound(base.gameObject, "Sounds/SFX/grunt" + num3);
+		int gruntIndex = UnityEngine.Random.Range(1, 4);
+		SoundManager.Play3dSound(base.gameObject, "Sounds/SFX/grunt" + gruntIndex);
 	}
 
 	public void SetKnockBack(float distance, int knockBackDirection)
@@ -1987,8 +1987,8 @@ public class Character : MonoBehaviour
 		{
 			ChallengerChest.instance.takeDmg = true;
 		}
-		int num3 = UnityEngine.Random.Range(1, 4);
-		SoundManager.Play3dSound(base.gameObject, "Sounds/SFX/grunt" + num3);
+		int gruntIndex = UnityEngine.Random.Range(1, 4);
+		SoundManager.Play3dSound(base.gameObject, "Sounds/SFX/grunt" + gruntIndex);
 	}
 
 	private void ChangeDirection()
