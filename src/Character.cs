@@ -2288,42 +2288,42 @@ public class Character : MonoBehaviour
 	public Vector3 GetStandablePosition(Vector3 checkPos, float objHeight, float radius)
 	{
 		int layerMask = (1 << LayerMask.NameToLayer("Flatform")) | (1 << LayerMask.NameToLayer("FlatformTrigger")) | (1 << LayerMask.NameToLayer("RoomBounder"));
-		RaycastHit2D[] array = Physics2D.RaycastAll(checkPos + Vector3.up * ((float)Room.instance.roomData.height * 10f - checkPos.y), Vector3.down, (float)Room.instance.roomData.height * 10f, layerMask);
-		if (array.Length > 0)
+		RaycastHit2D[] hits = Physics2D.RaycastAll(checkPos + Vector3.up * ((float)Room.instance.roomData.height * 10f - checkPos.y), Vector3.down, (float)Room.instance.roomData.height * 10f, layerMask);
+		if (hits.Length > 0)
 		{
-			BoxCollider2D[] array2 = new BoxCollider2D[array.Length];
-			List<Vector3> list = new List<Vector3>();
-			int num = 0;
-			RaycastHit2D[] array3 = array;
+			BoxCollider2D[] boxes = new BoxCollider2D[hits.Length];
+			List<Vector3> landingSpots = new List<Vector3>();
+			int index = 0;
+			RaycastHit2D[] array3 = hits;
 			foreach (RaycastHit2D raycastHit2D in array3)
 			{
 				BoxCollider2D boxCollider2D = raycastHit2D.collider as BoxCollider2D;
-				array2[num] = boxCollider2D;
-				if (num > 0)
+				boxes[index] = boxCollider2D;
+				if (index > 0)
 				{
-					if (!((array2[num - 1].gameObject.layer == LayerMask.NameToLayer("Flatform") || array2[num - 1].gameObject.layer == LayerMask.NameToLayer("RoomBounder")) && GetBottomY(array2[num - 1]) - GetTopY(array2[num]) < objHeight))
+					if (!((boxes[index - 1].gameObject.layer == LayerMask.NameToLayer("Flatform") || boxes[index - 1].gameObject.layer == LayerMask.NameToLayer("RoomBounder")) && GetBottomY(boxes[index - 1]) - GetTopY(boxes[index]) < objHeight))
 					{
-						Vector3 item = checkPos + Vector3.up * (GetTopY(array2[num]) - checkPos.y);
-						list.Add(item);
+						Vector3 landingSpot = checkPos + Vector3.up * (GetTopY(boxes[index]) - checkPos.y);
+						landingSpots.Add(landingSpot);
 					}
 				}
-				num++;
+				index++;
 			}
-			if (list.Count > 0)
+			if (landingSpots.Count > 0)
 			{
-				Vector3 vector = list[0];
-				float num2 = Vector3.Distance(vector, checkPos);
-				for (int j = 1; j < list.Count; j++)
+				Vector3 closestSpot = landingSpots[0];
+				float closestDistance = Vector3.Distance(closestSpot, checkPos);
+				for (int j = 1; j < landingSpots.Count; j++)
 				{
-					if (Vector3.Distance(list[j], checkPos) < num2)
+					if (Vector3.Distance(landingSpots[j], checkPos) < closestDistance)
 					{
-						vector = list[j];
-						num2 = Vector3.Distance(vector, checkPos);
+						closestSpot = landingSpots[j];
+						closestDistance = Vector3.Distance(closestSpot, checkPos);
 					}
 				}
-				if (num2 < radius)
+				if (closestDistance < radius)
 				{
-					return vector;
+					return closestSpot;
 				}
 				return checkPos;
 			}
