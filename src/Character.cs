@@ -2338,45 +2338,45 @@ public class Character : MonoBehaviour
 	public Vector3 GetPossiblePosition(Vector3 originPos, float radius)
 	{
 		int layerMask = (1 << LayerMask.NameToLayer("Flatform")) | (1 << LayerMask.NameToLayer("FlatformTrigger")) | (1 << LayerMask.NameToLayer("RoomBounder"));
-		Collider2D[] array = Physics2D.OverlapCircleAll(originPos, radius, layerMask);
-		if (array.Length > 0)
+		Collider2D[] colliders = Physics2D.OverlapCircleAll(originPos, radius, layerMask);
+		if (colliders.Length > 0)
 		{
-			Vector3 zero = Vector3.zero;
-			float num = 0f;
-			for (int i = 0; i < array.Length; i++)
+			Vector3 bestPos = Vector3.zero;
+			float bestDistance = 0f;
+			for (int i = 0; i < colliders.Length; i++)
 			{
-				if (array[i].gameObject.layer == LayerMask.NameToLayer("RoomBounder") && array[i].gameObject.name != "Bottom")
+				if (colliders[i].gameObject.layer == LayerMask.NameToLayer("RoomBounder") && colliders[i].gameObject.name != "Bottom")
 				{
 					continue;
 				}
-				float y = array[i].transform.position.y;
-				float num2 = array[i].transform.position.x + array[i].GetComponent<BoxCollider2D>().offset.x - array[i].GetComponent<BoxCollider2D>().size.x / 2f;
-				float num3 = array[i].transform.position.x + array[i].GetComponent<BoxCollider2D>().offset.x + array[i].GetComponent<BoxCollider2D>().size.x / 2f;
-				float num4 = num2 + 0.2f;
-				if (zero == Vector3.zero && num == 0f)
+				float y = colliders[i].transform.position.y;
+				float leftX = colliders[i].transform.position.x + colliders[i].GetComponent<BoxCollider2D>().offset.x - colliders[i].GetComponent<BoxCollider2D>().size.x / 2f;
+				float rightX = colliders[i].transform.position.x + colliders[i].GetComponent<BoxCollider2D>().offset.x + colliders[i].GetComponent<BoxCollider2D>().size.x / 2f;
+				float scanX = leftX + 0.2f;
+				if (bestPos == Vector3.zero && bestDistance == 0f)
 				{
-					zero = new Vector3(num4, y);
-					num = Vector3.Distance(originPos, zero);
+					bestPos = new Vector3(scanX, y);
+					bestDistance = Vector3.Distance(originPos, bestPos);
 				}
-				while (num4 < num3)
+				while (scanX < rightX)
 				{
-					if (Vector3.Distance(originPos, new Vector3(num4, y)) < num)
+					if (Vector3.Distance(originPos, new Vector3(scanX, y)) < bestDistance)
 					{
-						zero = new Vector3(num4, y);
-						num = Vector3.Distance(originPos, zero);
+						bestPos = new Vector3(scanX, y);
+						bestDistance = Vector3.Distance(originPos, bestPos);
 					}
 					else
 					{
-						num4 += 0.2f;
+						scanX += 0.2f;
 					}
 				}
-				Debug.Log(num);
-				Debug.Log(zero);
+				Debug.Log(bestDistance);
+				Debug.Log(bestPos);
 			}
 			Debug.Log("last : ");
-			Debug.Log(num);
-			Debug.Log(zero);
-			return zero + Vector3.up;
+			Debug.Log(bestDistance);
+			Debug.Log(bestPos);
+			return bestPos + Vector3.up;
 		}
 		Debug.Log("origin");
 		return originPos;
