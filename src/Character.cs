@@ -2411,18 +2411,18 @@ public class Character : MonoBehaviour
 		if (isGrounded && flatformCollider != null && flatformCollider.GetComponent<DynamicFlatform>() != null)
 		{
 			groundFlatform = flatformCollider.GetComponent<DynamicFlatform>();
-			Rigidbody2D component = GetComponent<Rigidbody2D>();
-			if (component != null && component.interpolation != RigidbodyInterpolation2D.None)
+			Rigidbody2D body = GetComponent<Rigidbody2D>();
+			if (body != null && body.interpolation != RigidbodyInterpolation2D.None)
 			{
-				component.interpolation = RigidbodyInterpolation2D.None;
+				body.interpolation = RigidbodyInterpolation2D.None;
 			}
 		}
 		else
 		{
-			Rigidbody2D component2 = GetComponent<Rigidbody2D>();
-			if (component2 != null && component2.interpolation != RigidbodyInterpolation2D.Interpolate)
+			Rigidbody2D body = GetComponent<Rigidbody2D>();
+			if (body != null && body.interpolation != RigidbodyInterpolation2D.Interpolate)
 			{
-				component2.interpolation = RigidbodyInterpolation2D.Interpolate;
+				body.interpolation = RigidbodyInterpolation2D.Interpolate;
 			}
 		}
 	}
