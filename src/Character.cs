@@ -352,10 +352,10 @@ public class Character : MonoBehaviour
 		}
 		else
 		{
-			string text = characterEquiment.currentEquipIds[5];
-			string offhandScriptByName = ConfigManager.instance.GetOffhandScriptByName(text);
+			string offhandId = characterEquiment.currentEquipIds[5];
+			string offhandScriptByName = ConfigManager.instance.GetOffhandScriptByName(offhandId);
 			offhandEquipment = base.gameObject.AddComponent(Type.GetType(offhandScriptByName)) as ThrowWeapon;
-			offhandEquipment.bulletName = text;
+			offhandEquipment.bulletName = offhandId;
 		}
 		GlideTime = characterEquiment.totalEquipmentStats["glide"].ToFloat();
 		glideTime = GlideTime;
@@ -367,7 +367,7 @@ public class Character : MonoBehaviour
 		offhandObj.SetActive(value: false);
 		weaponObj.SetActive(value: false);
 		EndAttack();
-		string obj = ConfigManager.GetEquipmentConfig(characterEquiment.currentEquipIds[0])["weaponType"]
+		string weaponType = ConfigManager.GetEquipmentConfig(characterEquiment.currentEquipIds[0])["weaponType"]
 			.ToString();
 		PreloadAttackSlash(1, crouhing: true);
 		PreloadAttackSlash(-1, crouhing: true);
@@ -407,9 +407,9 @@ public class Character : MonoBehaviour
 			jsonData["Hand"] = gloves;
 			jsonData["Foot"] = boots;
 		}
-		CharacterGenerator componentInChildren = GetComponentInChildren<CharacterGenerator>();
-		componentInChildren.Gerenate(jsonData);
-		defaultColor = componentInChildren.color;
+		CharacterGenerator characterGenerator = GetComponentInChildren<CharacterGenerator>();
+		characterGenerator.Gerenate(jsonData);
+		defaultColor = characterGenerator.color;
 	}
 
 	public void loadEquipmentVisualDefault()
@@ -1545,10 +1545,10 @@ public class Character : MonoBehaviour
 		{
 			GameManager.instance.StartDelay(1f, delegate
 			{
-				HitBox componentInChildren = GetComponentInChildren<HitBox>();
-				for (int i = 0; i < componentInChildren.transform.childCount; i++)
+				HitBox hitBox = GetComponentInChildren<HitBox>();
+				for (int i = 0; i < hitBox.transform.childCount; i++)
 				{
-					UnityEngine.Object.Destroy(componentInChildren.transform.GetChild(i).gameObject);
+					UnityEngine.Object.Destroy(hitBox.transform.GetChild(i).gameObject);
 				}
 				animator.gameObject.SetActive(value: false);
 			});
