@@ -520,8 +520,7 @@ public class Character : MonoBehaviour
 		{
 			BoxCollider2D[] boxes = new BoxCollider2D[hits.Length];
 			int index = 0;
-			RaycastHit2D[] array3 = hits;
-			foreach (RaycastHit2D raycastHit2D in array3)
+			foreach (RaycastHit2D raycastHit2D in hits)
 			{
 				BoxCollider2D boxCollider2D = raycastHit2D.collider as BoxCollider2D;
 				boxes[index] = boxCollider2D;
@@ -1250,8 +1249,7 @@ public class Character : MonoBehaviour
 			croughing = crough;
 			animator.SetBool("crough", crough);
 			croughingTime = 0.7f;
-			HitBox[] array = lifeUnit.hitBoxs;
-			foreach (HitBox hitBox in array)
+			foreach (HitBox hitBox in lifeUnit.hitBoxs)
 			{
 				if (crough)
 				{
@@ -1653,8 +1651,7 @@ public class Character : MonoBehaviour
 		}
 		if (died)
 		{
-			Renderer[] array = renderers;
-			foreach (Renderer renderer in array)
+			foreach (Renderer renderer in renderers)
 			{
 				if (renderer == null)
 				{
@@ -1735,8 +1732,7 @@ public class Character : MonoBehaviour
 
 	private void SetColor(Color color)
 	{
-		Renderer[] array = renderers;
-		foreach (Renderer renderer in array)
+		foreach (Renderer renderer in renderers)
 		{
 			if (renderer == null)
 			{
@@ -2294,8 +2290,7 @@ public class Character : MonoBehaviour
 			BoxCollider2D[] boxes = new BoxCollider2D[hits.Length];
 			List<Vector3> landingSpots = new List<Vector3>();
 			int index = 0;
-			RaycastHit2D[] array3 = hits;
-			foreach (RaycastHit2D raycastHit2D in array3)
+			foreach (RaycastHit2D raycastHit2D in hits)
 			{
 				BoxCollider2D boxCollider2D = raycastHit2D.collider as BoxCollider2D;
 				boxes[index] = boxCollider2D;
