@@ -1950,9 +1950,8 @@ public class Character : MonoBehaviour
 			EndClimbing();
 		}
 		animator.SetBool("knockback", value: true);
-		float num2 = speed;
-		knockBackTime = distance / num2;
-		Vector2 velocity = new Vector2(num2 * (float)knockBackDirection, 0f);
+		knockBackTime = distance / speed;
+		Vector2 velocity = new Vector2(speed * (float)knockBackDirection, 0f);
 		base.GetComponent<Rigidbody2D>().velocity = velocity;
 		if (ChallengerChest.instance != null)
 		{
@@ -1975,9 +1974,8 @@ public class Character : MonoBehaviour
 		}
 		animator.SetTrigger("hit");
 		animator.SetBool("knockback", value: true);
-		float num2 = vel;
-		knockBackTime = distance / num2;
-		Vector2 velocity = new Vector2(num2 * (float)knockBackDirection, 0f);
+		knockBackTime = distance / vel;
+		Vector2 velocity = new Vector2(vel * (float)knockBackDirection, 0f);
 		base.GetComponent<Rigidbody2D>().velocity = velocity;
 		if (ChallengerChest.instance != null)
 		{
