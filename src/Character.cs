@@ -703,8 +703,7 @@ public class Character : MonoBehaviour
 					if (ledgeHeight >= 0.8f)
 					{
 						int layerMask = (1 << LayerMask.NameToLayer("Flatform")) | (1 << LayerMask.NameToLayer("RoomBounder"));
-						float x = 0f;
-						x = ((direction != 1) ? (GetRightX(frontBox[0]) - 0.5f) : (GetLeftX(frontBox[0]) + 0.5f));
+						float x = ((direction != 1) ? (GetRightX(frontBox[0]) - 0.5f) : (GetLeftX(frontBox[0]) + 0.5f));
 						RaycastHit2D raycastHit2D = Physics2D.Raycast(new Vector2(x, ledgeTopY + 0.1f), Vector2.up, 2.8f, layerMask);
 						if (raycastHit2D.collider == null)
 						{
