@@ -606,15 +606,15 @@ public class Character : MonoBehaviour
 				// velocityY still holds the previous step's fall speed, because it is read after
 				// this check in FixedUpdate. Only falls faster than 31 per second do damage.
 				// Damage is scaled from the excess and max health, and a short stun follows.
-				if (velocityY < -31f)
+				if (velocityY < FallDamagedVelocityY)
 				{
-					float fallDamageByVelocityY = ConfigManager.instance.GetFallDamageByVelocityY(velocityY, -31f, lifeUnit.healthMax);
+					float fallDamageByVelocityY = ConfigManager.instance.GetFallDamageByVelocityY(velocityY, FallDamagedVelocityY, lifeUnit.healthMax);
 					lifeUnit.SetAttacked(fallDamageByVelocityY);
 					SetFalledDamamge(falled: true);
 				}
 				// The impact effect scales with fall speed over the damage threshold, clamped to
 				// 0.1..1. For example, a fall at -15.5 gives 0.5, so the effect is half size.
-				float impactScale = Mathf.Clamp(velocityY / -31f, 0.1f, 1f);
+				float impactScale = Mathf.Clamp(velocityY / FallDamagedVelocityY, 0.1f, 1f);
 				GameObject impact = UnityEngine.Object.Instantiate(jumpImpart);
 				impact.transform.position = new Vector3(base.transform.position.x, GetTopY(flatformCollider), 0f);
 				impact.transform.localScale = Vector3.one * impactScale;
@@ -1214,7 +1214,7 @@ public class Character : MonoBehaviour
 		{
 			dashCountCurrent--;
 			dashCooldown = 1f;
-			dashTime = 0.3f;
+			dashTime = DashTime;
 			SetDirection(direction);
 			SetVelocityX((float)direction * lifeUnit.speed * 2f);
 			animator.SetTrigger("dash");
@@ -1477,7 +1477,7 @@ public class Character : MonoBehaviour
 			animator.SetBool("walling", isWalling);
 			if (isWalling)
 			{
-				wallingTime = 0.5f;
+				wallingTime = WallingTime;
 				wallingCount--;
 				jumpCountCurrent = JumpCountMax;
 			}
@@ -1519,10 +1519,10 @@ public class Character : MonoBehaviour
 			cornerX = GetRightX(box) - boxCollider2D.size.x / 2f;
 		}
 		float climbDistance = Vector3.Distance(new Vector3(cornerX, topY, 0f), base.transform.position);
-		climbingVelocity = (new Vector3(cornerX, topY, 0f) - base.transform.position).normalized * 10f;
+		climbingVelocity = (new Vector3(cornerX, topY, 0f) - base.transform.position).normalized * ClimbSpeed;
 		SetVelocityX(0f);
 		SetVelocityY(0f);
-		climbingTime = climbDistance / 10f;
+		climbingTime = climbDistance / ClimbSpeed;
 		prepareClimbTime = 0.1f;
 		animator.SetTrigger("climbing");
 	}
