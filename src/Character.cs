@@ -388,27 +388,27 @@ public class Character : MonoBehaviour
 
 	public void loadEquipmentVisual(string weapon, string offhand, string helmet, string armor, string cloak, string gloves, string boots)
 	{
-		JsonData jsonData = new JsonData();
-		jsonData["Weapon"] = weapon;
-		jsonData["Offhand"] = offhand;
+		JsonData visualIds = new JsonData();
+		visualIds["Weapon"] = weapon;
+		visualIds["Offhand"] = offhand;
 		if (ConfigManager.InventoryPlayerConfig != null && ConfigManager.InventoryPlayerConfig.ContainsKey("equippedVisual"))
 		{
-			jsonData["Head"] = ConfigManager.InventoryPlayerConfig["equippedVisual"][3].ToString();
-			jsonData["Body"] = ConfigManager.InventoryPlayerConfig["equippedVisual"][2].ToString();
-			jsonData["Coat"] = ConfigManager.InventoryPlayerConfig["equippedVisual"][6].ToString();
-			jsonData["Hand"] = ConfigManager.InventoryPlayerConfig["equippedVisual"][1].ToString();
-			jsonData["Foot"] = ConfigManager.InventoryPlayerConfig["equippedVisual"][7].ToString();
+			visualIds["Head"] = ConfigManager.InventoryPlayerConfig["equippedVisual"][3].ToString();
+			visualIds["Body"] = ConfigManager.InventoryPlayerConfig["equippedVisual"][2].ToString();
+			visualIds["Coat"] = ConfigManager.InventoryPlayerConfig["equippedVisual"][6].ToString();
+			visualIds["Hand"] = ConfigManager.InventoryPlayerConfig["equippedVisual"][1].ToString();
+			visualIds["Foot"] = ConfigManager.InventoryPlayerConfig["equippedVisual"][7].ToString();
 		}
 		else
 		{
-			jsonData["Head"] = helmet;
-			jsonData["Body"] = armor;
-			jsonData["Coat"] = cloak;
-			jsonData["Hand"] = gloves;
-			jsonData["Foot"] = boots;
+			visualIds["Head"] = helmet;
+			visualIds["Body"] = armor;
+			visualIds["Coat"] = cloak;
+			visualIds["Hand"] = gloves;
+			visualIds["Foot"] = boots;
 		}
 		CharacterGenerator characterGenerator = GetComponentInChildren<CharacterGenerator>();
-		characterGenerator.Gerenate(jsonData);
+		characterGenerator.Gerenate(visualIds);
 		defaultColor = characterGenerator.color;
 	}
 
@@ -1676,7 +1676,7 @@ public class Character : MonoBehaviour
 			blinkTime -= Time.deltaTime;
 			// The colour alternates every 0.2 s between red and default for the 1 s blink.
 			Color blinkColor = ((Mathf.FloorToInt(blinkTime / 0.2f) % 2 == 1) ? defaultColor : Color.red);
-			JsonData inventoryItemConfigById = ConfigManager.GetEquippedItemOfType("offhand");
+			JsonData equippedOffhand = ConfigManager.GetEquippedItemOfType("offhand");
 			SetColor(blinkColor);
 			if (blinkTime <= 0f)
 			{
