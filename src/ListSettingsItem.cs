@@ -39,20 +39,20 @@ public class ListSettingsItem : ListItemText2
 	/// </summary>
 	public void playToggledAnim(int forcedValue = -1)
 	{
-		bool flag = this.isToggled;
+		bool toggled = this.isToggled;
 		if (forcedValue >= 0)
 		{
-			flag = (forcedValue != 0);
+			toggled = (forcedValue != 0);
 		}
 		if (this._isCheckBox)
 		{
-			this.checkBox.GetComponent<UISprite>().color = ((!flag) ? Color.white : GUIManager.COLOR_TEXT_HIGHLIGHT);
-			this.checkBox.GetComponent<TweenAlpha>().enabled = flag;
+			this.checkBox.GetComponent<UISprite>().color = ((!toggled) ? Color.white : GUIManager.COLOR_TEXT_HIGHLIGHT);
+			this.checkBox.GetComponent<TweenAlpha>().enabled = toggled;
 		}
 		else
 		{
-			this.labelValue.GetComponent<TweenAlpha>().enabled = flag;
-			this.labelValue.color = ((!flag) ? Color.white : GUIManager.COLOR_TEXT_HIGHLIGHT);
+			this.labelValue.GetComponent<TweenAlpha>().enabled = toggled;
+			this.labelValue.color = ((!toggled) ? Color.white : GUIManager.COLOR_TEXT_HIGHLIGHT);
 		}
 	}
 
