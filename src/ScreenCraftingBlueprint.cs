@@ -167,25 +167,25 @@ public class ScreenCraftingBlueprint : ScreenBase
 	{
 		if (compareToEquipped)
 		{
-			float num = panelEquippedCard.alpha + RealTime.deltaTime * 5f;
-			if (num > 1f)
+			float cardAlpha = panelEquippedCard.alpha + RealTime.deltaTime * 5f;
+			if (cardAlpha > 1f)
 			{
-				num = 1f;
+				cardAlpha = 1f;
 			}
-			panelEquippedCard.alpha = num;
+			panelEquippedCard.alpha = cardAlpha;
 			// The list panel fades opposite to the equipped card, at five alpha units per second;
 			// the 1.2 offset keeps the lists at 1.0 while the card rests at its 0.2 floor.
-			panelListContainer.alpha = 1.2f - num;
+			panelListContainer.alpha = 1.2f - cardAlpha;
 		}
 		else
 		{
-			float num2 = panelEquippedCard.alpha - RealTime.deltaTime * 5f;
-			if (num2 < 0.2f)
+			float cardAlpha = panelEquippedCard.alpha - RealTime.deltaTime * 5f;
+			if (cardAlpha < 0.2f)
 			{
-				num2 = 0.2f;
+				cardAlpha = 0.2f;
 			}
-			panelEquippedCard.alpha = num2;
-			panelListContainer.alpha = 1.2f - num2;
+			panelEquippedCard.alpha = cardAlpha;
+			panelListContainer.alpha = 1.2f - cardAlpha;
 		}
 	}
 
@@ -264,10 +264,10 @@ public class ScreenCraftingBlueprint : ScreenBase
 		twnPosCraft.enabled = false;
 		// Crafting controls appear only in the room named "Base"; elsewhere a notice shows
 		// instead.
-		bool flag = Room.instance != null && Room.instance.roomData.name == "Base";
-		btnCraft.gameObject.SetActive(flag);
-		costLabel.gameObject.SetActive(flag);
-		lbNotice.gameObject.SetActive(!flag);
+		bool inBase = Room.instance != null && Room.instance.roomData.name == "Base";
+		btnCraft.gameObject.SetActive(inBase);
+		costLabel.gameObject.SetActive(inBase);
+		lbNotice.gameObject.SetActive(!inBase);
 		textureBG0.alpha = 0f;
 	}
 
@@ -372,9 +372,9 @@ public class ScreenCraftingBlueprint : ScreenBase
 		}
 		currentSkillIndex = index;
 		string text = (string)skillSlots[index].data["skillId"];
-		int num = (int)skillSlots[index].data["level"];
+		int skillLevel = (int)skillSlots[index].data["level"];
 		skillTip.transform.position = skillSlots[index].transform.position;
-		float upgradeSkillValue = ConfigManager.GetUpgradeSkillValue(text, num);
+		float upgradeSkillValue = ConfigManager.GetUpgradeSkillValue(text, skillLevel);
 		string text2 = string.Format((string)ConfigManager.DescConfig["upgradeSkills"][text], upgradeSkillValue);
 		UILabel componentInChildren = skillTip.GetComponentInChildren<UILabel>();
 		componentInChildren.text = text2;
