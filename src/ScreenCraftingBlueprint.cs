@@ -481,11 +481,11 @@ public class ScreenCraftingBlueprint : ScreenBase
 			}
 		}
 		lists = new List<ListCraftMats>();
-		// num accumulates a sort base per material list (count × 10), num2 holds the coin cost and
+		// nextBaseOrder accumulates a sort base per material list (count × 10), craftCost holds the coin cost and
 		// num3 is the zero-based index of the last material column; it stays -1 when the recipe
 		// lists only coins.
-		int num = 0;
-		int num2 = 0;
+		int nextBaseOrder = 0;
+		int craftCost = 0;
 		int num3 = -1;
 		string text2 = ConfigManager.GetEquipmentConfig(targetItemId)["type"].ToString();
 		for (int l = 0; l < ConfigManager.craftingConfig[text2][targetItemId].Count; l++)
@@ -493,11 +493,11 @@ public class ScreenCraftingBlueprint : ScreenBase
 			string keyByIndex2 = ConfigManager.craftingConfig[text2][targetItemId].GetKeyByIndex(l);
 			if (keyByIndex2 == "Nuts")
 			{
-				num2 = (int)ConfigManager.craftingConfig[text2][targetItemId][keyByIndex2];
+				craftCost = (int)ConfigManager.craftingConfig[text2][targetItemId][keyByIndex2];
 				// The raw recipe value read above is overwritten here, so the displayed and
 				// checked cost always comes from GetCraftCostById, the same call ConsumeMats uses
 				// to charge gold.
-				num2 = ConfigManager.GetCraftCostById(text2, targetItemId);
+				craftCost = ConfigManager.GetCraftCostById(text2, targetItemId);
 				continue;
 			}
 			num3++;
@@ -505,7 +505,7 @@ public class ScreenCraftingBlueprint : ScreenBase
 			lists.Add(listCraftMats);
 			// baseOrder is the running total of earlier quantities times ten, so with quantities 2
 			// and 3 the second list starts at 20; each list gets a separate band of draw orders.
-			listCraftMats.baseOrder = num;
+			listCraftMats.baseOrder = nextBaseOrder;
 			// Columns are laid out left to right, listWidth apart, so the third material sits at 2
 			// × 242 = 484.
 			listCraftMats.transform.localPosition = Vector3.right * listWidth * (float)num3;
@@ -532,7 +532,7 @@ public class ScreenCraftingBlueprint : ScreenBase
 			// Indexing by l reads the same entry as the key above, because both walk the recipe
 			// object in one order.
 			int num4 = ConfigManager.craftingConfig[text2][targetItemId][l].ToInt();
-			num += num4 * 10;
+			nextBaseOrder += num4 * 10;
 			JsonData playerInvItemData = ConfigManager.GetPlayerInvItemData(keyByIndex2);
 			// A missing inventory entry means zero owned; an entry without a quantity field counts
 			// as exactly one owned.
@@ -597,8 +597,8 @@ public class ScreenCraftingBlueprint : ScreenBase
 				isCraftReady = false;
 			}
 		}
-		costLabel.text = string.Empty + num2;
-		enoughNuts = (int)ConfigManager.InventoryPlayerConfig["gold"] >= num2;
+		costLabel.text = string.Empty + craftCost;
+		enoughNuts = (int)ConfigManager.InventoryPlayerConfig["gold"] >= craftCost;
 		costLabel.color = ((!enoughNuts) ? GUIManager.COLOR_TEXT_RED : GUIManager.COLOR_TEXT_WHITE);
 		if (!enoughNuts)
 		{
@@ -651,19 +651,19 @@ public class ScreenCraftingBlueprint : ScreenBase
 		Transform transform = StatsCompareGroup;
 		transform.gameObject.SetActive(true);
 		string[] array = new string[3] { "critD", "critC", "knockB" };
-		int num = 0;
+		int missingCount = 0;
 		string[] array2 = array;
 		foreach (string key in array2)
 		{
 			if (!sourceData.ContainsKey(key) || !desData.ContainsKey(key))
 			{
-				num++;
+				missingCount++;
 			}
 		}
 		// The panel is hidden only when every stat is missing from at least one side; otherwise a
 		// missing stat counts as 0, for example a source of 10 and a missing target gives a delta
 		// of −10.
-		if (num == array.Length)
+		if (missingCount == array.Length)
 		{
 			transform.gameObject.SetActive(false);
 			return;
@@ -671,9 +671,9 @@ public class ScreenCraftingBlueprint : ScreenBase
 		for (int j = 0; j < array.Length; j++)
 		{
 			string text = array[j];
-			int num2 = (sourceData.ContainsKey(text) ? ((int)sourceData[text]) : 0);
+			int sourceValue = (sourceData.ContainsKey(text) ? ((int)sourceData[text]) : 0);
 			int num3 = (desData.ContainsKey(text) ? ((int)desData[text]) : 0);
-			int num4 = num3 - num2;
+			int num4 = num3 - sourceValue;
 			JsonData jsonData = new JsonData();
 			jsonData["statId"] = (string)ConfigManager.DescConfig["stats"][text];
 			jsonData["delta"] = num4;
