@@ -70,8 +70,8 @@ public class KeyMap : MonoBehaviour
 		{
 			key = "axisKeyNamesMode";
 		}
-		JsonData jsonData = ConfigManager.OptionsConfig[key];
-		this.allaxisNames = (((IDictionary)jsonData).Keys as IEnumerable<string>);
+		JsonData axisKeyNames = ConfigManager.OptionsConfig[key];
+		this.allaxisNames = (((IDictionary)axisKeyNames).Keys as IEnumerable<string>);
 		this.UpdateKeyMap();
 	}
 
@@ -87,8 +87,8 @@ public class KeyMap : MonoBehaviour
 		{
 			key = "axisKeyNamesMode";
 		}
-		JsonData jsonData = ConfigManager.OptionsConfig[key];
-		this.allaxisNames = (((IDictionary)jsonData).Keys as IEnumerable<string>);
+		JsonData axisKeyNames = ConfigManager.OptionsConfig[key];
+		this.allaxisNames = (((IDictionary)axisKeyNames).Keys as IEnumerable<string>);
 		if (this.buttonNames == null)
 		{
 			// Sized only on the first call; a later config with more controls than the first would
@@ -96,27 +96,27 @@ public class KeyMap : MonoBehaviour
 			this.buttonNames = new string[this.controllerConfig.Count];
 		}
 		this.axisNames.Clear();
-		IEnumerable<string> enumerable = ((IDictionary)this.controllerConfig).Keys as IEnumerable<string>;
-		List<string> list = new List<string>(enumerable);
-		for (int i = 0; i < list.Count; i++)
+		IEnumerable<string> controlKeys = ((IDictionary)this.controllerConfig).Keys as IEnumerable<string>;
+		List<string> controlNames = new List<string>(controlKeys);
+		for (int i = 0; i < controlNames.Count; i++)
 		{
-			string text = list[i];
+			string buttonName = controlNames[i];
 			// Keeps the first name seen at each index across remaps.
 			if (this.buttonNames[i] == null)
 			{
-				this.buttonNames[i] = text;
+				this.buttonNames[i] = buttonName;
 			}
-			JsonData buttonData = this.controllerConfig[text];
-			List<KeyCode> list2 = new List<KeyCode>();
-			this.keyboardMap[text] = list2;
-			List<KeyMap.AxisKey> list3 = new List<KeyMap.AxisKey>();
-			this.axisMap[text] = list3;
+			JsonData buttonData = this.controllerConfig[buttonName];
+			List<KeyCode> keycodes = new List<KeyCode>();
+			this.keyboardMap[buttonName] = keycodes;
+			List<KeyMap.AxisKey> axiskeys = new List<KeyMap.AxisKey>();
+			this.axisMap[buttonName] = axiskeys;
 			// Each control holds up to four bindings.
 			for (int j = 0; j < 4; j++)
 			{
-				this.SetKeyToMap(text, buttonData, j, list2, list3);
+				this.SetKeyToMap(buttonName, buttonData, j, keycodes, axiskeys);
 			}
-			this.axisValuesMap[text] = new float[2];
+			this.axisValuesMap[buttonName] = new float[2];
 		}
 	}
 
