@@ -124,8 +124,8 @@ public class KeyMap : MonoBehaviour
 	{
 		// Each binding is first translated through the mode's joystick name table, then parsed as
 		// a KeyCode.
-		string text = (string)buttonData[index];
-		if (!string.IsNullOrEmpty(text))
+		string binding = (string)buttonData[index];
+		if (!string.IsNullOrEmpty(binding))
 		{
 			string key;
 			if (ConfigManager.controllerMode == 0)
@@ -136,23 +136,23 @@ public class KeyMap : MonoBehaviour
 			{
 				key = "joystickKeyNamesMode";
 			}
-			if (ConfigManager.OptionsConfig[key].ContainsKey(text))
+			if (ConfigManager.OptionsConfig[key].ContainsKey(binding))
 			{
-				text = (string)ConfigManager.OptionsConfig[key][text];
+				binding = (string)ConfigManager.OptionsConfig[key][binding];
 			}
 			KeyCode keyCode;
 			try
 			{
-				keyCode = (KeyCode)Enum.Parse(typeof(KeyCode), text, true);
+				keyCode = (KeyCode)Enum.Parse(typeof(KeyCode), binding, true);
 				keycodes.Add(keyCode);
 			}
 			catch
 			{
 				keyCode = KeyCode.None;
 			}
-			if (text.Length > 0)
+			if (binding.Length > 0)
 			{
-				char c = text[0];
+				char c = binding[0];
 				if (c >= '0' && c <= '9')
 				{
 					// A leading digit maps to the top-row number key: '5' becomes 48 + 5 = 53,
@@ -165,51 +165,51 @@ public class KeyMap : MonoBehaviour
 			// positive, any other position negative, e.g. "Axis4 -1".
 			if (keyCode == KeyCode.None)
 			{
-				string key2;
+				string axisNamesKey;
 				if (ConfigManager.controllerMode == 0)
 				{
-					key2 = "axisKeyNames";
+					axisNamesKey = "axisKeyNames";
 				}
 				else
 				{
-					key2 = "axisKeyNamesMode";
+					axisNamesKey = "axisKeyNamesMode";
 				}
-				JsonData jsonData = ConfigManager.OptionsConfig[key2];
-				IEnumerable<string> enumerable = ((IDictionary)jsonData).Keys as IEnumerable<string>;
-				foreach (string current in enumerable)
+				JsonData axisKeyNames = ConfigManager.OptionsConfig[axisNamesKey];
+				IEnumerable<string> axes = ((IDictionary)axisKeyNames).Keys as IEnumerable<string>;
+				foreach (string axis in axes)
 				{
-					JsonData jsonData2 = jsonData[current];
-					for (int i = 0; i < jsonData2.Count; i++)
+					JsonData boundNames = axisKeyNames[axis];
+					for (int i = 0; i < boundNames.Count; i++)
 					{
-						if ((string)jsonData2[i] == text)
+						if ((string)boundNames[i] == binding)
 						{
-							text = current + " " + ((i != 0) ? "-1" : "1");
+							binding = axis + " " + ((i != 0) ? "-1" : "1");
 							break;
 						}
 					}
 				}
 			}
-			if (text.StartsWith("Axis"))
+			if (binding.StartsWith("Axis"))
 			{
-				string[] array = text.Split(new char[]
+				string[] parts = binding.Split(new char[]
 				{
 					' '
 				});
-				string text2 = array[0];
-				int dir = int.Parse(array[1]);
-				KeyMap.AxisKey item = new KeyMap.AxisKey(text2, dir);
+				string axisName = parts[0];
+				int dir = int.Parse(parts[1]);
+				KeyMap.AxisKey item = new KeyMap.AxisKey(axisName, dir);
 				axiskeys.Add(item);
-				if (!this.axisNames.Contains(text2))
+				if (!this.axisNames.Contains(axisName))
 				{
-					this.axisNames.Add(text2);
+					this.axisNames.Add(axisName);
 				}
 			}
 		}
 		// Rebuilt after every binding so each axis in use has a two-slot history.
 		this.axisValuesMap.Clear();
-		foreach (string current2 in this.axisNames)
+		foreach (string axisName in this.axisNames)
 		{
-			this.axisValuesMap[current2] = new float[2];
+			this.axisValuesMap[axisName] = new float[2];
 		}
 	}
 
