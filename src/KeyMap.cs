@@ -234,25 +234,25 @@ public class KeyMap : MonoBehaviour
 		// Keeps last frame's pad state so triggers and D-pad can be edge-detected.
 		this.prevState = this.state;
 		this.state = GamePad.GetState(this.playerIndex);
-		foreach (string current in this.axisNames)
+		foreach (string axisName in this.axisNames)
 		{
-			float[] array = this.axisValuesMap[current];
+			float[] values = this.axisValuesMap[axisName];
 			// Slot 0 is last frame's value, slot 1 this frame's.
-			array[0] = array[1];
-			array[1] = 0f;
-			array[1] = Input.GetAxisRaw(current);
+			values[0] = values[1];
+			values[1] = 0f;
+			values[1] = Input.GetAxisRaw(axisName);
 		}
-		string text = string.Empty;
-		foreach (string current2 in this.axisNames)
+		string axisReadout = string.Empty;
+		foreach (string axisName in this.axisNames)
 		{
-			string text2 = text;
-			text = string.Concat(new object[]
+			string text2 = axisReadout;
+			axisReadout = string.Concat(new object[]
 			{
 				text2,
 				"     ",
-				current2,
+				axisName,
 				" : ",
-				Input.GetAxisRaw(current2)
+				Input.GetAxisRaw(axisName)
 			});
 		}
 	}
