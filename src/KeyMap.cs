@@ -245,10 +245,9 @@ public class KeyMap : MonoBehaviour
 		string axisReadout = string.Empty;
 		foreach (string axisName in this.axisNames)
 		{
-			string text2 = axisReadout;
 			axisReadout = string.Concat(new object[]
 			{
-				text2,
+				axisReadout,
 				"     ",
 				axisName,
 				" : ",
