@@ -263,10 +263,10 @@ public class KeyMap : MonoBehaviour
 
 	private bool GetAxisDown(KeyMap.AxisKey axisKey, float axisMin)
 	{
-		float[] array = this.axisValuesMap[axisKey.axisName];
+		float[] values = this.axisValuesMap[axisKey.axisName];
 		// Direction flips the sign so one comparison serves both halves of an axis: a press is
 		// crossing from below axisMin to at or above it.
-		bool flag = axisKey.direction * array[0] < axisMin && axisKey.direction * array[1] >= axisMin;
+		bool pressed = axisKey.direction * values[0] < axisMin && axisKey.direction * values[1] >= axisMin;
 		// For these axes XInput state replaces the raw Unity axis; which axis number means
 		// triggers or D-pad differs between the two controller modes.
 		if (ConfigManager.controllerMode == 0)
@@ -275,33 +275,33 @@ public class KeyMap : MonoBehaviour
 			{
 				if (axisKey.direction == -1)
 				{
-					flag = (this.state.Triggers.Left >= this.deathAxisZone && this.prevState.Triggers.Left < this.deathAxisZone);
+					pressed = (this.state.Triggers.Left >= this.deathAxisZone && this.prevState.Triggers.Left < this.deathAxisZone);
 				}
 				else if (axisKey.direction == 1)
 				{
-					flag = (this.state.Triggers.Right >= this.deathAxisZone && this.prevState.Triggers.Right < this.deathAxisZone);
+					pressed = (this.state.Triggers.Right >= this.deathAxisZone && this.prevState.Triggers.Right < this.deathAxisZone);
 				}
 			}
 			else if (axisKey.axisName == "Axis6")
 			{
 				if (axisKey.direction == -1)
 				{
-					flag = (this.state.DPad.Left == ButtonState.Pressed && this.prevState.DPad.Left != ButtonState.Pressed);
+					pressed = (this.state.DPad.Left == ButtonState.Pressed && this.prevState.DPad.Left != ButtonState.Pressed);
 				}
 				if (axisKey.direction == 1)
 				{
-					flag = (this.state.DPad.Right == ButtonState.Pressed && this.prevState.DPad.Right != ButtonState.Pressed);
+					pressed = (this.state.DPad.Right == ButtonState.Pressed && this.prevState.DPad.Right != ButtonState.Pressed);
 				}
 			}
 			else if (axisKey.axisName == "Axis7")
 			{
 				if (axisKey.direction == -1)
 				{
-					flag = (this.state.DPad.Down == ButtonState.Pressed && this.prevState.DPad.Down != ButtonState.Pressed);
+					pressed = (this.state.DPad.Down == ButtonState.Pressed && this.prevState.DPad.Down != ButtonState.Pressed);
 				}
 				if (axisKey.direction == 1)
 				{
-					flag = (this.state.DPad.Up == ButtonState.Pressed && this.prevState.DPad.Up != ButtonState.Pressed);
+					pressed = (this.state.DPad.Up == ButtonState.Pressed && this.prevState.DPad.Up != ButtonState.Pressed);
 				}
 			}
 		}
@@ -309,65 +309,65 @@ public class KeyMap : MonoBehaviour
 		{
 			if (axisKey.direction == -1)
 			{
-				flag = (this.state.DPad.Left == ButtonState.Pressed && this.prevState.DPad.Left != ButtonState.Pressed);
+				pressed = (this.state.DPad.Left == ButtonState.Pressed && this.prevState.DPad.Left != ButtonState.Pressed);
 			}
 			if (axisKey.direction == 1)
 			{
-				flag = (this.state.DPad.Right == ButtonState.Pressed && this.prevState.DPad.Right != ButtonState.Pressed);
+				pressed = (this.state.DPad.Right == ButtonState.Pressed && this.prevState.DPad.Right != ButtonState.Pressed);
 			}
 		}
 		else if (axisKey.axisName == "Axis8")
 		{
 			if (axisKey.direction == -1)
 			{
-				flag = (this.state.DPad.Down == ButtonState.Pressed && this.prevState.DPad.Down != ButtonState.Pressed);
+				pressed = (this.state.DPad.Down == ButtonState.Pressed && this.prevState.DPad.Down != ButtonState.Pressed);
 			}
 			if (axisKey.direction == 1)
 			{
-				flag = (this.state.DPad.Up == ButtonState.Pressed && this.prevState.DPad.Up != ButtonState.Pressed);
+				pressed = (this.state.DPad.Up == ButtonState.Pressed && this.prevState.DPad.Up != ButtonState.Pressed);
 			}
 		}
-		return flag;
+		return pressed;
 	}
 
 	private bool GetAxisUp(KeyMap.AxisKey axisKey)
 	{
-		float[] array = this.axisValuesMap[axisKey.axisName];
+		float[] values = this.axisValuesMap[axisKey.axisName];
 		// A release is the mirror crossing: above the dead zone last frame, at or below it now.
-		bool flag = axisKey.direction * array[0] > this.deathAxisZone && axisKey.direction * array[1] <= this.deathAxisZone;
+		bool released = axisKey.direction * values[0] > this.deathAxisZone && axisKey.direction * values[1] <= this.deathAxisZone;
 		if (ConfigManager.controllerMode == 0)
 		{
 			if (axisKey.axisName == "Axis3")
 			{
 				if (axisKey.direction == -1)
 				{
-					flag = (this.state.Triggers.Left < this.deathAxisZone && this.prevState.Triggers.Left >= this.deathAxisZone);
+					released = (this.state.Triggers.Left < this.deathAxisZone && this.prevState.Triggers.Left >= this.deathAxisZone);
 				}
 				else if (axisKey.direction == 1)
 				{
-					flag = (this.state.Triggers.Right < this.deathAxisZone && this.prevState.Triggers.Right >= this.deathAxisZone);
+					released = (this.state.Triggers.Right < this.deathAxisZone && this.prevState.Triggers.Right >= this.deathAxisZone);
 				}
 			}
 			else if (axisKey.axisName == "Axis6")
 			{
 				if (axisKey.direction == -1)
 				{
-					flag = (this.state.DPad.Left == ButtonState.Released && this.prevState.DPad.Left != ButtonState.Released);
+					released = (this.state.DPad.Left == ButtonState.Released && this.prevState.DPad.Left != ButtonState.Released);
 				}
 				if (axisKey.direction == 1)
 				{
-					flag = (this.state.DPad.Right == ButtonState.Released && this.prevState.DPad.Right != ButtonState.Released);
+					released = (this.state.DPad.Right == ButtonState.Released && this.prevState.DPad.Right != ButtonState.Released);
 				}
 			}
 			else if (axisKey.axisName == "Axis7")
 			{
 				if (axisKey.direction == -1)
 				{
-					flag = (this.state.DPad.Down == ButtonState.Released && this.prevState.DPad.Down != ButtonState.Released);
+					released = (this.state.DPad.Down == ButtonState.Released && this.prevState.DPad.Down != ButtonState.Released);
 				}
 				if (axisKey.direction == 1)
 				{
-					flag = (this.state.DPad.Up == ButtonState.Released && this.prevState.DPad.Up != ButtonState.Released);
+					released = (this.state.DPad.Up == ButtonState.Released && this.prevState.DPad.Up != ButtonState.Released);
 				}
 			}
 		}
@@ -375,25 +375,25 @@ public class KeyMap : MonoBehaviour
 		{
 			if (axisKey.direction == -1)
 			{
-				flag = (this.state.DPad.Left == ButtonState.Released && this.prevState.DPad.Left != ButtonState.Released);
+				released = (this.state.DPad.Left == ButtonState.Released && this.prevState.DPad.Left != ButtonState.Released);
 			}
 			if (axisKey.direction == 1)
 			{
-				flag = (this.state.DPad.Right == ButtonState.Released && this.prevState.DPad.Right != ButtonState.Released);
+				released = (this.state.DPad.Right == ButtonState.Released && this.prevState.DPad.Right != ButtonState.Released);
 			}
 		}
 		else if (axisKey.axisName == "Axis8")
 		{
 			if (axisKey.direction == -1)
 			{
-				flag = (this.state.DPad.Down == ButtonState.Released && this.prevState.DPad.Down != ButtonState.Released);
+				released = (this.state.DPad.Down == ButtonState.Released && this.prevState.DPad.Down != ButtonState.Released);
 			}
 			if (axisKey.direction == 1)
 			{
-				flag = (this.state.DPad.Up == ButtonState.Released && this.prevState.DPad.Up != ButtonState.Released);
+				released = (this.state.DPad.Up == ButtonState.Released && this.prevState.DPad.Up != ButtonState.Released);
 			}
 		}
-		return flag;
+		return released;
 	}
 
 	/// <summary>
