@@ -401,18 +401,18 @@ public class KeyMap : MonoBehaviour
 	/// </summary>
 	public static bool GetKeyDown(string buttonName)
 	{
-		List<KeyCode> list = KeyMap.instance.keyboardMap[buttonName];
-		foreach (KeyCode keyCode in list)
+		List<KeyCode> keycodes = KeyMap.instance.keyboardMap[buttonName];
+		foreach (KeyCode keyCode in keycodes)
 		{
 			if (Input.GetKeyDown(keyCode))
 			{
 				return true;
 			}
 		}
-		List<KeyMap.AxisKey> list2 = KeyMap.instance.axisMap[buttonName];
-		foreach (KeyMap.AxisKey current in list2)
+		List<KeyMap.AxisKey> axiskeys = KeyMap.instance.axisMap[buttonName];
+		foreach (KeyMap.AxisKey axisKey in axiskeys)
 		{
-			if (KeyMap.instance.GetAxisDown(current))
+			if (KeyMap.instance.GetAxisDown(axisKey))
 			{
 				return true;
 			}
@@ -426,18 +426,18 @@ public class KeyMap : MonoBehaviour
 	/// </summary>
 	public static bool GetKeyDown(string buttonName, float axisMin)
 	{
-		List<KeyCode> list = KeyMap.instance.keyboardMap[buttonName];
-		foreach (KeyCode keyCode in list)
+		List<KeyCode> keycodes = KeyMap.instance.keyboardMap[buttonName];
+		foreach (KeyCode keyCode in keycodes)
 		{
 			if (Input.GetKeyDown(keyCode))
 			{
 				return true;
 			}
 		}
-		List<KeyMap.AxisKey> list2 = KeyMap.instance.axisMap[buttonName];
-		foreach (KeyMap.AxisKey current in list2)
+		List<KeyMap.AxisKey> axiskeys = KeyMap.instance.axisMap[buttonName];
+		foreach (KeyMap.AxisKey axisKey in axiskeys)
 		{
-			if (KeyMap.instance.GetAxisDown(current, axisMin))
+			if (KeyMap.instance.GetAxisDown(axisKey, axisMin))
 			{
 				return true;
 			}
@@ -447,18 +447,18 @@ public class KeyMap : MonoBehaviour
 
 	public static bool GetKeyUp(string buttonName)
 	{
-		List<KeyCode> list = KeyMap.instance.keyboardMap[buttonName];
-		foreach (KeyCode keyCode in list)
+		List<KeyCode> keycodes = KeyMap.instance.keyboardMap[buttonName];
+		foreach (KeyCode keyCode in keycodes)
 		{
 			if (Input.GetKeyUp(keyCode))
 			{
 				return true;
 			}
 		}
-		List<KeyMap.AxisKey> list2 = KeyMap.instance.axisMap[buttonName];
-		foreach (KeyMap.AxisKey current in list2)
+		List<KeyMap.AxisKey> axiskeys = KeyMap.instance.axisMap[buttonName];
+		foreach (KeyMap.AxisKey axisKey in axiskeys)
 		{
-			if (KeyMap.instance.GetAxisUp(current))
+			if (KeyMap.instance.GetAxisUp(axisKey))
 			{
 				return true;
 			}
@@ -475,9 +475,9 @@ public class KeyMap : MonoBehaviour
 				return true;
 			}
 			// Reports any axis past the dead zone, which is a held state, not a fresh press.
-			foreach (string current in KeyMap.instance.allaxisNames)
+			foreach (string axisName in KeyMap.instance.allaxisNames)
 			{
-				if (Mathf.Abs(Input.GetAxisRaw(current)) > KeyMap.instance.deathAxisZone)
+				if (Mathf.Abs(Input.GetAxisRaw(axisName)) > KeyMap.instance.deathAxisZone)
 				{
 					return true;
 				}
@@ -494,17 +494,17 @@ public class KeyMap : MonoBehaviour
 			{
 				return true;
 			}
-			foreach (string current in KeyMap.instance.allaxisNames)
+			foreach (string axisName in KeyMap.instance.allaxisNames)
 			{
-				if (Mathf.Abs(Input.GetAxisRaw(current)) > KeyMap.instance.deathAxisZone)
+				if (Mathf.Abs(Input.GetAxisRaw(axisName)) > KeyMap.instance.deathAxisZone)
 				{
 					// Stops at the first axis past the dead zone; for Axis4 and Axis5 only
 					// non-negative values count as input.
-					return !current.In(new string[]
+					return !axisName.In(new string[]
 					{
 						"Axis4",
 						"Axis5"
-					}) || Input.GetAxisRaw(current) >= 0f;
+					}) || Input.GetAxisRaw(axisName) >= 0f;
 				}
 			}
 			return false;
