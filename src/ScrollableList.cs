@@ -13,7 +13,7 @@ public class ScrollableList : ListBase
 	{
         // Visible height minus both soft-clip edges and one row: the furthest a row's top can sit
         // below the start and still be fully shown.
-        float num = this.scrollView.panel.finalClipRegion.w - this.scrollView.panel.clipSoftness.y * 2f - this.grid.cellHeight;
+        float bandHeight = this.scrollView.panel.finalClipRegion.w - this.scrollView.panel.clipSoftness.y * 2f - this.grid.cellHeight;
         Vector3 b = Vector3.zero;
 		Vector3 a = new Vector3(0f, (float)(-(float)index) * this.grid.cellHeight + this.scrollView.transform.localPosition.y, 0f);
 		// Row is above the view top, so scroll until it aligns with the top.
@@ -24,13 +24,13 @@ public class ScrollableList : ListBase
 		else
 		{
 			// Row already lies inside the visible band, so no scroll.
-			if (a.y >= this.oriScrollViewPos.y - num)
+			if (a.y >= this.oriScrollViewPos.y - bandHeight)
 			{
 				return;
 			}
 			b = -this.items[index].transform.localPosition + this.oriScrollViewPos;
 			// Row is below the view, so scroll until it sits at the bottom of the band.
-			b.y -= num;
+			b.y -= bandHeight;
 		}
 		// Locked axes keep the panel's current position so the spring moves only along allowed
 		// ones.
