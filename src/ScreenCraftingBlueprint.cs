@@ -371,14 +371,14 @@ public class ScreenCraftingBlueprint : ScreenBase
 			return;
 		}
 		currentSkillIndex = index;
-		string text = (string)skillSlots[index].data["skillId"];
+		string skillId = (string)skillSlots[index].data["skillId"];
 		int skillLevel = (int)skillSlots[index].data["level"];
 		skillTip.transform.position = skillSlots[index].transform.position;
-		float upgradeSkillValue = ConfigManager.GetUpgradeSkillValue(text, skillLevel);
-		string text2 = string.Format((string)ConfigManager.DescConfig["upgradeSkills"][text], upgradeSkillValue);
-		UILabel componentInChildren = skillTip.GetComponentInChildren<UILabel>();
-		componentInChildren.text = text2;
-		skillTip.GetComponentInChildren<UISprite>().width = componentInChildren.width;
+		float upgradeSkillValue = ConfigManager.GetUpgradeSkillValue(skillId, skillLevel);
+		string description = string.Format((string)ConfigManager.DescConfig["upgradeSkills"][skillId], upgradeSkillValue);
+		UILabel tipLabel = skillTip.GetComponentInChildren<UILabel>();
+		tipLabel.text = description;
+		skillTip.GetComponentInChildren<UISprite>().width = tipLabel.width;
 	}
 
 	public void renderLists(string targetItemId)
