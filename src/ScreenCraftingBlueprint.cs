@@ -411,14 +411,14 @@ public class ScreenCraftingBlueprint : ScreenBase
 					continue;
 				}
 				skillSlots[i].gameObject.SetActive(true);
-				JsonData jsonData = JsonMapper.ToObject("{}");
-				string keyByIndex = invCardDataById["skills"].GetKeyByIndex(i);
-				jsonData["skillId"] = keyByIndex;
-				jsonData["level"] = (int)invCardDataById["skills"][keyByIndex];
-				jsonData["icon"] = "upgade_skill_icon_" + keyByIndex;
-				jsonData["label"] = (int)invCardDataById["skills"][keyByIndex];
-				skillSlots[i].data = jsonData;
-				skillSlots[i].render(jsonData);
+				JsonData slotData = JsonMapper.ToObject("{}");
+				string skillId = invCardDataById["skills"].GetKeyByIndex(i);
+				slotData["skillId"] = skillId;
+				slotData["level"] = (int)invCardDataById["skills"][skillId];
+				slotData["icon"] = "upgade_skill_icon_" + skillId;
+				slotData["label"] = (int)invCardDataById["skills"][skillId];
+				skillSlots[i].data = slotData;
+				skillSlots[i].render(slotData);
 				if (i == 0)
 				{
 					OnSelectSkillSlot(i);
@@ -437,18 +437,18 @@ public class ScreenCraftingBlueprint : ScreenBase
 				skillSlots[j].gameObject.SetActive(false);
 			}
 		}
-		string text = invCardDataById["type"].ToString();
-		if (text == "weapon")
+		string targetType = invCardDataById["type"].ToString();
+		if (targetType == "weapon")
 		{
 			// Equipped slot indices depend on the item type: 0 for weapon, 5 for offhand, 8 for
 			// tool. Any other type leaves equippedItemId as it was from the previous render.
 			equippedItemId = (string)ConfigManager.InventoryPlayerConfig["equipped"][0];
 		}
-		else if (text == "offhand")
+		else if (targetType == "offhand")
 		{
 			equippedItemId = (string)ConfigManager.InventoryPlayerConfig["equipped"][5];
 		}
-		else if (text == "tool")
+		else if (targetType == "tool")
 		{
 			equippedItemId = (string)ConfigManager.InventoryPlayerConfig["equipped"][8];
 		}
@@ -482,25 +482,25 @@ public class ScreenCraftingBlueprint : ScreenBase
 		}
 		lists = new List<ListCraftMats>();
 		// nextBaseOrder accumulates a sort base per material list (count × 10), craftCost holds the coin cost and
-		// num3 is the zero-based index of the last material column; it stays -1 when the recipe
+		// lastColumn is the zero-based index of the last material column; it stays -1 when the recipe
 		// lists only coins.
 		int nextBaseOrder = 0;
 		int craftCost = 0;
-		int num3 = -1;
-		string text2 = ConfigManager.GetEquipmentConfig(targetItemId)["type"].ToString();
-		for (int l = 0; l < ConfigManager.craftingConfig[text2][targetItemId].Count; l++)
+		int lastColumn = -1;
+		string equipmentType = ConfigManager.GetEquipmentConfig(targetItemId)["type"].ToString();
+		for (int l = 0; l < ConfigManager.craftingConfig[equipmentType][targetItemId].Count; l++)
 		{
-			string keyByIndex2 = ConfigManager.craftingConfig[text2][targetItemId].GetKeyByIndex(l);
-			if (keyByIndex2 == "Nuts")
+			string matId = ConfigManager.craftingConfig[equipmentType][targetItemId].GetKeyByIndex(l);
+			if (matId == "Nuts")
 			{
-				craftCost = (int)ConfigManager.craftingConfig[text2][targetItemId][keyByIndex2];
+				craftCost = (int)ConfigManager.craftingConfig[equipmentType][targetItemId][matId];
 				// The raw recipe value read above is overwritten here, so the displayed and
 				// checked cost always comes from GetCraftCostById, the same call ConsumeMats uses
 				// to charge gold.
-				craftCost = ConfigManager.GetCraftCostById(text2, targetItemId);
+				craftCost = ConfigManager.GetCraftCostById(equipmentType, targetItemId);
 				continue;
 			}
-			num3++;
+			lastColumn++;
 			ListCraftMats listCraftMats = listContainer.InstantiatePrefab<ListCraftMats>(listPrefab);
 			lists.Add(listCraftMats);
 			// baseOrder is the running total of earlier quantities times ten, so with quantities 2
@@ -508,8 +508,8 @@ public class ScreenCraftingBlueprint : ScreenBase
 			listCraftMats.baseOrder = nextBaseOrder;
 			// Columns are laid out left to right, listWidth apart, so the third material sits at 2
 			// × 242 = 484.
-			listCraftMats.transform.localPosition = Vector3.right * listWidth * (float)num3;
-			JsonData invCardDataById3 = ConfigManager.GetInvCardDataById(keyByIndex2);
+			listCraftMats.transform.localPosition = Vector3.right * listWidth * (float)lastColumn;
+			JsonData invCardDataById3 = ConfigManager.GetInvCardDataById(matId);
 			if (invCardDataById3["type"].ToString() == "misc")
 			{
 				listCraftMats.itemPrefab = listItemInvCardMatsPrefab;
@@ -520,79 +520,79 @@ public class ScreenCraftingBlueprint : ScreenBase
 				// Only non-misc materials set matItemId, so when a recipe has several of them the
 				// last one wins and becomes the item compared against the target when the Dash
 				// button is released.
-				matItemId = keyByIndex2;
-				JsonData itemConfigById = ConfigManager.GetItemConfigById(keyByIndex2);
+				matItemId = matId;
+				JsonData itemConfigById = ConfigManager.GetItemConfigById(matId);
 				JsonData itemConfigById2 = ConfigManager.GetItemConfigById(targetItemId);
 				if ((!itemConfigById.ContainsKey("cardType") || !(itemConfigById["cardType"].ToString() == "Spell")) && (!itemConfigById2.ContainsKey("cardType") || !(itemConfigById2["cardType"].ToString() == "Spell")))
 				{
 					ShowStatsComparison(itemConfigById, itemConfigById2);
 				}
 			}
-			JsonData jsonData2 = JsonMapper.ToObject("[]");
+			JsonData matCards = JsonMapper.ToObject("[]");
 			// Indexing by l reads the same entry as the key above, because both walk the recipe
 			// object in one order.
-			int num4 = ConfigManager.craftingConfig[text2][targetItemId][l].ToInt();
-			nextBaseOrder += num4 * 10;
-			JsonData playerInvItemData = ConfigManager.GetPlayerInvItemData(keyByIndex2);
+			int requiredCount = ConfigManager.craftingConfig[equipmentType][targetItemId][l].ToInt();
+			nextBaseOrder += requiredCount * 10;
+			JsonData playerInvItemData = ConfigManager.GetPlayerInvItemData(matId);
 			// A missing inventory entry means zero owned; an entry without a quantity field counts
 			// as exactly one owned.
-			int num5 = 0;
+			int ownedCount = 0;
 			if (playerInvItemData != null)
 			{
 				if (playerInvItemData.ContainsKey("quantity"))
 				{
-					num5 = playerInvItemData["quantity"].ToInt();
+					ownedCount = playerInvItemData["quantity"].ToInt();
 				}
 				else
 				{
-					num5 = 1;
+					ownedCount = 1;
 				}
 			}
-			for (int m = 0; m < num4; m++)
+			for (int m = 0; m < requiredCount; m++)
 			{
-				jsonData2.Add(invCardDataById3);
+				matCards.Add(invCardDataById3);
 			}
-			listCraftMats.renderList(jsonData2);
+			listCraftMats.renderList(matCards);
 			for (int n = 0; n < listCraftMats.items.Count; n++)
 			{
 				// Dims the first (required − owned) cards, so with 5 required and 2 owned, cards 0
 				// to 2 are dimmed and 3 to 4 stay lit; when owned ≥ required nothing is dimmed.
-				if (n >= num4 - num5)
+				if (n >= requiredCount - ownedCount)
 				{
 					continue;
 				}
 				UIWidget[] componentsInChildren = listCraftMats.items[n].gameObject.GetComponentsInChildren<UIWidget>();
 				if (componentsInChildren != null)
 				{
-					for (int num6 = 0; num6 < componentsInChildren.Length; num6++)
+					for (int widgetIndex = 0; widgetIndex < componentsInChildren.Length; widgetIndex++)
 					{
-						componentsInChildren[num6].color = GUIManager.COLOR_TEXT_DIMMED;
+						componentsInChildren[widgetIndex].color = GUIManager.COLOR_TEXT_DIMMED;
 					}
 				}
 			}
 			// Non-misc materials show an available or unavailable text instead of a count, and are
 			// flagged when they are currently equipped, so the craft can replace them in the
 			// equipped slots.
-			if (!ConfigManager.equipmentsConfig["misc"]["items"].ContainsKey(keyByIndex2))
+			if (!ConfigManager.equipmentsConfig["misc"]["items"].ContainsKey(matId))
 			{
-				listCraftMats.labelQuantity.text = ((num5 >= num4) ? ((string)ConfigManager.DescConfig["crafting"]["itemAvailable"]) : ((string)ConfigManager.DescConfig["crafting"]["itemNotAvailable"]));
-				listCraftMats.labelQuantity.color = ((num5 >= num4) ? GUIManager.COLOR_TEXT_WARNING : GUIManager.COLOR_TEXT_RED);
+				listCraftMats.labelQuantity.text = ((ownedCount >= requiredCount) ? ((string)ConfigManager.DescConfig["crafting"]["itemAvailable"]) : ((string)ConfigManager.DescConfig["crafting"]["itemNotAvailable"]));
+				listCraftMats.labelQuantity.color = ((ownedCount >= requiredCount) ? GUIManager.COLOR_TEXT_WARNING : GUIManager.COLOR_TEXT_RED);
 				// isUsing and usingItem are overwritten per non-misc material, so only the last
 				// such material decides whether an equipped slot is swapped after crafting.
-				isUsing = ConfigManager.InventoryPlayerConfig["equipped"].ContainsString(keyByIndex2);
+				isUsing = ConfigManager.InventoryPlayerConfig["equipped"].ContainsString(matId);
 				if (isUsing)
 				{
 					UILabel labelQuantity = listCraftMats.labelQuantity;
 					labelQuantity.text = labelQuantity.text + "\n" + (string)ConfigManager.DescConfig["crafting"]["itemEquipped"];
-					usingItem = keyByIndex2;
+					usingItem = matId;
 				}
 			}
 			else
 			{
-				listCraftMats.labelQuantity.text = num5 + "/" + num4;
-				listCraftMats.labelQuantity.color = ((num5 >= num4) ? GUIManager.COLOR_TEXT_GREEN : GUIManager.COLOR_TEXT_RED);
+				listCraftMats.labelQuantity.text = ownedCount + "/" + requiredCount;
+				listCraftMats.labelQuantity.color = ((ownedCount >= requiredCount) ? GUIManager.COLOR_TEXT_GREEN : GUIManager.COLOR_TEXT_RED);
 			}
-			if (num5 < num4)
+			if (ownedCount < requiredCount)
 			{
 				isCraftReady = false;
 			}
@@ -605,9 +605,9 @@ public class ScreenCraftingBlueprint : ScreenBase
 			isCraftReady = false;
 		}
 		costLabel.gameObject.SetActive(Room.instance != null && Room.instance.roomData.name == "Base");
-		// Centers the row of columns: with two columns (num3 = 1) the container moves to −242,
+		// Centers the row of columns: with two columns (lastColumn = 1) the container moves to −242,
 		// putting the column centers at −121 and +121.
-		listContainer.transform.localPosition = new Vector3(0f - (listWidth * (float)(num3 + 1)) / 2f + listWidth / 2f, listContainer.transform.localPosition.y, listContainer.transform.localPosition.z);
+		listContainer.transform.localPosition = new Vector3(0f - (listWidth * (float)(lastColumn + 1)) / 2f + listWidth / 2f, listContainer.transform.localPosition.y, listContainer.transform.localPosition.z);
 		string sourceType = (string)invCardDataById["type"];
 		targetCardExist = ConfigManager.IsCraftingCardExist(sourceType, targetItemId);
 		cardExistLabel.text = (string)ConfigManager.DescConfig["crafting"]["itemCraftExist"];
