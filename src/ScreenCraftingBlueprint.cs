@@ -652,8 +652,7 @@ public class ScreenCraftingBlueprint : ScreenBase
 		transform.gameObject.SetActive(true);
 		string[] array = new string[3] { "critD", "critC", "knockB" };
 		int missingCount = 0;
-		string[] array2 = array;
-		foreach (string key in array2)
+		foreach (string key in array)
 		{
 			if (!sourceData.ContainsKey(key) || !desData.ContainsKey(key))
 			{
