@@ -648,11 +648,11 @@ public class ScreenCraftingBlueprint : ScreenBase
 
 	private void ShowStatsComparison(JsonData sourceData, JsonData desData)
 	{
-		Transform transform = StatsCompareGroup;
-		transform.gameObject.SetActive(true);
-		string[] array = new string[3] { "critD", "critC", "knockB" };
+		Transform compareGroup = StatsCompareGroup;
+		compareGroup.gameObject.SetActive(true);
+		string[] statKeys = new string[3] { "critD", "critC", "knockB" };
 		int missingCount = 0;
-		foreach (string key in array)
+		foreach (string key in statKeys)
 		{
 			if (!sourceData.ContainsKey(key) || !desData.ContainsKey(key))
 			{
@@ -662,37 +662,37 @@ public class ScreenCraftingBlueprint : ScreenBase
 		// The panel is hidden only when every stat is missing from at least one side; otherwise a
 		// missing stat counts as 0, for example a source of 10 and a missing target gives a delta
 		// of −10.
-		if (missingCount == array.Length)
+		if (missingCount == statKeys.Length)
 		{
-			transform.gameObject.SetActive(false);
+			compareGroup.gameObject.SetActive(false);
 			return;
 		}
-		for (int j = 0; j < array.Length; j++)
+		for (int j = 0; j < statKeys.Length; j++)
 		{
-			string text = array[j];
-			int sourceValue = (sourceData.ContainsKey(text) ? ((int)sourceData[text]) : 0);
-			int num3 = (desData.ContainsKey(text) ? ((int)desData[text]) : 0);
-			int num4 = num3 - sourceValue;
-			JsonData jsonData = new JsonData();
-			jsonData["statId"] = (string)ConfigManager.DescConfig["stats"][text];
-			jsonData["delta"] = num4;
+			string statKey = statKeys[j];
+			int sourceValue = (sourceData.ContainsKey(statKey) ? ((int)sourceData[statKey]) : 0);
+			int desValue = (desData.ContainsKey(statKey) ? ((int)desData[statKey]) : 0);
+			int delta = desValue - sourceValue;
+			JsonData rowData = new JsonData();
+			rowData["statId"] = (string)ConfigManager.DescConfig["stats"][statKey];
+			rowData["delta"] = delta;
 			// Existing rows are reused by index and new ones are created only when there are too
 			// few.
 			if (j < StatsCompareGroup.childCount)
 			{
-				StatsCompareGroup.GetChild(j).GetComponent<CraftStatCompareItem>().data = jsonData;
+				StatsCompareGroup.GetChild(j).GetComponent<CraftStatCompareItem>().data = rowData;
 				StatsCompareGroup.GetChild(j).GetComponent<CraftStatCompareItem>().RenderData();
 			}
 			else
 			{
-				InitStatCompareItem(jsonData);
+				InitStatCompareItem(rowData);
 			}
 		}
-		for (int k = array.Length; k < StatsCompareGroup.childCount; k++)
+		for (int k = statKeys.Length; k < StatsCompareGroup.childCount; k++)
 		{
 			StatsCompareGroup.GetChild(k).gameObject.SetActive(false);
 		}
-		transform.GetComponent<UIGrid>().repositionNow = true;
+		compareGroup.GetComponent<UIGrid>().repositionNow = true;
 	}
 
 	private GameObject InitStatCompareItem(JsonData iData)
