@@ -728,19 +728,19 @@ public class ScreenCraftingBlueprint : ScreenBase
 
 	public void ConsumeMats()
 	{
-		string text = ConfigManager.GetEquipmentConfig(targetItemId)["type"].ToString();
-		for (int i = 0; i < ConfigManager.craftingConfig[text][targetItemId].Count; i++)
+		string equipmentType = ConfigManager.GetEquipmentConfig(targetItemId)["type"].ToString();
+		for (int i = 0; i < ConfigManager.craftingConfig[equipmentType][targetItemId].Count; i++)
 		{
-			string keyByIndex = ConfigManager.craftingConfig[text][targetItemId].GetKeyByIndex(i);
-			if (keyByIndex == "Nuts")
+			string matId = ConfigManager.craftingConfig[equipmentType][targetItemId].GetKeyByIndex(i);
+			if (matId == "Nuts")
 			{
-				int craftCostById = ConfigManager.GetCraftCostById(text, targetItemId);
+				int craftCostById = ConfigManager.GetCraftCostById(equipmentType, targetItemId);
 				GameManager.instance.SetUseGold(-craftCostById);
 			}
 			else
 			{
-				string itemType = ConfigManager.GetItemType(keyByIndex);
-				ConfigManager.removeFromInventory(ConfigManager.InventoryPlayerConfig["inventory"], keyByIndex, itemType, ConfigManager.craftingConfig[text][targetItemId][i].ToInt());
+				string itemType = ConfigManager.GetItemType(matId);
+				ConfigManager.removeFromInventory(ConfigManager.InventoryPlayerConfig["inventory"], matId, itemType, ConfigManager.craftingConfig[equipmentType][targetItemId][i].ToInt());
 			}
 		}
 	}
@@ -787,9 +787,9 @@ public class ScreenCraftingBlueprint : ScreenBase
 		// materials or cost rather than by an existing card.
 		if (btnCraft.GetComponent<UIWidget>().alpha < 1f)
 		{
-			TweenAlpha component = cardExistLabel.GetComponent<TweenAlpha>();
-			component.ResetToBeginning();
-			component.PlayForward();
+			TweenAlpha existTween = cardExistLabel.GetComponent<TweenAlpha>();
+			existTween.ResetToBeginning();
+			existTween.PlayForward();
 		}
 		if (targetCardExist)
 		{
@@ -803,9 +803,9 @@ public class ScreenCraftingBlueprint : ScreenBase
 		{
 			if (!enoughNuts)
 			{
-				TweenAlpha component2 = costLabel.GetComponent<TweenAlpha>();
-				component2.ResetToBeginning();
-				component2.PlayForward();
+				TweenAlpha costTween = costLabel.GetComponent<TweenAlpha>();
+				costTween.ResetToBeginning();
+				costTween.PlayForward();
 			}
 			else
 			{
@@ -834,23 +834,23 @@ public class ScreenCraftingBlueprint : ScreenBase
 			SoundManager.Play3dSound(SoundManager.instance.sfxGroup.gameObject, "Sounds/SFX/craft");
 		});
 		JsonData equipmentConfig = ConfigManager.GetEquipmentConfig(itemId);
-		string text = equipmentConfig["type"].ToString();
+		string itemType = equipmentConfig["type"].ToString();
 		// The equipped material is swapped for the crafted item in the first equipped slot that
 		// holds it, and then the equip-change listeners fire.
 		if (isUsing)
 		{
-			JsonData jsonData = ConfigManager.InventoryPlayerConfig["equipped"];
-			for (int i = 0; i < jsonData.Count; i++)
+			JsonData equipped = ConfigManager.InventoryPlayerConfig["equipped"];
+			for (int i = 0; i < equipped.Count; i++)
 			{
-				if ((string)jsonData[i] == usingItem)
+				if ((string)equipped[i] == usingItem)
 				{
-					jsonData[i] = itemId;
+					equipped[i] = itemId;
 					break;
 				}
 			}
 		}
-		QuestManager.instance.UpdateSideQuests("Craft" + itemId, text, 1f, string.Empty);
-		ConfigManager.addToInventory(ConfigManager.InventoryPlayerConfig["inventory"], itemId, text);
+		QuestManager.instance.UpdateSideQuests("Craft" + itemId, itemType, 1f, string.Empty);
+		ConfigManager.addToInventory(ConfigManager.InventoryPlayerConfig["inventory"], itemId, itemType);
 		if (!ConfigManager.instance.newItems.Contains(itemId))
 		{
 			ConfigManager.instance.newItems.Add(itemId);
