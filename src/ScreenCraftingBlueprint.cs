@@ -387,11 +387,11 @@ public class ScreenCraftingBlueprint : ScreenBase
 		isCraftReady = true;
 		isUsing = false;
 		usingItem = null;
-		JsonData invCardDataById = ConfigManager.GetInvCardDataById(targetItemId);
-		invCardDataById["isCraftInv"] = true;
+		JsonData targetCardData = ConfigManager.GetInvCardDataById(targetItemId);
+		targetCardData["isCraftInv"] = true;
 		// The isCraftInv flag is set on the card data before the tooltip is built, and
 		// onSpinComplete_guiSpin clears it again to re-render the card as crafted.
-		targetCard = TooltipBase.CreateTooltip(invCardPrefab, invCardDataById, false, targetCardContainer);
+		targetCard = TooltipBase.CreateTooltip(invCardPrefab, targetCardData, false, targetCardContainer);
 		targetCard.GetComponent<UIPanel>().depth = 110;
 		twnScaleCard = targetCard.gameObject.GetOrAddComponent<TweenScale>();
 		twnScaleCard.duration = 0.2f;
@@ -400,23 +400,23 @@ public class ScreenCraftingBlueprint : ScreenBase
 		twnScaleCard.enabled = false;
 		// Only as many skill slots are shown as the card has skills; extra slots are hidden.
 		// Selecting slot 0 also points the tip at the first skill.
-		if (invCardDataById.ContainsKey("skills") && invCardDataById["skills"].Count > 0)
+		if (targetCardData.ContainsKey("skills") && targetCardData["skills"].Count > 0)
 		{
 			skillTip.gameObject.SetActive(true);
 			for (int i = 0; i < skillSlots.Length; i++)
 			{
-				if (i >= invCardDataById["skills"].Count)
+				if (i >= targetCardData["skills"].Count)
 				{
 					skillSlots[i].gameObject.SetActive(false);
 					continue;
 				}
 				skillSlots[i].gameObject.SetActive(true);
 				JsonData slotData = JsonMapper.ToObject("{}");
-				string skillId = invCardDataById["skills"].GetKeyByIndex(i);
+				string skillId = targetCardData["skills"].GetKeyByIndex(i);
 				slotData["skillId"] = skillId;
-				slotData["level"] = (int)invCardDataById["skills"][skillId];
+				slotData["level"] = (int)targetCardData["skills"][skillId];
 				slotData["icon"] = "upgade_skill_icon_" + skillId;
-				slotData["label"] = (int)invCardDataById["skills"][skillId];
+				slotData["label"] = (int)targetCardData["skills"][skillId];
 				skillSlots[i].data = slotData;
 				skillSlots[i].render(slotData);
 				if (i == 0)
@@ -437,7 +437,7 @@ public class ScreenCraftingBlueprint : ScreenBase
 				skillSlots[j].gameObject.SetActive(false);
 			}
 		}
-		string targetType = invCardDataById["type"].ToString();
+		string targetType = targetCardData["type"].ToString();
 		if (targetType == "weapon")
 		{
 			// Equipped slot indices depend on the item type: 0 for weapon, 5 for offhand, 8 for
@@ -464,8 +464,8 @@ public class ScreenCraftingBlueprint : ScreenBase
 		{
 			hasEquippedItem = true;
 			equippedCardContainer.SetActive(true);
-			JsonData invCardDataById2 = ConfigManager.GetInvCardDataById(equippedItemId);
-			equippedCard = TooltipBase.CreateTooltip(invCardPrefab, invCardDataById2, true, equippedCardContainer);
+			JsonData equippedCardData = ConfigManager.GetInvCardDataById(equippedItemId);
+			equippedCard = TooltipBase.CreateTooltip(invCardPrefab, equippedCardData, true, equippedCardContainer);
 			equippedCard.GetComponent<UIPanel>().depth = 110;
 		}
 		else
@@ -509,8 +509,8 @@ public class ScreenCraftingBlueprint : ScreenBase
 			// Columns are laid out left to right, listWidth apart, so the third material sits at 2
 			// × 242 = 484.
 			listCraftMats.transform.localPosition = Vector3.right * listWidth * (float)lastColumn;
-			JsonData invCardDataById3 = ConfigManager.GetInvCardDataById(matId);
-			if (invCardDataById3["type"].ToString() == "misc")
+			JsonData matCardData = ConfigManager.GetInvCardDataById(matId);
+			if (matCardData["type"].ToString() == "misc")
 			{
 				listCraftMats.itemPrefab = listItemInvCardMatsPrefab;
 			}
@@ -521,11 +521,11 @@ public class ScreenCraftingBlueprint : ScreenBase
 				// last one wins and becomes the item compared against the target when the Dash
 				// button is released.
 				matItemId = matId;
-				JsonData itemConfigById = ConfigManager.GetItemConfigById(matId);
-				JsonData itemConfigById2 = ConfigManager.GetItemConfigById(targetItemId);
-				if ((!itemConfigById.ContainsKey("cardType") || !(itemConfigById["cardType"].ToString() == "Spell")) && (!itemConfigById2.ContainsKey("cardType") || !(itemConfigById2["cardType"].ToString() == "Spell")))
+				JsonData matConfig = ConfigManager.GetItemConfigById(matId);
+				JsonData targetConfig = ConfigManager.GetItemConfigById(targetItemId);
+				if ((!matConfig.ContainsKey("cardType") || !(matConfig["cardType"].ToString() == "Spell")) && (!targetConfig.ContainsKey("cardType") || !(targetConfig["cardType"].ToString() == "Spell")))
 				{
-					ShowStatsComparison(itemConfigById, itemConfigById2);
+					ShowStatsComparison(matConfig, targetConfig);
 				}
 			}
 			JsonData matCards = JsonMapper.ToObject("[]");
@@ -550,7 +550,7 @@ public class ScreenCraftingBlueprint : ScreenBase
 			}
 			for (int m = 0; m < requiredCount; m++)
 			{
-				matCards.Add(invCardDataById3);
+				matCards.Add(matCardData);
 			}
 			listCraftMats.renderList(matCards);
 			for (int n = 0; n < listCraftMats.items.Count; n++)
@@ -608,7 +608,7 @@ public class ScreenCraftingBlueprint : ScreenBase
 		// Centers the row of columns: with two columns (lastColumn = 1) the container moves to −242,
 		// putting the column centers at −121 and +121.
 		listContainer.transform.localPosition = new Vector3(0f - (listWidth * (float)(lastColumn + 1)) / 2f + listWidth / 2f, listContainer.transform.localPosition.y, listContainer.transform.localPosition.z);
-		string sourceType = (string)invCardDataById["type"];
+		string sourceType = (string)targetCardData["type"];
 		targetCardExist = ConfigManager.IsCraftingCardExist(sourceType, targetItemId);
 		cardExistLabel.text = (string)ConfigManager.DescConfig["crafting"]["itemCraftExist"];
 		cardExistLabel.color = GUIManager.COLOR_TEXT_GREEN;
