@@ -630,9 +630,9 @@ public class ScreenCraftingBlueprint : ScreenBase
 	private void ShowStatsComparison(string sourceId, string desId)
 	{
 		Debug.Log(sourceId + " - " + desId);
-		JsonData itemConfigById = ConfigManager.GetItemConfigById(sourceId);
-		JsonData itemConfigById2 = ConfigManager.GetItemConfigById(desId);
-		if ((itemConfigById.ContainsKey("cardType") && itemConfigById["cardType"].ToString() == "Spell") || (itemConfigById2.ContainsKey("cardType") && itemConfigById2["cardType"].ToString() == "Spell"))
+		JsonData sourceConfig = ConfigManager.GetItemConfigById(sourceId);
+		JsonData desConfig = ConfigManager.GetItemConfigById(desId);
+		if ((sourceConfig.ContainsKey("cardType") && sourceConfig["cardType"].ToString() == "Spell") || (desConfig.ContainsKey("cardType") && desConfig["cardType"].ToString() == "Spell"))
 		{
 			Transform statsCompareGroup = StatsCompareGroup;
 			for (int i = 0; i < statsCompareGroup.childCount; i++)
@@ -642,7 +642,7 @@ public class ScreenCraftingBlueprint : ScreenBase
 		}
 		else
 		{
-			ShowStatsComparison(itemConfigById, itemConfigById2);
+			ShowStatsComparison(sourceConfig, desConfig);
 		}
 	}
 
@@ -697,12 +697,12 @@ public class ScreenCraftingBlueprint : ScreenBase
 
 	private GameObject InitStatCompareItem(JsonData iData)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(StatCompareItemPref);
-		gameObject.transform.parent = StatsCompareGroup;
-		gameObject.transform.localScale = Vector3.one;
-		gameObject.GetComponent<CraftStatCompareItem>().data = iData;
-		gameObject.GetComponent<CraftStatCompareItem>().RenderData();
-		return gameObject;
+		GameObject statItem = UnityEngine.Object.Instantiate(StatCompareItemPref);
+		statItem.transform.parent = StatsCompareGroup;
+		statItem.transform.localScale = Vector3.one;
+		statItem.GetComponent<CraftStatCompareItem>().data = iData;
+		statItem.GetComponent<CraftStatCompareItem>().RenderData();
+		return statItem;
 	}
 
 	public override bool OnKeyPressed()
@@ -868,11 +868,11 @@ public class ScreenCraftingBlueprint : ScreenBase
 	public void PlayAnimCraft()
 	{
 		isPlayingAnimCraft = true;
-		GUISpin orAddComponent = targetCard.gameObject.GetOrAddComponent<GUISpin>();
-		orAddComponent.rounds = 4f;
-		orAddComponent.spinDirection = new Vector3(0f, 1f, 0f);
-		orAddComponent.onSpinComplete = onSpinComplete_guiSpin;
-		orAddComponent.StartSpinning();
+		GUISpin spin = targetCard.gameObject.GetOrAddComponent<GUISpin>();
+		spin.rounds = 4f;
+		spin.spinDirection = new Vector3(0f, 1f, 0f);
+		spin.onSpinComplete = onSpinComplete_guiSpin;
+		spin.StartSpinning();
 		twnPosCraft.ResetToBeginning();
 		twnPosCraft.PlayForward();
 		for (int i = 0; i < lists.Count; i++)
