@@ -234,27 +234,27 @@ public class ScreenCraftingBlueprint : ScreenBase
 			particleCraftSuccess.Stop();
 		}
 		labelMessage.alpha = 0f;
-		if ((bool)twnScaleCard)
+		if (twnScaleCard)
 		{
 			twnScaleCard.enabled = false;
 		}
-		if ((bool)twnScaleBG)
+		if (twnScaleBG)
 		{
 			twnScaleBG.enabled = false;
 		}
-		if ((bool)textureBG0)
+		if (textureBG0)
 		{
 			textureBG0.enabled = false;
 		}
-		if ((bool)twnPosCraft)
+		if (twnPosCraft)
 		{
 			twnPosCraft.enabled = false;
 		}
-		if ((bool)twnAlpha_labelMessage)
+		if (twnAlpha_labelMessage)
 		{
 			twnAlpha_labelMessage.enabled = false;
 		}
-		if ((bool)twnPosCraft)
+		if (twnPosCraft)
 		{
 			twnPosCraft.enabled = false;
 		}
@@ -508,7 +508,7 @@ public class ScreenCraftingBlueprint : ScreenBase
 			listCraftMats.baseOrder = nextBaseOrder;
 			// Columns are laid out left to right, listWidth apart, so the third material sits at 2
 			// × 242 = 484.
-			listCraftMats.transform.localPosition = Vector3.right * listWidth * (float)lastColumn;
+			listCraftMats.transform.localPosition = Vector3.right * listWidth * lastColumn;
 			JsonData matCardData = ConfigManager.GetInvCardDataById(matId);
 			if (matCardData["type"].ToString() == "misc")
 			{
