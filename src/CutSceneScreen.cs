@@ -778,10 +778,8 @@ public class CutSceneScreen : GUIObject
 	{
 		if (npcObj.name == "Monger") {
 			Time.timeScale = 0f;
-			// PlayTalking already calls OnTalkingComplete("Monger") itself, so this callback runs
-			// it a second time.
+			// PlayTalking calls OnTalkingComplete("Monger") itself before this callback.
 			PlayTalking("Monger",()=>{
-				OnTalkingComplete("Monger");
 				Time.timeScale = 1f;
 				npcObj.GetComponent<Collider2D>().enabled = false;
 			});
