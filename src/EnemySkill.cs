@@ -77,12 +77,11 @@ public class EnemySkill : MonoBehaviour
 	
 	void Update () 
     {
-        if (isHider && kickTime > 0)
+        if (isHider)
         {
             kickTime -= Time.deltaTime;
-            // kickTime only counts down while positive, so once it passes zero outside the
-            // IDLE state the hider never kicks again; resetting it to 6-9 seconds is what
-            // keeps the cycle going.
+            // Once kickTime passes zero the hider kicks at its next IDLE frame; resetting it to
+            // 6-9 seconds is what keeps the cycle going.
             if (kickTime < 0 && enemyThinking.status == EnemyStatusEnum.IDLE)
             {
                 animator.SetTrigger("kick");
