@@ -898,8 +898,6 @@ public class GameManager : MonoBehaviour
 														randValue -= ConfigManager.brokenItemsConfig["mp"]["variationsRate"][productIndex].ToFloat();
 												}
 										}
-
-										productIndex = UnityEngine.Random.Range(0, ConfigManager.brokenItemsConfig["mp"]["variations"].Count);
 										productCount = ConfigManager.brokenItemsConfig["mp"]["variations"][productIndex].ToFloat();
 										CreateItem(pos, (ItemEnum)(2 + productIndex));
 
