@@ -152,14 +152,10 @@ public class KeyManager : MonoBehaviour {
 
 	public static bool getJoystickAxisKeyDown(string keyName, bool isAlt = false){
 		// Slot 2 or 3 is read directly, so only the controlType 1 bindings are checked against
-		// axis state.
+		// the axis they name.
 		string keyValue = ConfigManager.OptionsConfig["controls"][keyName] [2 + (isAlt ? 1 : 0)].ToString();
 		
-		if (instance == null || instance.axisKeyStatus == null || !instance.axisKeyStatus.ContainsKey (keyValue)) {
-			return false;		
-		}
-		
-		return (bool)instance.axisKeyStatus [keyValue] ["isDown"];
+		return getJoystickAxis (keyValue);
 	}
  
 	public static bool getJoystickAxisKeyUp(string keyName, bool isAlt = false){
