@@ -94,6 +94,8 @@ public class ListBase : GUIObject
 			
 			if(this._selectedIndex>=0) {
 				makeVisible(this._selectedIndex);
+				// Paging renders the new page, which clears _selectedIndex.
+				this._selectedIndex = value;
 			}
 			
 			if(isPagedList){
@@ -109,7 +111,7 @@ public class ListBase : GUIObject
 			
 			showSelect(this._selectedIndex>=0);
 			
-			if(this._selectedIndex>=0 && goSelect!=null && this.items.Count>this._selectedIndex){
+			if(this._selectedIndex>=0 && goSelect!=null && this.items.Count>ToPageItemIndex(this._selectedIndex, this.itemStartIndex)){
 				goSelect.transform.position = items[ToPageItemIndex(this._selectedIndex, this.itemStartIndex)].transform.position;
 			}
 			if(onSelectItem != null) onSelectItem();
