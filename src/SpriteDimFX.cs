@@ -11,12 +11,7 @@ public class SpriteDimFX : MonoBehaviour {
 	void Start () {
         uiRect = GetComponent<UIRect>();
         defAlpha = uiRect.alpha;
-        // Subscribes only when the event already has a handler, so a widget created while the
-        // event is empty never reacts.
-        if (CameraController.instance.onPlayDimEffect != null)
-        {
-            CameraController.instance.onPlayDimEffect += onPlayDimFX;
-        }
+        CameraController.instance.onPlayDimEffect += onPlayDimFX;
 
     }
 
