@@ -41,11 +41,9 @@ public class TweenAlphaGameObject : UITweener
 	/// Start the tweening operation.
 	/// </summary>
 
-	static public TweenAlpha Begin (GameObject go, float duration, float alpha)
+	static public TweenAlphaGameObject Begin (GameObject go, float duration, float alpha)
 	{
-		// This returns the shared TweenAlpha component, not this class, so the start is taken from
-		// that component's value.
-		TweenAlpha comp = UITweener.Begin<TweenAlpha>(go, duration);
+		TweenAlphaGameObject comp = UITweener.Begin<TweenAlphaGameObject>(go, duration);
 		comp.from = comp.value;
 		comp.to = alpha;
 
