@@ -39,6 +39,8 @@ public class Ward : ThrowWeapon
 		obj.name = bulletName;
 		obj.transform.parent = GameManager.instance.bulletsGroup;
 		obj.transform.position = pos;
+		// Local scale is reset after parenting to the bullets group, before the direction flips it.
+		obj.transform.localScale = Vector3.one;
 		obj.GetComponent<WardBullet> ().SetDirection (startAttackDirection);
 
 		obj.GetComponent<WardBullet> ().lifeTime = ConfigManager.equipmentsConfig ["offhand"] ["items"] ["Ward"] ["lifeTime"].ToFloat ();
@@ -49,8 +51,6 @@ public class Ward : ThrowWeapon
 		obj.GetComponent<WardBullet> ().shotTimer [0] = ConfigManager.equipmentsConfig ["offhand"] ["items"] ["Ward"] ["shotTimeMin"].ToFloat ();
 		obj.GetComponent<WardBullet> ().shotTimer [1] = ConfigManager.equipmentsConfig ["offhand"] ["items"] ["Ward"] ["shotTimeMax"].ToFloat ();
 
-		// Local scale is reset after parenting to the bullets group.
-		obj.transform.localScale = Vector3.one;
 		return obj;
 	}
 
