@@ -125,16 +125,16 @@ public class CutSceneGroup : MonoBehaviour
                 return;
             }
         }
-        Time.timeScale = 1;
-        SetGameAudioActive(true);
         
-        // If the fade tween is still running, the skip returns here after time and audio are
-        // already restored, and playing stays true.
+        // If the fade tween is still running, the skip is ignored: time and audio stay off, and
+        // playing stays true.
         var button = GetComponentInChildren<TweenAlpha>();
         if (button != null && button.enabled)
         {
             return;    
         }
+        Time.timeScale = 1;
+        SetGameAudioActive(true);
 
         // Balances the IncreaseLockControllerCount in Play; it runs once per completed skip.
         CharController.instance.DecreaseLockControllerCount();
