@@ -696,6 +696,7 @@ public class FormUpgrade : FormBase
 			"{ \"label\": \"Knock Back\", \"value\": " + curKnockback + preColorKnockback + " }"
 		+ "]";
 		JsonData data = JsonMapper.ToObject(str);
+		listStat.renderList(data);
 	}
 
     protected override void Update()
