@@ -24,8 +24,9 @@ public class TowerBlock : TowerComponent
     public DamageTrigger dmgTrigger;
     public override void Start()
     {
-        // Scaled once at start so repeated activation never multiplies the damage again.
-        if (dmgTrigger != null)
+        // Scaled once at start so repeated activation never multiplies the damage again; base.Start
+        // scales the triggers on the block and its children, so only one outside it is scaled here.
+        if (dmgTrigger != null && !dmgTrigger.transform.IsChildOf(transform))
         {
             dmgTrigger.damage *= damageRate;
         }

@@ -80,6 +80,13 @@ namespace UnityEngine
 
 		public Transform FindChild(string name) { return Find(name); }
 
+		// True for the transform itself and anything below it.
+		public bool IsChildOf(Transform parent)
+		{
+			for (Transform t = this; (object)t != null; t = t.p) if (t == parent) return true;
+			return false;
+		}
+
 		public Vector3 TransformPoint(Vector3 position)
 		{
 			for (Transform t = this; t != null; t = t.p) position = t.lr * Scale(position, t.ls, false) + t.lp;
