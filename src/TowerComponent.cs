@@ -87,7 +87,7 @@ public class TowerComponent : DamageScaler
 
     public virtual void PlayFeedbackUp()
     {
-        animator.SetTrigger("feedbackDown");
+        animator.SetTrigger("feedbackUp");
     }
 
     public virtual void Vibrate() {
