@@ -998,13 +998,11 @@ public class ConfigManager : MonoBehaviour {
 			try{
 				StreamReader sr = new StreamReader(Application.persistentDataPath + "/" + fileName);
 				string jsonString = sr.ReadToEnd();
-				// An empty file returns null without falling back to defaults, and the reader is
-				// left open on that path.
-				if(string.IsNullOrEmpty(jsonString)){
-					return null;
-				}
 				sr.Close();
-				return LitJson.JsonMapper.ToObject(jsonString);
+				// An empty file (a write cut off) falls back to the defaults below.
+				if(!string.IsNullOrEmpty(jsonString)){
+					return LitJson.JsonMapper.ToObject(jsonString);
+				}
 			}catch(JsonException ex){
 				
 			}
