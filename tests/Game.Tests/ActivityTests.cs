@@ -72,6 +72,9 @@ public class ActivityTests : NightTest
 		Random.source = new Fixed(0); // the first diary left: Mom's
 		ScenePrefabs.DiaryPage(1);
 		DiaryPaper paper = room.SpawnActivity("DiaryPage1", Vector3.right).GetComponent<DiaryPaper>();
+		// A sprite of the HUD that hides while the screen is dimmed.
+		UISprite hud = Add<UISprite>(UIIngame.instance.gameObject, "Hud");
+		hud.gameObject.AddComponent<SpriteDimFX>();
 		StandIn.Frame();
 
 		Hold(paper.gameObject, 1.1f);
@@ -80,10 +83,12 @@ public class ActivityTests : NightTest
 		Assert.Equal("- Mom   p.1 -", page.lbSignature.text);
 		Assert.Equal(1, (int)ConfigManager.InventoryPlayerConfig["diary"]["DiaryMom"]);
 		Assert.Equal(0, Time.timeScale);
+		Assert.Equal(0, hud.alpha);
 
 		Tap(KeyCode.I);
 		Assert.True(page == null);
 		Assert.Equal(1, Time.timeScale);
+		Assert.Equal(1, hud.alpha);
 		AssertNoException();
 	}
 
@@ -173,6 +178,31 @@ public class ActivityTests : NightTest
 		Assert.True(box == null);
 		// A level-0 room's 0.5 to 1.5 coins per breakable, at its most: two ones.
 		Assert.Equal(2, room.coinsGroup.childCount);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void ABreakableBrokenWithHealthAndManaLowDropsTheManaItemItsRatesPick()
+	{
+		StartGame();
+		Room room = StartRoom();
+		// Each roll is 0.4: the material chance misses; with health and mana under 30 % (drop rates 30
+		// and 25) it falls in mana's band, and mana's variation rates (60, 30, 10) pick the first battery.
+		Random.source = new Fixed(0.4);
+		LifeUnit life = Character.instance.GetComponent<LifeUnit>();
+		life.health = life.healthMax / 5;
+		life.mana = life.manaMax / 5;
+		GameManager.instance.itemPrefs = new[] { StandIn.NewPrefab("Coin"), StandIn.NewPrefab("Battery0"), StandIn.NewPrefab("Battery1"), StandIn.NewPrefab("Battery2") };
+		ScenePrefabs.BrokenItem("Box01");
+		GameObject box = (GameObject)ScenePrefabs.Spawns(room, "SpawnItem", "Box01", Vector3.right);
+		StandIn.Frame();
+		DamageTrigger hit = Add<DamageTrigger>(new GameObject("Slash"), "DamageTrigger");
+		hit.gameObject.AddComponent<BoxCollider2D>();
+
+		box.SendMessage("OnTriggerEnter2D", hit.GetComponent<Collider2D>());
+		StandIn.Run(0.5f);
+
+		Assert.Equal("Battery0", Assert.Single(room.coinsGroup.GetComponentsInChildren<Transform>(), t => t != room.coinsGroup).name);
 		AssertNoException();
 	}
 }

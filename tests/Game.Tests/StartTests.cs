@@ -36,4 +36,18 @@ public class StartTests : GameTest
 		Assert.Equal(0, (int)ConfigManager.OptionsConfig["settings"]["Language"]["value"]);
 		Assert.NotEqual("old", ConfigManager.loadData("options")["version"].ToString());
 	}
+
+	[Fact]
+	public void StartWithAnEmptyOptionsFileTakesTheDefaults()
+	{
+		// A write of the options cut off: the file is there but empty.
+		Directory.CreateDirectory(dataPath);
+		File.WriteAllText(Path.Combine(dataPath, "options"), "");
+
+		StartGame();
+
+		AssertNoException();
+		Assert.Equal(ConfigManager.loadConfig("options")["version"].ToString(), ConfigManager.OptionsConfig["version"].ToString());
+		Assert.NotEqual("", File.ReadAllText(Path.Combine(dataPath, "options")));
+	}
 }
