@@ -51,6 +51,30 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
+	public void APagedListSelectingTheRowPastItsPageShowsTheNextPageWithThatRowSelectedAndMarked()
+	{
+		StartGame();
+		UIScene.Build();
+		// A list of two rows a page, with its selection marker, as a prefab may set it.
+		ListBase list = Add<ListBase>(GUIManager.instance.gameObject, "List");
+		list.isPagedList = true;
+		list.itemsPerPage = 2;
+		list.itemPrefab = UIScene.Row();
+		Add<UIGrid>(list.gameObject, "Grid");
+		list.goSelect = Child(list.gameObject, "Select");
+		StandIn.Frame();
+		list.renderListFromLabels("Start Game", "Options", "Exit");
+		list.selectedIndex = 1;
+
+		Assert.True(list.selectNext());
+		Assert.Equal(2, list.selectedIndex);
+		Assert.Equal("Exit", list.items[0].label.text);
+		Assert.True(list.goSelect.activeSelf);
+		Assert.Equal(list.items[0].transform.position, list.goSelect.transform.position);
+		AssertNoException();
+	}
+
+	[Fact]
 	public void ThePauseMenusQuitLeavesTheSlotFileOnNoAndOnYesSavesTheSlotAndLoadsTheGameSceneAgain()
 	{
 		StartGame();
