@@ -79,4 +79,37 @@ public class CutSceneTests : NightTest
 		Assert.True(tutorial.listTut["0e"] == null);
 		AssertNoException();
 	}
+
+	/// <summary>The intro's prefab GUI/CutScenes/Intro, built as ScenePrefabs.StartCutScene builds the start cut-scene's (art: a blank movie named Intro).</summary>
+	static void Intro()
+	{
+		GameObject go = Resources.Load<GameObject>("GUI/CutScenes/Intro");
+		go.AddComponent<UITexture>();
+		go.AddComponent<AudioSource>();
+		VideoCutScene video = go.AddComponent<VideoCutScene>();
+		video.movie = Resources.Load<MovieTexture>("GUI/CutScenes/Intro");
+		video.sub = Add<UILabel>(go, "Sub");
+	}
+
+	[Fact]
+	public void AKeyPressedDuringTheIntrosFadeLeavesTheGamePausedAndSilent()
+	{
+		StartGame();
+		UIScene.Build();
+		CutSceneScreen screen = GUIManager.instance.cutSceneScreen;
+		ScenePrefabs.StartCutScene(screen);
+		Intro();
+		screen.dialogsGroup = Child(screen.gameObject, "Dialogs");
+		CutSceneScreen.playedCutscene = false;
+		screen.enabled = true;
+		StandIn.Frame();
+
+		// A key in the intro's first second, while the black screen still fades in: the skip is ignored.
+		Tap(KeyCode.Space);
+		CutSceneGroup cutScene = screen.cutSceenGroup;
+		Assert.True(cutScene.tweenAlpha.enabled && cutScene.texture.gameObject.activeSelf);
+		Assert.Equal(0, Time.timeScale);
+		Assert.False(SoundManager.instance.sfxGroup.gameObject.activeSelf);
+		AssertNoException();
+	}
 }
