@@ -167,4 +167,34 @@ public class CombatTests : NightTest
 		Assert.Equal(ch.lifeUnit.healthMax - 6, ch.lifeUnit.health);
 		AssertNoException();
 	}
+
+	[Fact]
+	public void AHiderWhoseKickTimeRanOutWhileItWasNotIdleKicksOnceItTurnsIdle()
+	{
+		StartGame();
+		LoadSlot();
+		Room room = ScenePrefabs.FightRoom("BedRoom");
+		Character ch = ScenePrefabs.Character();
+		GameObject prefab = ScenePrefabs.Enemy("Spider");
+		prefab.AddComponent<EnemySkill>().isHider = true;
+		prefab.GetComponent<EnemyMovement>().isFollower = true;
+		GameObject spider = room.SpawnEnemy("Spider", ch.transform.position + 3 * Vector3.right);
+		EnemyThinking thinking = spider.GetComponent<EnemyThinking>();
+		Animator animator = spider.GetComponentInChildren<Animator>();
+
+		// Hidden, it finds no one (physics finds nothing) past its 6 s kick time; then the character comes
+		// within its sight.
+		StandIn.Run(6.5f);
+		ch.transform.position = spider.transform.position + 3 * Vector3.left;
+		ScenePrefabs.Sees(thinking, ch);
+		Assert.Equal(EnemyStatusEnum.FOLLOW_TARGET, thinking.status);
+		Assert.False(animator.GetBool("kick"));
+
+		// The character goes out of its sight: at its next thought it turns idle and kicks.
+		ch.transform.position = spider.transform.position + 20 * Vector3.left;
+		StandIn.Run(1.1f);
+		Assert.Equal(EnemyStatusEnum.IDLE, thinking.status);
+		Assert.True(animator.GetBool("kick"));
+		AssertNoException();
+	}
 }

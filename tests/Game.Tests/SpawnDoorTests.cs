@@ -66,4 +66,23 @@ public class SpawnDoorTests : GameTest
 		Assert.False(archerTop.followFlatform.enabled);
 		AssertNoException();
 	}
+
+	[Fact]
+	public void ATowerBlocksDamageTriggerOnAChildIsScaledByItsDamageRateOnce()
+	{
+		StartGame();
+		GameObject go = new GameObject("Block");
+		go.SetActive(false);
+		go.AddComponent<LifeUnit>();
+		TowerBlock block = go.AddComponent<TowerBlock>();
+		block.damageRate = 2;
+		// On a child, where TowerComponent.Start scales it with the block's other triggers.
+		block.dmgTrigger = Add<DamageTrigger>(go, "DamageTrigger");
+		block.dmgTrigger.damage = 10;
+		go.SetActive(true);
+		StandIn.Frame();
+
+		Assert.Equal(20, block.dmgTrigger.damage);
+		AssertNoException();
+	}
 }
