@@ -151,6 +151,47 @@ public class EquipmentTests : EconomyTest
 		return form;
 	}
 
+	/// <summary>
+	/// The Ward, an offhand the shipped config does not carry (its entry holds what Ward reads), owned
+	/// and equipped; its mesh Character/Offhand_Ward (art); and its prefab Prefabs/ThrowWeapons/WardBullet:
+	/// the WardBullet with its box and body, its eye, the model's animator and its two [min, max] timers.
+	/// </summary>
+	static void Ward()
+	{
+		ConfigManager.equipmentsConfig["offhand"]["items"]["Ward"] = JsonMapper.ToObject("{\"offhandType\": \"Ward\", \"animType\": \"throw\", \"useMana\": 10,"
+			+ " \"skillRange\": 10.0, \"lifeTime\": 10.0, \"seeRange\": 8.0, \"shotTimeMin\": 1.0, \"shotTimeMax\": 2.0}");
+		ConfigManager.addToInventory(inventory, "Ward");
+		save["equipped"][5] = save["equippedVisual"][5] = "Ward";
+		GameObject mesh = Resources.Load<GameObject>("Character/Offhand_Ward");
+		mesh.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh();
+		mesh.AddComponent<ElementBoneData>();
+		GameObject go = Resources.Load<GameObject>("Prefabs/ThrowWeapons/WardBullet");
+		go.AddComponent<BoxCollider2D>();
+		go.AddComponent<Rigidbody2D>();
+		WardBullet ward = go.AddComponent<WardBullet>();
+		ward.eyeTrans = Child(go, "Eye").transform;
+		Add<Animator>(go, "Animation");
+		ward.shotTimer = new float[2];
+		ward.idleTimer = new float[] { 3, 5 };
+	}
+
+	/// <summary>
+	/// The upgrade form (FormUpgrade, ScreenUpgrade's formCharacter, a prefab not written here), held,
+	/// with the stat list and labels its showStats fills. Its refresh cannot run here: it reads each
+	/// upgrade's skills as per-level lists, and the shipped upgrades config gives single numbers.
+	/// </summary>
+	static FormUpgrade UpgradeForm()
+	{
+		GameObject go = new GameObject("FormCharacter");
+		go.SetActive(false);
+		FormUpgrade form = go.AddComponent<FormUpgrade>();
+		form.listStat = Add<ListBase>(go, "ListStat");
+		form.labelDamage = Add<UILabel>(go);
+		form.labelHealth = Add<UILabel>(go);
+		form.labelMana = Add<UILabel>(go);
+		return form;
+	}
+
 	static readonly string[] skillTutorials = { "FirstSkill", "glideTut", "dashTut", "doubleJumpTut" };
 
 	/// <summary>Opens the Upgrades tab (Inventory key).</summary>
@@ -257,6 +298,46 @@ public class EquipmentTests : EconomyTest
 		Buy();
 		Assert.Equal(100, gold);
 		Assert.Equal(2, (int)inventory["armor"]["TinVest"]["level"]);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void AWardPlacedFacingLeftFacesLeft()
+	{
+		StartGame();
+		LoadSlot();
+		Ward();
+		ScenePrefabs.FightRoom("BedRoom");
+		GameManager.instance.bulletsGroup = new GameObject("Bullets").transform;
+		Character character = ScenePrefabs.Character();
+		// The character turns left.
+		StandIn.Press(KeyCode.LeftArrow);
+		StandIn.Frame();
+		StandIn.Release(KeyCode.LeftArrow);
+
+		Tap(KeyCode.I); // Technique
+		StandIn.Run(1);
+
+		WardBullet ward = GameManager.instance.bulletsGroup.GetComponentInChildren<WardBullet>();
+		Assert.Equal(-1, character.direction);
+		Assert.Equal(-1, ward.direction);
+		Assert.Equal(-1, ward.transform.localScale.x);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void TheUpgradeFormListsTheCharactersStats()
+	{
+		StartSlot(skillTutorials);
+		Character character = BuildCharacter();
+		FormUpgrade form = UpgradeForm();
+
+		form.showStats();
+
+		// The starting kit's armour 0, critical chance 10, critical damage 160 and knock back 3.
+		Assert.Equal(new[] { 0, 10, 160, 3 }, new[] { character.characterStats.armor, character.characterStats.critC, character.characterStats.critD, character.characterStats.knockB });
+		Assert.Equal("[{\"label\":\"Armor\",\"value\":0},{\"label\":\"Critical Chance\",\"value\":10},"
+			+ "{\"label\":\"Critical Damage\",\"value\":160},{\"label\":\"Knock Back\",\"value\":3}]", form.listStat.data?.ToJson());
 		AssertNoException();
 	}
 
