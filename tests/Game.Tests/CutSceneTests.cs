@@ -80,17 +80,6 @@ public class CutSceneTests : NightTest
 		AssertNoException();
 	}
 
-	/// <summary>The intro's prefab GUI/CutScenes/Intro, built as ScenePrefabs.StartCutScene builds the start cut-scene's (art: a blank movie named Intro).</summary>
-	static void Intro()
-	{
-		GameObject go = Resources.Load<GameObject>("GUI/CutScenes/Intro");
-		go.AddComponent<UITexture>();
-		go.AddComponent<AudioSource>();
-		VideoCutScene video = go.AddComponent<VideoCutScene>();
-		video.movie = Resources.Load<MovieTexture>("GUI/CutScenes/Intro");
-		video.sub = Add<UILabel>(go, "Sub");
-	}
-
 	[Fact]
 	public void AKeyPressedDuringTheIntrosFadeLeavesTheGamePausedAndSilent()
 	{
@@ -98,7 +87,7 @@ public class CutSceneTests : NightTest
 		UIScene.Build();
 		CutSceneScreen screen = GUIManager.instance.cutSceneScreen;
 		ScenePrefabs.StartCutScene(screen);
-		Intro();
+		ScenePrefabs.CutScene("Intro");
 		screen.dialogsGroup = Child(screen.gameObject, "Dialogs");
 		CutSceneScreen.playedCutscene = false;
 		screen.enabled = true;

@@ -503,11 +503,17 @@ static class ScenePrefabs
 		player.tweenAlpha.enabled = false;
 		player.closeButton = Child(group, "Close");
 		player.closeButton.SetActive(false);
-		GameObject go = Resources.Load<GameObject>("GUI/CutScenes/StartCutScene");
+		CutScene("StartCutScene");
+	}
+
+	/// <summary>A cut-scene's prefab GUI/CutScenes/&lt;id&gt;: the video's texture with its VideoCutScene, subtitle and movie (art: a blank movie of that name).</summary>
+	internal static void CutScene(string id)
+	{
+		GameObject go = Resources.Load<GameObject>("GUI/CutScenes/" + id);
 		go.AddComponent<UITexture>();
 		go.AddComponent<AudioSource>();
 		VideoCutScene video = go.AddComponent<VideoCutScene>();
-		video.movie = Resources.Load<MovieTexture>("GUI/CutScenes/StartCutScene");
+		video.movie = Resources.Load<MovieTexture>("GUI/CutScenes/" + id);
 		video.sub = Add<UILabel>(go, "Sub");
 	}
 
